@@ -1,0 +1,12 @@
+using System.Text.Json.Serialization;
+using Tortevik.SqlBak3.App.Job.Common.Notification;
+using Tortevik.SqlBak3.Common.Notification;
+
+namespace Tortevik.SqlBak3.App.Job.Notification.Settings;
+
+public abstract class JobRunSuccessNotificationSettings : AbstractJobNotificationSettings,
+    IJobRunSuccessNotificationSettings
+{
+    protected JobRunSuccessNotificationSettings()
+        : base(NotificationTypeEnum.JobRunSucceeded) { }
+}

@@ -1,0 +1,11 @@
+using Tortevik.SqlBak3.App.Job.Storage.Settings.Common;
+using Tortevik.SqlBak3.Common.Storage;
+
+namespace Tortevik.SqlBak3.App.Job.Storage.Settings.Folder
+{
+    public class RestoreJobFolderSettings : AbstractRestoreJobStorageSettings<FolderCommonSettings>
+    {
+        public RestoreJobFolderSettings()
+            : base(StorageTypeEnum.Folder) { }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Tortevik.SqlBak3.App.JobRunLogger;
+
+public interface IJobRunLogParameterValueFormatter
+{
+    string Format(string parameterName, string parameterValue);
+}

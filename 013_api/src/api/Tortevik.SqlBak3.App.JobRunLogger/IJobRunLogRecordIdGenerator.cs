@@ -1,0 +1,7 @@
+namespace Tortevik.SqlBak3.App.JobRunLogger
+{
+    public interface IJobRunLogRecordIdGenerator
+    {
+        string GetLogRecordUniqueId();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Tortevik.SqlBak3.App.JobRunTracer.EventHandler;
+
+public interface IJobEventHandlerTraceInfo : IEventHandlerTraceInfo
+{
+    IJobRunTraceInfo JobRun { get; }
+}

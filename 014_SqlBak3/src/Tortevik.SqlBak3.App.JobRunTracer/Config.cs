@@ -1,0 +1,11 @@
+using Tortevik.SqlBak3.App.JobRunTracer;
+
+namespace Microsoft.Extensions.DependencyInjection;
+
+public static class Config
+{
+    public static IServiceCollection UseDefaultJobRunTracerFactory(this IServiceCollection services)
+    {
+        return services.AddSingleton<IJobRunTracerFactory, JobRunTracerFactory>();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Tortevik.SqlBak3.App.Notification.Common.Models
+{
+    public abstract class BaseNotificationModel
+    {
+        protected BaseNotificationModel()
+        {
+        }
+    }
+}

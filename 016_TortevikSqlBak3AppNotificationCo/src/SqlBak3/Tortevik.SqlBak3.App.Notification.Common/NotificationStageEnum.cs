@@ -1,0 +1,8 @@
+namespace Tortevik.SqlBak3.App.Notification.Common
+{
+    public enum NotificationStageEnum : short
+    {
+        Started,
+        Finished
+    }
+}

@@ -1,0 +1,13 @@
+using Tortevik.SqlBak3.App.Source.MsSql.TemporaryObjects;
+using Tortevik.TemporaryObjects;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+	public static class Config
+	{
+		public static IServiceCollection UseMsSqlTemporaryObjectsRemover(this IServiceCollection services)
+		{
+			return services.AddSingleton<ITemporaryObjectRemover, MsSqlTemporaryObjectRemover>();
+		}
+	}
+}

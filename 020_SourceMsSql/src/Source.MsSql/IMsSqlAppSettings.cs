@@ -1,0 +1,7 @@
+namespace Tortevik.SqlBak3.App.Source.MsSql
+{
+	public interface IMsSqlAppSettings
+	{
+		string BackupFolder {get;}
+	}
+}

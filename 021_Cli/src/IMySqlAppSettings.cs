@@ -1,0 +1,6 @@
+namespace Tortevik.SqlBak3.App.Source.MySql;
+
+public interface IMySqlAppSettings
+{
+  string BackupFolder { get; }
+}

@@ -1,0 +1,201 @@
+using System.Net.Http;
+using Tortevik.SqlBak3.App.Storage.BackblazeB2.Data;
+using Tortevik.SqlBak3.App.Storage.BackblazeB2.Interaction;
+using Tortevik.SqlBak3.App.Storage.Common;
+using Tortevik.SqlBak3.App.Storage.Common.Exceptions;
+using Tortevik.Utils;
+
+namespace Tortevik.SqlBak3.App.Storage.BackblazeB2;
+
+public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsHandler
+{
+	public interface IStorageSettings : IStorageSettingsBase
+	{
+		string AccessKeyId { get; }
+		string AccessKey { get; }
+		string BucketName { get; }
+
+		int UploadThreadsCount { get; }
+
+		int DownloadThreadsCount { get; }
+
+        bool ValidateFileChecksum { get; }
+    }
+
+	private async Task<B2GetUploadUrlResponseData> GetUploadUrlAsync(CancellationToken cancellationToken)
+	{
+		try
+		{
+			var b2GetUploadUrlResponse = await RequestAsync<B2GetUploadUrlResponseData>(
+				async () =>
+				{
+					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
+					return new B2GetUploadUrlRequest(authorizationData.AuthorizationToken, authorizationData.Buckets.Allowed.BucketId);
+				},
+				cancellationToken).ConfigureAwait(false);
+
+			return b2GetUploadUrlResponse;
+		}
+		catch (Exception ex)
+		{
+			if (ex.IsCancellationException(cancellationToken, false) || ex is StorageException)
+			{
+				throw;
+			}
+
+			if (ex is BackblazeB2Exception backblazeB2Exception)
+			{
+				switch (backblazeB2Exception.ErrorCodeLowCase)
+				{
+					case "unauthorized":
+						throw CreateUnauthorizedRequestException("b2_get_upload_url", ex);
+					case "storage_cap_exceeded":
+						throw CreateUsageCapExceededRequestException("b2_get_upload_url", ex);
+				}
+			}
+
+			throw new StorageUnexpectedException(ex);
+		}
+	}
+
+	private async Task<B2ListFileVersionsResponseData> ListFileVersionsAsync(string prefix, string startFileName, string startFileId, CancellationToken cancellationToken)
+	{
+		try
+		{
+			var pathListRequestResponseData = await RequestAsync<B2ListFileVersionsResponseData>(
+				async () =>
+				{
+					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
+					var bucketData = await ValidateBucketAsync(cancellationToken);
+					return new B2ListFileVersionsRequest(authorizationData.AuthorizationToken, bucketData.BucketId, startFileName, startFileId, new B2ListFileVersionsRequestSettings(Prefix: prefix));
+				},
+				cancellationToken).ConfigureAwait(false);
+
+			return pathListRequestResponseData;
+		}
+		catch (Exception ex)
+		{
+			if (ex.IsCancellationException(cancellationToken, false) || ex is StorageException)
+			{
+				throw;
+			}
+
+			if (ex is BackblazeB2Exception backblazeB2Exception && backblazeB2Exception.ErrorCodeLowCase == "unauthorized")
+			{
+				throw CreateUnauthorizedRequestException("b2_list_file_versions", ex);
+			}
+
+			throw new StorageUnexpectedException(ex);
+		}
+	}
+
+	private async Task<B2ListFileNamesResponseData> ListFileNamesAsync(string prefix, string startFileName, CancellationToken cancellationToken)
+	{
+		try
+		{
+			var response = await RequestAsync<B2ListFileNamesResponseData>(
+				async () =>
+				{
+					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
+					var bucketData = await ValidateBucketAsync(cancellationToken);
+					return new B2ListFileNamesRequest(
+						authorizationToken: authorizationData.AuthorizationToken,
+						bucketId: bucketData.BucketId,
+						startFileName: startFileName,
+						settings: new B2ListFileNamesRequestSettings(
+							Prefix: prefix
+						)
+					);
+				},
+				cancellationToken).ConfigureAwait(false);
+
+			return response;
+		}
+		catch (Exception ex)
+		{
+			if (ex.IsCancellationException(cancellationToken, false) || ex is StorageException)
+			{
+				throw;
+			}
+
+			if (ex is BackblazeB2Exception backblazeB2Exception && backblazeB2Exception.ErrorCodeLowCase == "unauthorized")
+			{
+				throw CreateUnauthorizedRequestException("b2_list_file_names", ex);
+			}
+
+			throw new StorageUnexpectedException(ex);
+		}
+	}
+
+	private async Task<B2StartLargeFileResponseData> StartLargeFileAsync(string fileName, IDictionary<string, string> fileInfo, CancellationToken cancellationToken)
+	{
+		try
+		{
+			var largeFileResponse = await RequestAsync<B2StartLargeFileResponseData>(
+				async () =>
+				{
+					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
+					return new B2StartLargeFileRequest
+					(
+						authorizationToken: authorizationData.AuthorizationToken,
+						bucketId: authorizationData.Buckets.Allowed.BucketId,
+						settings: new BackblazeB2LargeFileRequestSettings
+						(
+							FileName: fileName,
+							FileInfo: fileInfo
+						)
+					);
+				},
+				cancellationToken).ConfigureAwait(false);
+
+			return largeFileResponse;
+		}
+		catch (Exception ex)
+		{
+			if (ex.IsCancellationException(cancellationToken, false) || ex is StorageException)
+			{
+				throw;
+			}
+
+			if (ex is BackblazeB2Exception backblazeB2Exception && backblazeB2Exception.ErrorCodeLowCase == "unauthorized")
+			{
+				throw CreateUnauthorizedRequestException("b2_start_large_file", ex);
+			}
+
+			throw new StorageUnexpectedException(ex);
+		}
+	}
+
+	private async Task<B2BucketData> ValidateBucketAsync(CancellationToken cancellationToken)
+	{
+		try
+		{
+			var response = await RequestAsync<B2ListBucketsResponseData>(
+				async () =>
+				{
+					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
+					return new B2ListBucketsRequest(authorizationData.AuthorizationToken);
+				},
+				cancellationToken).ConfigureAwait(false);
+
+			var bucketData = response.Buckets.Where(b => b.BucketName == _storageSettings.BucketName).FirstOrDefault()
+				?? throw new StorageBucketNotFoundException(_storageSettings.BucketName, null);
+
+			return bucketData;
+		}
+		catch (Exception ex)
+		{
+			if (ex.IsCancellationException(cancellationToken, false) || ex is StorageException)
+			{
+				throw;
+			}
+
+			if (ex is BackblazeB2Exception backblazeB2Exception && backblazeB2Exception.ErrorCodeLowCase == "unauthorized")
+			{
+				throw CreateUnauthorizedRequestException("b2_list_buckets", ex);
+			}
+
+			throw new StorageUnexpectedException(ex);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using Tortevik.SqlBak3.App.Storage.BackblazeB2.Data;
+// ReSharper disable ClassNeverInstantiated.Local
+// ReSharper disable MemberCanBePrivate.Local
+
+namespace Tortevik.SqlBak3.App.Storage.BackblazeB2.Interaction;
+
+// https://www.backblaze.com/apidocs/b2-upload-file
+internal class B2UploadFileResponseData : B2FileData
+{
+}

@@ -1,0 +1,6 @@
+namespace Tortevik.SqlBak3.App.Storage.Common;
+
+public interface IStorageSettingsBase
+{
+    string Path { get; }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Microsoft.Extensions.Logging;
+using Tortevik.SqlBak3.Common.Backup;
+using Tortevik.SqlBak3.Common.BackupChain;
+
+namespace Tortevik.SqlBak3.BackupChain.Builders;
+
+/// <summary>
+/// Построитель цепочки MySql бэкапов
+/// </summary>
+internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
+{
+    /// <inheritdoc />
+    public MySqlBackupChainBuilder(ILogger logger) : base(logger)
+    {
+    }
+
+    /// <inheritdoc />
+    public override IAsyncEnumerable<T> GetBackupChainAsync<T>(IBackupChainBuilderContext<T> builderContext, DateTimeOffset? restorePoint)
+    {
+        return BuildBackupChainAsync();
+
+        async IAsyncEnumerable<T> BuildBackupChainAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            // Ограничиваем перечень полных бэкапов только теми, что были сделаны "до" restorePoint для исключения лишних
+            T[] fullBackups = builderContext.FullBackups.Where(p => p.BackupAt <= restorePoint.Value).ToArray();
+
+            // Ищем полный бэкап (последний)
+            T? fullBackup = fullBackups.OrderByDescending(p => p.BackupAt).FirstOrDefault();
+
+            // Ищем все остальные полные бэкапы
+            T[] otherFullBackups = fullBackups.Where(p => p.BackupId != fullBackup?.BackupId).ToArray();
+
+            // Ищем дифференциальный бэкап
+            BackupTypeEnum[] differentialBackupTypes = new[]{ BackupTypeEnum.DifferentialBackup };
+            T? differentialBackup = builderContext.DifferentialBackups
+                .Where(p => p.BackupAt <= restorePoint.Value && differentialBackupTypes.Contains(p.BackupType))
+                .OrderByDescending(p => p.BackupAt)
+                .FirstOrDefault();
+
+            T[] binLogBackups = Array.Empty<T>();
+
+            // Вычисляем, есть ли необходимость в binlog бэкапах (нужно когда все полные или дифференциальные бэкапы были сделаны ДО точки восстановления)
+            if (fullBackup != null)
+            {
+                T fullBackupForBinLog = differentialBackup != null && differentialBackup.BackupAt > fullBackup.BackupAt
+                    ? differentialBackup
+                    : fullBackup;
+
+                binLogBackups = builderContext.BinLogBackups
+                    .Where(p => p.BackupAt > fullBackupForBinLog.BackupAt)
+                    .OrderBy(p => p.BackupAt)
+                    .ToArray();
+            }
+
+            // Формируем цепочку
+            if (fullBackup != null)
+            {
+                // Полный последний бэкап
+                yield return fullBackup;
+
+                // Дифференциальный бэкап
+                if (differentialBackup != null)
+                {
+                    yield return differentialBackup;
+                }
+
+                // Все остальные полные
+                foreach (var backupItemInfo in otherFullBackups)
+                {
+                    yield return backupItemInfo;
+                }
+
+                // Все бин логи
+                foreach (T backupItemInfo in binLogBackups)
+                {
+                    yield return backupItemInfo;
+                }
+            }
+
+            // Полных бэкапов нет
+            if (fullBackup == null)
+            {
+                // Цепочка может жить только при наличии дифференциальных бэкапов (реплика)
+                if (differentialBackup != null)
+                {
+                    // Последний дифференциальный бэкап
+                    yield return differentialBackup;
+
+                    // Ищем все другие дифференциальные бэкапы (что были раньше последнего и могут относиться к одной цепочке)
+                    T[] additionalDifferentialBackupItems = builderContext.DifferentialBackups
+                        .Where(p => p.BackupAt < differentialBackup.BackupAt && differentialBackupTypes.Contains(p.BackupType))
+                        .OrderBy(p => p.BackupAt)
+                        .ToArray();
+
+                    // Все дифференциальные
+                    foreach (T backupItemInfo in additionalDifferentialBackupItems)
+                    {
+                        yield return backupItemInfo;
+                    }
+
+                    // Ищем все бин логи (что были после последнего дифференциального бэкапа и могут относиться к одной цепочке)
+                    binLogBackups = builderContext.BinLogBackups
+                        .Where(p => p.BackupAt > differentialBackup.BackupAt)
+                        .OrderBy(p => p.BackupAt)
+                        .ToArray();
+
+                    // Все бин логи
+                    foreach (T backupItemInfo in binLogBackups)
+                    {
+                        yield return backupItemInfo;
+                    }
+                }
+            }
+        }
+    }
+}

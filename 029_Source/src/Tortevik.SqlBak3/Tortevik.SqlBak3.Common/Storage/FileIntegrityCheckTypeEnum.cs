@@ -1,0 +1,35 @@
+using Tortevik.SqlBak3.Common.Resource;
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace Tortevik.SqlBak3.Common.Storage
+{
+    [Flags]
+    [Tortevik.Utils.EnumName("FICT")]
+    public enum FileIntegrityCheckTypeEnum : short
+    {
+        None = 0,
+
+        [Display(ResourceType = typeof(EnumStrings), Name = "FileIntegrityCheckType_BySize_Name")]
+        [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.BySize_EnumMember)]
+        BySize = 1,
+
+        [Display(ResourceType = typeof(EnumStrings), Name = "FileIntegrityCheckType_ByChecksum_Name")]
+        [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.ByChecksum_EnumMember)]
+        ByChecksum = 2,
+
+        [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.All_EnumMember)]
+        All = BySize | ByChecksum
+    }
+
+    public static class FileIntegrityCheckTypeEnumDefs
+    {
+        public const string EnumName = "FICT";
+
+        public const string BySize_EnumMember = "by_size";
+
+        public const string ByChecksum_EnumMember = "by_checksum";
+
+        public const string All_EnumMember = "all";
+    }
+}

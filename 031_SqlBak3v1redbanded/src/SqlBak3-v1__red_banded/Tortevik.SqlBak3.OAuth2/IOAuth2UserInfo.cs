@@ -1,0 +1,7 @@
+namespace Tortevik.SqlBak3.OAuth2;
+
+public interface IOAuth2UserInfo
+{
+	string? Email       { get; }
+	string? DisplayName { get; }
+}

@@ -1,0 +1,14 @@
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Tortevik.TemporaryObjects;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public static class Config
+    {
+        public static IServiceCollection UseDefaultTemporaryObjectsHandler(this IServiceCollection services)
+        {
+            services.TryAddSingleton<ITemporaryObjectsHandlerContext, TemporaryObjectsHandlerContext>();
+            return services.AddSingleton<ITemporaryObjectsHandler, TemporaryObjectsHandler>();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Tortevik.SqlBak3.App.SqlBakCli.DC.BackupJob;
+using Tortevik.SqlBak3.App.SqlBakCli.DC.Converters;
+using Tortevik.SqlBak3.App.SqlBakCli.DC.RestoreJob;
+using System.Text.Json.Serialization;
+
+namespace Tortevik.SqlBak3.App.SqlBakCli.DC.Source.PgSql;
+
+internal class PgSqlDatabaseRestoreSettingsDc : AbstractObjectRestoreSettingsDc
+{
+   public PgSqlDatabaseRestoreSettingsDc()
+   { }
+}

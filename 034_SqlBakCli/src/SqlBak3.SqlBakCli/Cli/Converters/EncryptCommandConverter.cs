@@ -1,0 +1,21 @@
+using Tortevik.Cli.Common;
+using Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
+
+namespace Tortevik.SqlBak3.App.SqlBakCli.Cli.Converters;
+
+/// <inheritdoc />
+internal sealed class EncryptCommandConverter : CliCommandAttributeConverter
+{
+	/// <inheritdoc />
+	public override string? GetDescription(string? description, Type resourceType)
+	{
+		string s = base.GetDescription(description, resourceType);
+
+		s = string.Format(
+			s,
+			CliHelper.GetEntryProgramName(),
+			CliDefs.EncryptCommand.CommandName);
+
+		return s;
+	}
+}
