@@ -21,7 +21,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		Unknown = 0,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Full)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
 		[EnumMember(Value = @"mssql_full")]
 		[Display(Order = (int)MSSQL_Full, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MSSQL_Full_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -29,7 +29,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MSSQL_Full = 1,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Full)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
 		[EnumMember(Value = @"mssql_full_co")]
 		[Display(Order = (int)MSSQL_Full_CopyOnly, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MSSQL_Full_CopyOnly_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -37,7 +37,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MSSQL_Full_CopyOnly = 2,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Differential)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
 		[EnumMember(Value = @"mssql_differential")]
 		[Display(Order = (int)MSSQL_Differential, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MSSQL_Differential_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -45,7 +45,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MSSQL_Differential = 3,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Incremental)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
 		[EnumMember(Value = @"mssql_transaction_log")]
 		[Display(Order = (int)MSSQL_TransactionLog, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MSSQL_TransactionLog_Name",		// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -53,7 +53,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MSSQL_TransactionLog = 4,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Incremental)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
 		[EnumMember(Value = @"mssql_transaction_log_co")]
 		[Display(Order = (int)MSSQL_TransactionLog_CopyOnly, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MSSQL_TransactionLog_CopyOnly_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -61,7 +61,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MSSQL_TransactionLog_CopyOnly = 5,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Full)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
 		[EnumMember(Value = @"mysql_dump")]
 		[Display(Order = (int)MySql_Dump, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MySQL_Dump_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -69,7 +69,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MySql_Dump = 11,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Incremental)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
 		[EnumMember(Value = @"mysql_binary_log")]
 		[Display(Order = (int)MySQL_BinaryLog, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_MySQL_BinaryLog_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary
@@ -77,7 +77,7 @@ namespace Tortevik.SqlBak3.Common.Backup
 		MySQL_BinaryLog = 12,
 
 		[EnumLink(typeof(BackupKindEnum), BackupKindEnum.Full)]
-		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSQL)]
+		[EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSql)]
 		[EnumMember(Value = @"pgsql_dump")]
 		[Display(Order = (int)PgSQL_Dump, ResourceType = typeof(EnumStrings),
 			Name = @"BackupType_PgSQL_Dump_Name",	// NOTE THAT the resource name is bound to the terms used in the translation dictionary

@@ -59,7 +59,7 @@ public static class EnumExtension
 		
 	//  -----
 
-	public static bool TryGetValue<T>(string name, [NotNullWhen(true)] out T? enumValue)
+	public static bool TryGetValue<T>(this string name, [NotNullWhen(true)] out T? enumValue)
 		where T : struct, Enum
 	{
 		if (TryGetValue(typeof(T), name, out var value))
@@ -242,7 +242,7 @@ public static class EnumExtension
 			return false;
 		}
 	}
-	public static bool TryGetValue(Type enumType, long value, [NotNullWhen(true)] out Enum? enumValue)
+	public static bool TryGetValue(this Type enumType, long value, [NotNullWhen(true)] out Enum? enumValue)
 	{
 		enumValue = Enum.GetValues(enumType)
 			.Cast<Enum>()

@@ -19,7 +19,7 @@ namespace Tortevik.Cli.Common
             string? lastName = null;
             foreach (var arg in args)
             {
-                var keyIndex = arg.StartsWith("--") ? 2 : (arg.StartsWith("-") || arg.StartsWith("/") ? 1 : 0);
+                var keyIndex = arg.StartsWith("--") ? 2 : (arg.StartsWith("-") || (arg.StartsWith("/") && OperatingSystem.IsWindows()) ? 1 : 0);
                 if (keyIndex == 0)
                 {
                     if (lastName == null)

@@ -9,7 +9,7 @@ public enum JobRunLogLevelEnum : short
     [EnumMember(Value = JobRunLogLevelEnumDefs.Debug_EnumMember)]
     Debug = 1,
     [EnumMember(Value = JobRunLogLevelEnumDefs.Information_EnumMember)]
-    Information = 2,
+    Info = 2,
     [EnumMember(Value = JobRunLogLevelEnumDefs.Warning_EnumMember)]
     Warning = 3,
     [EnumMember(Value = JobRunLogLevelEnumDefs.Error_EnumMember)]

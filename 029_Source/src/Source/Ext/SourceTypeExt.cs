@@ -1,15 +1,9 @@
-using Tortevik.Ssh.Common.Source;
 using Tortevik.SqlBak3.Common.Backup;
-using Tortevik.SqlBak3.Common.Backup.Db;
 using Tortevik.SqlBak3.Common.Backup.Ext;
-using Tortevik.SqlBak3.Common.Backup.File;
 using Tortevik.SqlBak3.Common.EventHandler;
-using Tortevik.SqlBak3.Common.EventHandler.Db;
-using Tortevik.SqlBak3.Common.EventHandler.File;
 using Tortevik.SqlBak3.Common.Maintenance;
 using Tortevik.SqlBak3.Common.Source.MsSql;
 using Tortevik.SqlBak3.Common.Source.MySql;
-using Tortevik.SqlBak3.Common.Source.PostgreSql;
 using Tortevik.Utils;
 using System;
 using System.Collections.Generic;

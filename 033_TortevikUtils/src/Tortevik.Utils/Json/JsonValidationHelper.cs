@@ -1,4 +1,3 @@
-using Tortevik.Utils.Utility;
 using System.Net.Mail;
 using System.Numerics;
 using System.Text;

@@ -18,8 +18,8 @@ public enum EventHandlerTypeEnum : short
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterUploadsFinished)]
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.BeforeRestoreStarted)]
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterRestoreFinished)]
-    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MSSQL)]
-    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MsSql)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySql)]
     [EnumMember(Value = ShellScript_EnumMember)]
     ShellScript = 1,
 
@@ -27,8 +27,8 @@ public enum EventHandlerTypeEnum : short
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterBackupFinished)]
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.BeforeRestoreStarted)]
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterRestoreFinished)]
-    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MSSQL)]
-    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MsSql)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySql)]
     [EnumMember(Value = SourceScript_EnumMember)]
     SourceScript = 2
 }

@@ -14,14 +14,14 @@ public enum MaintenanceHandlerTypeEnum : short
     [Display(Name = nameof(EnumStrings.MaintenanceHandlerType_Unknown_Name), ShortName = nameof(EnumStrings.MaintenanceHandlerType_Unknown_ShortName), ResourceType = typeof(EnumStrings), Order = 0)]
     Unknown = 0,
 
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
     [EnumMember(Value = ShellScript_EnumMember)]
     [Display(Name = nameof(EnumStrings.MaintenanceHandlerType_ShellScript_Name), ShortName = nameof(EnumStrings.MaintenanceHandlerType_ShellScript_ShortName), ResourceType = typeof(EnumStrings), Order = 0)]
     ShellScript = 1,
 
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
     [EnumMember(Value = SourceScript_EnumMember)]
     [Display(Name = nameof(EnumStrings.MaintenanceHandlerType_SourceScript_Name), ShortName = nameof(EnumStrings.MaintenanceHandlerType_SourceScript_ShortName), ResourceType = typeof(EnumStrings), Order = 0)]
     SourceScript = 2

@@ -14,37 +14,37 @@ public enum SourceObjectTypeEnum : short
     
     [EnumMember(Value = MsSqlSystem_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
     MSSQL_System = 1,
 
     [EnumMember(Value = MsSqlCustom_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
     MSSQL_Custom = 2,
 
     [EnumMember(Value = MsSqlTemporary_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MSSQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
     MSSQL_Temporary = 3,
 
     [EnumMember(Value = MySqlSystem_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
     MySQL_System = 11,
 
     [EnumMember(Value = MySqlCustom_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
     MySQL_Custom = 12,
 
     [EnumMember(Value = PgSqlSystem_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSql)]
     PgSql_System = 21,
 
     [EnumMember(Value = PgSqlCustom_EnumMember)]
     [EnumLink(typeof(SourceObjectKindEnum), SourceObjectKindEnum.Database)]
-    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSQL)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSql)]
     PgSql_Custom = 22
 }
 

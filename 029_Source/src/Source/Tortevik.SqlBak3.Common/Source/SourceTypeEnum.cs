@@ -17,17 +17,17 @@ public enum SourceTypeEnum : short
     [EnumMember(Value = MsSql_EnumMember)]
     [EnumLink(typeof(SourceKindEnum), SourceKindEnum.DBMS)]
     [Display(Name = nameof(EnumStrings.SourceType_MSSQL_Name), ShortName = nameof(EnumStrings.SourceType_MSSQL_ShortName), ResourceType = typeof(EnumStrings), Order = 1)]
-    MSSQL = 1,
+    MsSql = 1,
     
     [EnumMember(Value = MySql_EnumMember)]
     [EnumLink(typeof(SourceKindEnum), SourceKindEnum.DBMS)]
     [Display(Name = nameof(EnumStrings.SourceType_MySQL_Name), ShortName = nameof(EnumStrings.SourceType_MySQL_ShortName), ResourceType = typeof(EnumStrings), Order = 2)]
-    MySQL = 2,
+    MySql = 2,
 
     [EnumMember(Value = PgSql_EnumMember)]
     [EnumLink(typeof(SourceKindEnum), SourceKindEnum.DBMS)]
     [Display(Name = nameof(EnumStrings.SourceType_PgSQL_Name), ShortName = nameof(EnumStrings.SourceType_PgSQL_ShortName), ResourceType = typeof(EnumStrings), Order = 3)]
-    PgSQL = 3
+    PgSql = 3
 }
 
 public static class SourceTypeEnumDefs

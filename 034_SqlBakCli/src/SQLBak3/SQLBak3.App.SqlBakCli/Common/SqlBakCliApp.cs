@@ -6,9 +6,7 @@ using Tortevik.SqlBak3.App.Logging;
 using Tortevik.SqlBak3.App.Utils.Shell;
 using System.Net;
 using Tortevik.Utils;
-using Tortevik.Utils.Exceptions;
 using Tortevik.SqlBak3.App.Common;
-using Tortevik.SqlBak3.App.Notification;
 using System.ComponentModel.DataAnnotations;
 using Tortevik.SqlBak3.App.SqlBakCli.DC.App;
 using Tortevik.SqlBak3.App.SqlBakCli.DC;
@@ -92,6 +90,7 @@ namespace Tortevik.SqlBak3.App.SqlBakCli.Common
             }
             var dataContract = new AppSettingsDc
             {
+                AgentName = this.AgentName,
                 TempFolder = this.TempFolderPath,
                 Logging = LoggingSettings.ToDc(),
                 WebProxy = DefaultWebProxySettings.ToDc(),

@@ -1,4 +1,5 @@
 using Tortevik.SqlBak3.Common;
+using Backup = Tortevik.SqlBak3.Common.Backup;
 
 namespace Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
 

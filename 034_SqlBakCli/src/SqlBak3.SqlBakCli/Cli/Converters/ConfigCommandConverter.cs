@@ -1,4 +1,5 @@
 using Tortevik.Cli.Common;
+using Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
 
 namespace Tortevik.SqlBak3.App.SqlBakCli.Cli.Converters;
 

@@ -1,0 +1,6 @@
+namespace Tortevik.SqlBak3.App.Source.PgSql;
+
+public interface IPgSqlAppSettings
+{
+  string BackupFolder { get; }
+}

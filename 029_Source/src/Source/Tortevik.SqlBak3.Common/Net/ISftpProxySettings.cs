@@ -1,0 +1,5 @@
+namespace Tortevik.SqlBak3.Common.Net;
+
+public interface ISftpProxySettings : IRebexProxySettings<SftpProxyTypeEnum, SftpProxyAuthenticationMethodEnum>
+{
+}

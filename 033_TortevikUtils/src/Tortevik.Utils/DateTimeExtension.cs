@@ -1,0 +1,14 @@
+namespace Tortevik.Utils;
+
+public static class DateTimeExtension
+{
+	/// <summary>
+	/// Returns the time as UTC: a local time is converted, an unspecified one is taken as UTC.
+	/// </summary>
+	public static DateTime ToUTC(this DateTime value) => value.Kind switch
+	{
+		DateTimeKind.Local => value.ToUniversalTime(),
+		DateTimeKind.Unspecified => DateTime.SpecifyKind(value, DateTimeKind.Utc),
+		_ => value,
+	};
+}

@@ -1,0 +1,68 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Logging;
+using Tortevik.SqlBak3.App.Source.MsSql;
+using Tortevik.SqlBak3.App.Source.MySql;
+using Tortevik.SqlBak3.App.Source.PgSql;
+using Tortevik.SqlBak3.Common.Net;
+using Tortevik.Utils;
+using Tortevik.Utils.Security;
+
+namespace Tortevik.SqlBak3.App.SqlBakCli.Common;
+
+internal partial class SqlBakCliApp
+{
+	public string AppSettingsFilePath { get; }
+
+	public string AgentName { get; init; }
+
+	public ISqlBakAppUrlBuilder UrlBuilder { get; }
+
+	public string? TempFolderPath { get; init; }
+
+	public ILoggingSettings LoggingSettings { get; init; }
+
+	public IWebProxySettings DefaultWebProxySettings { get; init; }
+
+	public IFtpProxySettings DefaultFtpProxySettings { get; init; }
+
+	public ISftpProxySettings DefaultSftpProxySettings { get; init; }
+
+	public ISmtpSettings? DefaultSmtpSettings { get; init; }
+
+	public IMsSqlAppSettings MsSqlSettings { get; init; }
+
+	public IMySqlAppSettings MySqlSettings { get; init; }
+
+	public IPgSqlAppSettings PgSqlSettings { get; init; }
+
+	public string GetTempFolderPath() => TempFolderPath.NotNullOrWhiteSpace(this.GetDefaultWorkingFolder())!;
+
+	/// <summary>
+	/// Registers the app, its settings and the logger that the commands resolve.
+	/// </summary>
+	public IServiceCollection ConfigureServices(IServiceCollection services)
+	{
+		services
+			.AddSingleton(this)
+			.AddSingleton<ISqlBakCliApp>(this)
+			.AddSingleton<ISqlBakApp>(this)
+			.AddSingleton<ISqlBakAppInfo>(this)
+			.AddSingleton(LoggingSettings)
+			.AddSingleton(DefaultWebProxySettings)
+			.AddSingleton(DefaultFtpProxySettings)
+			.AddSingleton(DefaultSftpProxySettings)
+			.AddSingleton(MsSqlSettings)
+			.AddSingleton(MySqlSettings)
+			.AddSingleton(PgSqlSettings)
+			.AddSingleton<IStringProtector, StringProtector>()
+			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
+				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
+		if (DefaultSmtpSettings != null)
+		{
+			services.AddSingleton(DefaultSmtpSettings);
+		}
+		return services;
+	}
+}
