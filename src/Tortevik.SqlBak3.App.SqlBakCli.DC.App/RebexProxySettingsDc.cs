@@ -9,7 +9,6 @@ internal abstract class RebexProxySettingsDc<TProxyType, TProxyAuthenticationMet
 	where TProxyType : struct, Enum
 	where TProxyAuthenticationMethod : struct, Enum
 {
-	public const string Port_JsonProperty = "port";
 	public const string Encoding_JsonProperty = "encoding";
 
 	[JsonPropertyName("proxy_type")]
@@ -19,7 +18,7 @@ internal abstract class RebexProxySettingsDc<TProxyType, TProxyAuthenticationMet
 	[JsonPropertyName("host")]
 	public string? Host { get; init; }
 
-	[JsonPropertyName(Port_JsonProperty)]
+	[JsonPropertyName("port")]
 	public int? Port { get; init; }
 
 	[JsonPropertyName("authentication_method")]
@@ -63,9 +62,8 @@ internal abstract class RebexProxySettingsDc<TProxyType, TProxyAuthenticationMet
 	[JsonPropertyName("bypass_list")]
 	public string[]? BypassList { get; init; }
 
-	public IEnumerable<JsonValidationResult> Validate(string path) => JsonValidationHelper.Concat(
-		Port != null ? JsonValidationHelper.ValidateRange(Port.Value, 1, 65535, path, Port_JsonProperty) : [],
-		Encoding != null ? JsonValidationHelper.ValidateEncodingName(Encoding, path, Encoding_JsonProperty) : []);
+	public IEnumerable<JsonValidationResult> Validate(string path) =>
+		Encoding != null ? JsonValidationHelper.ValidateEncodingName(Encoding, path, Encoding_JsonProperty) : [];
 }
 
 internal class FtpProxySettingsDc : RebexProxySettingsDc<FtpProxyTypeEnum, FtpProxyAuthenticationMethodEnum>
