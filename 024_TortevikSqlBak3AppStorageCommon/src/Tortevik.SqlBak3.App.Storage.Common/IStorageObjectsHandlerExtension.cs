@@ -82,7 +82,7 @@ public static class IStorageObjectsHandlerExtension
     {
       var currentDir = await handler.GetDirectoryInfoAsync(normalizedRelativeDirectoryPath, cancellationToken).ConfigureAwait(false);
 
-      await foreach (var objectInfo in handler.EnumerateObjectsAsync(currentDir.ObjectId, draftMask, objectTypes, cancellationToken).ConfigureAwait(false))
+      await foreach (var objectInfo in handler.EnumerateObjectsAsync(currentDir.ObjectId, draftMask, objectTypes).WithCancellation(cancellationToken).ConfigureAwait(false))
       {
         yield return objectInfo;
       }

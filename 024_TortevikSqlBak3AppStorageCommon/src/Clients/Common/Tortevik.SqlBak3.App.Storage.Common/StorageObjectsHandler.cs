@@ -26,7 +26,7 @@ public interface IStorageObjectsHandler : IDisposable
     Task<IStorageMetadata> GetMetadataAsync(CancellationToken cancellationToken = default);
 
     Task<IEnumerable<StorageObject>> GetObjectInfoAsync(StorageObjectId objectId,
-        StorageObjectTypeEnum expectedObjectType = StorageObjectTypeEnum.DirectoryOrFile,
+        StorageObjectTypeEnum expectedObjectType = StorageObjectTypeEnum.Any,
         CancellationToken cancellationToken = default);
 
     Task<StorageDirectory> CreateDirectoryAsync(StorageObjectId directoryId, string directoryName, CancellationToken cancellationToken = default);
@@ -43,7 +43,7 @@ public interface IStorageObjectsHandler : IDisposable
         CancellationToken cancellationToken = default);
 
     IAsyncEnumerable<StorageObject> EnumerateObjectsAsync(StorageObjectId directoryId, string? draftMask = null,
-        StorageObjectTypeEnum objectTypes = StorageObjectTypeEnum.DirectoryOrFile);
+        StorageObjectTypeEnum objectTypes = StorageObjectTypeEnum.Any);
 
     Task DeleteFileAsync(StorageObjectId fileId, CancellationToken cancellationToken = default);
 

@@ -695,7 +695,7 @@ public abstract class
 	}
 
 	public override IAsyncEnumerable<StorageObject> EnumerateObjectsAsync(StorageObjectId directoryId, string? draftMask = null,
-		StorageObjectTypeEnum objectTypes = StorageObjectTypeEnum.FileOrDirectory)
+		StorageObjectTypeEnum objectTypes = StorageObjectTypeEnum.Any)
 	{
 		return DoEnumerateObjectsAsync(directoryId, draftMask, objectTypes, default);
 	}

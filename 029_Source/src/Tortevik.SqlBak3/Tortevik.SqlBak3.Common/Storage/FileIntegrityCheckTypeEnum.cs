@@ -12,14 +12,14 @@ namespace Tortevik.SqlBak3.Common.Storage
 
         [Display(ResourceType = typeof(EnumStrings), Name = "FileIntegrityCheckType_BySize_Name")]
         [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.BySize_EnumMember)]
-        BySize = 1,
+        Size = 1,
 
         [Display(ResourceType = typeof(EnumStrings), Name = "FileIntegrityCheckType_ByChecksum_Name")]
         [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.ByChecksum_EnumMember)]
-        ByChecksum = 2,
+        Checksum = 2,
 
         [System.Runtime.Serialization.EnumMember(Value = FileIntegrityCheckTypeEnumDefs.All_EnumMember)]
-        All = BySize | ByChecksum
+        All = Size | Checksum
     }
 
     public static class FileIntegrityCheckTypeEnumDefs

@@ -10,7 +10,9 @@ namespace Tortevik.SqlBak3.Common.Storage
         Directory = 1,
 
         [System.Runtime.Serialization.EnumMember(Value = StorageObjectTypeEnumDefs.File_EnumMember)]
-        File = 2
+        File = 2,
+
+        Any = Directory | File
     }
 
     public static class StorageObjectTypeEnumDefs
