@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Extensions.Logging;
 using Tortevik.Common;
 using Tortevik.Utils;
+using Tortevik.SqlBak3.Common.Archive;
 
 // ReSharper disable once CheckNamespace
 namespace Tortevik.SqlBak3.App.Archive.Common;
@@ -139,7 +140,7 @@ public abstract class AbstractArchiveHandler : IArchiveHandler
 				currentEntry = entryToExtract.ArchiveEntry;
 				var outputFilePath = entryToExtract.OutputFilePath;
 				await ExtractFileInternalAsync(archiveFilePath, extractionParams, ExtractionProgressOverride, currentEntry, outputFilePath, reloadEntries, cancellationToken).ConfigureAwait(false);
-				if (extractionParams.ExtractExistingFileAction != ExtractExistingFileActionEnum.Skip || File.Exists(outputFilePath))
+				if (extractionParams.ExtractExistingFileAction != ExtractExistingFileActionEnum.SkipAction || File.Exists(outputFilePath))
 				{
 					outputFilePaths.Add(outputFilePath);
 				}
@@ -171,8 +172,8 @@ public abstract class AbstractArchiveHandler : IArchiveHandler
 		Func<int, CancellationToken, Task>? progressOverride,
 		IArchiveEntry archiveEntry, string outputFilePath, bool reloadEntry, CancellationToken cancellationToken)
 	{
-		var fileMode = extractionParams.ExtractExistingFileAction == ExtractExistingFileActionEnum.Overwrite ? FileMode.Create : FileMode.CreateNew;
-		if (File.Exists(outputFilePath) && extractionParams.ExtractExistingFileAction == ExtractExistingFileActionEnum.Skip)
+		var fileMode = extractionParams.ExtractExistingFileAction == ExtractExistingFileActionEnum.OverrideAction ? FileMode.Create : FileMode.CreateNew;
+		if (File.Exists(outputFilePath) && extractionParams.ExtractExistingFileAction == ExtractExistingFileActionEnum.SkipAction)
 		{
 			return;
 		}

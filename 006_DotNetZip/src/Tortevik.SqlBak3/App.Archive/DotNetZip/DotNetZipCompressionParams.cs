@@ -21,7 +21,7 @@ public sealed class DotNetZipCompressionParams : CompressionParams
     public bool? SaveUnixTimes { get; init; } = null;
     public bool? SaveWindowsTimes { get; init; } = null;
 
-    public override ArchiveFormatEnum GetArchiveFormat() => ArchiveFormatEnum.DotNetZip;
+    public override ArchiveFormatEnum GetArchiveFormat() => ArchiveFormatEnum.Zip;
 
     internal static ZlibLevel ToDotNetZipCompressionLevel(CompressionLevelEnum? value) => value switch
     {
@@ -29,9 +29,9 @@ public sealed class DotNetZipCompressionParams : CompressionParams
         CompressionLevelEnum.None => ZlibLevel.None,
         CompressionLevelEnum.Fastest => ZlibLevel.BestSpeed,
         CompressionLevelEnum.Fast => ZlibLevel.Level3,
-        CompressionLevelEnum.Optimal => ZlibLevel.Default,
+        CompressionLevelEnum.Normal => ZlibLevel.Default,
         CompressionLevelEnum.Maximum => ZlibLevel.Level7,
-        CompressionLevelEnum.UltraMaximum => ZlibLevel.BestCompression,
+        CompressionLevelEnum.Ultra => ZlibLevel.BestCompression,
         _ => throw new DevException($"Unknown {nameof(CompressionLevel)} \"{value}\"."),
     };
 
@@ -39,9 +39,9 @@ public sealed class DotNetZipCompressionParams : CompressionParams
     {
         null => DefaultEncryptionAlgorithm,
         ZipEncryptionAlgorithmEnum.None => ZipEncryption.None,
-        ZipEncryptionAlgorithmEnum.Zip20 => ZipEncryption.PkzipWeak,
-        ZipEncryptionAlgorithmEnum.Aes128 => ZipEncryption.WinZipAes128,
-        ZipEncryptionAlgorithmEnum.Aes256 => ZipEncryption.WinZipAes256,
+        ZipEncryptionAlgorithmEnum.PkzipWeak => ZipEncryption.PkzipWeak,
+        ZipEncryptionAlgorithmEnum.WinZipAes128 => ZipEncryption.WinZipAes128,
+        ZipEncryptionAlgorithmEnum.WinZipAes256 => ZipEncryption.WinZipAes256,
         _ => throw new DevException($"Unknown {nameof(EncryptionAlgorithm)} \"{value}\"."),
     };
 
