@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Tortevik.Rest;
+using Tortevik.Utils;
 using Tortevik.Utils.Json;
 
 namespace Tortevik.Slack
@@ -153,7 +154,7 @@ namespace Tortevik.Slack
 
         public void Dispose()
         {
-            Interlocked.Exchange(ref _httpClient, null)?.Dispose();
+            Interlocked.Exchange(ref _httpClient, null); // the HttpClient is the caller's: not disposed here
             GC.SuppressFinalize(this);
         }
     }

@@ -17,7 +17,7 @@ namespace Tortevik.Slack
         private const string UserName_JsonProperty = "username";
         private const string IconUrl_JsonProperty = "icon_url";
         private const string IconEmoji_JsonProperty = "icon_emoji";
-        private const string IsMarkdown_JsonProperty = "mrkdown";
+        private const string IsMarkdown_JsonProperty = "mrkdwn";
         private const string Blocks_JsonProperty = "blocks";
 
         private List<AbstractMessageBlock>? _blocks;

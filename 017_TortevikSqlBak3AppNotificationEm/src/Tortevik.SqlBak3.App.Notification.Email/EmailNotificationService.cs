@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Tortevik.Common;
 using Tortevik.Notification.Common;
-using Tortevik.SqlBak3.App.JobRunLogger.Primitives;
 using Tortevik.SqlBak3.App.Notification.Common;
 using Tortevik.SqlBak3.App.Notification.Common.Models;
 using Tortevik.SqlBak3.App.Notification.Email.Models;
@@ -84,12 +83,12 @@ internal sealed class EmailNotificationService : AbstractNotificationService<Ema
                 {
                     using var mailMessage = new MailMessage
                     {
-                        From = context.AppInfo.EmailFrom,
+                        From = smtpSettings.From,
                         IsBodyHtml = true,
-                        Subject = await emailModel.GetSubjectAsync().ConfigureAwait(false),
+                        Subject = emailModel.Subject,
                     };
                     mailMessage.To.Add(recipient);
-                    mailMessage.Body = await _renderer.RenderAsync(templateName, emailModel, cancellationToken).ConfigureAwait(false);
+                    mailMessage.Body = await _renderer.RenderMessageAsync(templateName, emailModel, cancellationToken: cancellationToken).ConfigureAwait(false);
 
                     foreach (var attachment in attachmentsList)
                     {
@@ -201,7 +200,7 @@ internal sealed class EmailNotificationService : AbstractNotificationService<Ema
             {
                 Recipient = recipient,
                 IsSuccess = false,
-                ErrorMessage = e.GetFullMessage(messageSeparator: " > ", startKind: ExceptionExt.MessageStartKindEnum.ClassName)
+                ErrorMessage = e.GetFullMessage(" > ")
             };
     }
 

@@ -45,7 +45,7 @@ namespace Tortevik.SqlBak3.App.Notification.Email.Models
                 get
                 {
                     return null
-                        ?? (_item.BackupSize is not null ? ((_item.CompressedSize is null || _item.CompressedSize == _item.BackupSize) ? _item.BackupSize.Value.ToHumanFileSize() : (_item.BackupSize.Value.ToHumanFileSize() + " (" + _item.CompressedSize.Value.ToHumanFileSize() + ")")) : null)
+                        ?? (_item.BackupSize is not null ? ((_item.CompressedSize is null || _item.CompressedSize == _item.BackupSize) ? FileUtils.ToHumanFileSize(_item.BackupSize.Value) : (FileUtils.ToHumanFileSize(_item.BackupSize.Value) + " (" + FileUtils.ToHumanFileSize(_item.CompressedSize.Value) + ")")) : null)
                         ;
                 }
             }

@@ -81,7 +81,7 @@ public abstract class JobRunReportEmailModel : BaseEmailModel
         return null;
     }
 
-    private string GetAttachmentFileName() => $"{JobName} {StartedAt:g}".EscapeFileName();
+    private string GetAttachmentFileName() => FileUtils.EscapeFileName($"{JobName} {StartedAt:g}");
 
     private const string TxtLogLineFormat = "{0:yyyy-MM-dd HH-mm-ss}|{1}|{2}";
 

@@ -34,10 +34,10 @@ public class MaintenanceJobRunReportEmailModel : JobRunReportEmailModel<Maintena
                 {
                     var status =
                         handlerItem.IsSuccess
-                            ? handlerItem.MaintenanceHandlerType == MaintenanceHandlerTypeEnum.SourcesScript
+                            ? handlerItem.MaintenanceHandlerType == MaintenanceHandlerTypeEnum.SourceScript
                                 ? string.Format(JobRunReportStrings.TXT_SourceScriptHandlerSuccess1, source.SourceTypeName)
                                 : string.Format(JobRunReportStrings.TXT_MaintenanceHandlerSuccess1, handlerItem.MaintenanceHandlerTypeName)
-                            : handlerItem.MaintenanceHandlerType == MaintenanceHandlerTypeEnum.SourcesScript
+                            : handlerItem.MaintenanceHandlerType == MaintenanceHandlerTypeEnum.SourceScript
                                 ? string.Format(JobRunReportStrings.TXT_SourceScriptHandlerFailed1, source.SourceTypeName)
                                 : string.Format(JobRunReportStrings.TXT_MaintenanceHandlerFailed1, handlerItem.MaintenanceHandlerTypeName);
 

@@ -2,6 +2,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Common;
 using Tortevik.SqlBak3.App.Logging;
+using Tortevik.SqlBak3.App.Notification;
+using Tortevik.SqlBak3.App.Notification.Common;
+using Tortevik.SqlBak3.App.Notification.Email;
+using Tortevik.SqlBak3.App.Notification.Slack;
 using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
@@ -40,7 +44,7 @@ internal partial class SqlBakCliApp
 	public string GetTempFolderPath() => TempFolderPath.NotNullOrWhiteSpace(this.GetDefaultWorkingFolder())!;
 
 	/// <summary>
-	/// Registers the app, its settings and the logger that the commands resolve.
+	/// Registers the app, its settings, the notification services and the logger that the commands resolve.
 	/// </summary>
 	public IServiceCollection ConfigureServices(IServiceCollection services)
 	{
@@ -57,6 +61,9 @@ internal partial class SqlBakCliApp
 			.AddSingleton(MySqlSettings)
 			.AddSingleton(PgSqlSettings)
 			.AddSingleton<IStringProtector, StringProtector>()
+			.UseEmailNotifications()
+			.UseSlackNotifications()
+			.AddSingleton<INotificationsService, NotificationsService>()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)

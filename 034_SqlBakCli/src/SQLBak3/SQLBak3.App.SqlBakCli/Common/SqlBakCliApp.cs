@@ -7,6 +7,7 @@ using Tortevik.SqlBak3.App.Utils.Shell;
 using System.Net;
 using Tortevik.Utils;
 using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Notification;
 using System.ComponentModel.DataAnnotations;
 using Tortevik.SqlBak3.App.SqlBakCli.DC.App;
 using Tortevik.SqlBak3.App.SqlBakCli.DC;
