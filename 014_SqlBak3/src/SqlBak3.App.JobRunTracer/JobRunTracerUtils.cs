@@ -199,7 +199,7 @@ namespace Tortevik.SqlBak3.App.JobRunTracer
                     if (downloadTraceInfo.IsDecompressionStarted())
                         downloadTraceInfo.EnsureDecompressionFinished(successRequired: false);
                 }
-                foreach (var eventHandlerTraceInfo in restoreTraceInfo.RestorePoints)
+                foreach (var eventHandlerTraceInfo in restoreTraceInfo.EventHandlers)
                     eventHandlerTraceInfo.EnsureFinished(successRequired: false);
             }
         }
@@ -240,7 +240,7 @@ namespace Tortevik.SqlBak3.App.JobRunTracer
         public static void EnsureDownloadsFinished(this IRestoreTraceInfo restoreTraceInfo)
         {
             foreach (var downloadTraceInfo in restoreTraceInfo.Downloads)
-                downloadTraceInfo.EnsureFinished(successRequired: false);
+                downloadTraceInfo.EnsureDownloadFinished(successRequired: false);
         }
 
         public static bool IsEventHandlersSuccess(this IRestoreTraceInfo restoreTraceInfo) =>

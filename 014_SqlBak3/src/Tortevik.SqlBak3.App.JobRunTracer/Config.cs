@@ -2,7 +2,7 @@ using Tortevik.SqlBak3.App.JobRunTracer;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Config
+public static partial class Config
 {
     public static IServiceCollection UseDefaultJobRunTracerFactory(this IServiceCollection services)
     {

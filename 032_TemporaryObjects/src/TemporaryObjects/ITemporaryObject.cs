@@ -8,7 +8,8 @@ namespace Tortevik.TemporaryObjects
     public enum TemporaryObjectTypeEnum : short
     {
         [EnumMember(Value = "file")] File = 0,
-        [EnumMember(Value = "dir")] Directory = 1
+        [EnumMember(Value = "dir")] Directory = 1,
+        [EnumMember(Value = "bak_file")] BackupFile = 2
     }
 
     public interface ITemporaryObject

@@ -8,5 +8,6 @@ namespace Tortevik.TemporaryObjects
 
         public const string File_EnumMember      = "file";
         public const string Directory_EnumMember = "dir";
+        public const string BackupFile_EnumMember = "bak_file";
     }
 }

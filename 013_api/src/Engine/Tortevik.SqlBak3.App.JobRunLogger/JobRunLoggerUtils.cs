@@ -249,7 +249,7 @@ public static partial class JobRunLoggerUtils
                     }
                     return types;
                 })
-                .Where(t => t.IsEnum).Where(t => t.Name == enumName).OrderBy(t => (t.FullName ?? t.Name).StartsWith("Tortevik", StringComparison.OrdinalIgnoreCase) ? 0 : 1).ThenBy(t => t.IsPublic).ThenBy(t => t.Namespace).FirstOrDefault();
+                .Where(t => t.IsEnum).Where(t => GetEnumName(t) == enumName).OrderBy(t => (t.FullName ?? t.Name).StartsWith("Tortevik", StringComparison.OrdinalIgnoreCase) ? 0 : 1).ThenBy(t => t.IsPublic).ThenBy(t => t.Namespace).FirstOrDefault();
 
                 if (result != null)
                 {
@@ -401,7 +401,7 @@ public static partial class JobRunLoggerUtils
                 case FileSizeValuePreffix:
                     if (Base36Number.TryParse<long>(v, out var valueFileSize))
                     {
-                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, digits: 2, insertSpaceBeforeSuffix: true) : FileUtils.ToHumanFileSize(valueFileSize, format, insertSpaceBeforeSuffix: true);
+                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, precision: 2) : FileUtils.ToHumanFileSize(valueFileSize, format);
                     }
                     break;
 

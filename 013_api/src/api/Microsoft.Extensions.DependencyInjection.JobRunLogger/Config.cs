@@ -3,7 +3,7 @@ using Tortevik.SqlBak3.App.JobRunLogger;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Config
+public static partial class Config
 {
     public static IServiceCollection UseJobRunLogRecordIdGenerator<T>(this IServiceCollection services)
         where T : class, IJobRunLogRecordIdGenerator

@@ -3,16 +3,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Tortevik.Common;
-using Tortevik.Common.Diagnostics;
-using Tortevik.Common.IO;
-using Tortevik.Common.ProcessExecutor;
 using Tortevik.SqlBak3.App.JobRunTracer.Notification;
-using Tortevik.SqlBak3.Common.Helpers;
 using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Maintenance;
 using Tortevik.SqlBak3.Common.Notification;
 using Tortevik.SqlBak3.Common.Storage;
-using Tortevik.SqlBak3.Common.Target;
 
 
 namespace Tortevik.SqlBak3.App.JobRunTracer.MaintenanceJob;

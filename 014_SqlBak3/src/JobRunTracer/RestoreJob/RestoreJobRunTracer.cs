@@ -12,7 +12,6 @@ using Tortevik.SqlBak3.Common.Storage;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.JobRunTracer.RestoreJob;
 using Tortevik.SqlBak3.Common.Notification;
-using Tortevik.SqlBak3.Common.Helpers;
 using Microsoft.Extensions.DependencyInjection;
 
 

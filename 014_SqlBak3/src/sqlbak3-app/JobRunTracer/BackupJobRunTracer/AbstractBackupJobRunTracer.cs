@@ -281,12 +281,12 @@ public abstract class AbstractBackupJobRunTracer(ILogger logger) : AbstractJobRu
 
         switch (eventType)
         {
-            case JobRunEventTypeEnum.OnStart:
+            case JobRunEventTypeEnum.BeforeBackupStarted:
                 {
                     JobRunTracerUtils.EnsureBackupNotStarted(backupTraceInfo);
                     break;
                 }
-            case JobRunEventTypeEnum.OnSuccess:
+            case JobRunEventTypeEnum.AfterBackupFinished:
                 {
                     if (JobRunTracerUtils.IsBackupStarted(backupTraceInfo))
                     {
@@ -297,7 +297,7 @@ public abstract class AbstractBackupJobRunTracer(ILogger logger) : AbstractJobRu
 
                     break;
                 }
-            case JobRunEventTypeEnum.OnFinish:
+            case JobRunEventTypeEnum.AfterUploadsFinished:
                 {
                     JobRunTracerUtils.EnsureBackupFinished(backupTraceInfo, false);
 

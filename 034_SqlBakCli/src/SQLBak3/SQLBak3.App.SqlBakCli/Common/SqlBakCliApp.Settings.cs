@@ -2,10 +2,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Common;
 using Tortevik.SqlBak3.App.Logging;
+using Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
 using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
 using Tortevik.SqlBak3.Common.Net;
+using Tortevik.SqlBak3.Common.Resources.Job;
 using Tortevik.Utils;
 using Tortevik.Utils.Security;
 
@@ -40,7 +42,7 @@ internal partial class SqlBakCliApp
 	public string GetTempFolderPath() => TempFolderPath.NotNullOrWhiteSpace(this.GetDefaultWorkingFolder())!;
 
 	/// <summary>
-	/// Registers the app, its settings and the logger that the commands resolve.
+	/// Registers the app, its settings, the logger and the job-run services (log, tracer, temporary objects) that the commands resolve.
 	/// </summary>
 	public IServiceCollection ConfigureServices(IServiceCollection services)
 	{
@@ -57,6 +59,12 @@ internal partial class SqlBakCliApp
 			.AddSingleton(MySqlSettings)
 			.AddSingleton(PgSqlSettings)
 			.AddSingleton<IStringProtector, StringProtector>()
+			.UseJobRunLogRecordIdGenerator(() => Guid.NewGuid().ToBase32String())
+			.UseResourceBasedJobRunLogMessageTemplateProvider([JobRunLogStrings.ResourceManager])
+			.UseDefaultJobRunLoggerFactory(CliDefs.CommonJobCommand.Defaults.JobRunLogLevel)
+			.UseJobRunLogConsoleWriter()
+			.UseDefaultJobRunTracerFactory()
+			.UseDefaultTemporaryObjectsHandler()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)
