@@ -19,7 +19,7 @@ namespace Tortevik.SqlBak3.App.JobRunTracer
                 throw new DevException($"Trace \"{traceInfo.GetType()}\" already marked as finished.");
         }
 
-        public static void EnsureFinished(this ITraceInfo traceInfo, bool successRequired)
+        public static void EnsureFinished(this ITraceInfo traceInfo, bool successRequired = false)
         {
             if (!traceInfo.IsFinished())
                 throw new DevException($"Trace \"{traceInfo.GetType()}\" not marked as finished.");
