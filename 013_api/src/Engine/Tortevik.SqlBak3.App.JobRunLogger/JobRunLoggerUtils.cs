@@ -164,7 +164,7 @@ public static partial class JobRunLoggerUtils
     public static string ToParameterValue(sbyte value) => $"{SignedByteValuePreffix}:{value.ToString("x", NumberFormatInfo.InvariantInfo)}";
     public static string ToParameterValue(short value) => $"{ShortValuePreffix}:{Base36Number.ToString<short>(value)}";
     public static string ToParameterValue(ushort value) => $"{UnsignedShortValuePreffix}:{Base36Number.ToString<ushort>(value)}";
-    public static string ToParameterValue(int value) => $"{IntValuePreffix}:{Base36Number.ToString<int>(value)}";
+    public static string ToParameterValue(this int value) => $"{IntValuePreffix}:{Base36Number.ToString<int>(value)}";
     public static string ToParameterValue(uint value) => $"{UnsignedIntValuePreffix}:{Base36Number.ToString<uint>(value)}";
     public static string ToParameterValue(long value) => $"{LongValuePreffix}:{Base36Number.ToString<long>(value)}";
     public static string ToParameterValue(ulong value) => $"{UnsignedLongValuePreffix}:{Base36Number.ToString<ulong>(value)}";
