@@ -164,7 +164,7 @@ public static partial class JobRunLoggerUtils
     public static string ToParameterValue(sbyte value) => $"{SignedByteValuePreffix}:{value.ToString("x", NumberFormatInfo.InvariantInfo)}";
     public static string ToParameterValue(short value) => $"{ShortValuePreffix}:{Base36Number.ToString<short>(value)}";
     public static string ToParameterValue(ushort value) => $"{UnsignedShortValuePreffix}:{Base36Number.ToString<ushort>(value)}";
-    public static string ToParameterValue(int value) => $"{IntValuePreffix}:{Base36Number.ToString<int>(value)}";
+    public static string ToParameterValue(this int value) => $"{IntValuePreffix}:{Base36Number.ToString<int>(value)}";
     public static string ToParameterValue(uint value) => $"{UnsignedIntValuePreffix}:{Base36Number.ToString<uint>(value)}";
     public static string ToParameterValue(long value) => $"{LongValuePreffix}:{Base36Number.ToString<long>(value)}";
     public static string ToParameterValue(ulong value) => $"{UnsignedLongValuePreffix}:{Base36Number.ToString<ulong>(value)}";
@@ -249,7 +249,7 @@ public static partial class JobRunLoggerUtils
                     }
                     return types;
                 })
-                .Where(t => t.IsEnum).Where(t => t.Name == enumName).OrderBy(t => (t.FullName ?? t.Name).StartsWith("Tortevik", StringComparison.OrdinalIgnoreCase) ? 0 : 1).ThenBy(t => t.IsPublic).ThenBy(t => t.Namespace).FirstOrDefault();
+                .Where(t => t.IsEnum).Where(t => GetEnumName(t) == enumName).OrderBy(t => (t.FullName ?? t.Name).StartsWith("Tortevik", StringComparison.OrdinalIgnoreCase) ? 0 : 1).ThenBy(t => t.IsPublic).ThenBy(t => t.Namespace).FirstOrDefault();
 
                 if (result != null)
                 {
@@ -401,7 +401,7 @@ public static partial class JobRunLoggerUtils
                 case FileSizeValuePreffix:
                     if (Base36Number.TryParse<long>(v, out var valueFileSize))
                     {
-                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, digits: 2, insertSpaceBeforeSuffix: true) : FileUtils.ToHumanFileSize(valueFileSize, format, insertSpaceBeforeSuffix: true);
+                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, precision: 2) : FileUtils.ToHumanFileSize(valueFileSize, format);
                     }
                     break;
 

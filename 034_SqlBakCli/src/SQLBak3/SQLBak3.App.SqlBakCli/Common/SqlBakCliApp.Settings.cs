@@ -6,10 +6,12 @@ using Tortevik.SqlBak3.App.Notification;
 using Tortevik.SqlBak3.App.Notification.Common;
 using Tortevik.SqlBak3.App.Notification.Email;
 using Tortevik.SqlBak3.App.Notification.Slack;
+using Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
 using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
 using Tortevik.SqlBak3.Common.Net;
+using Tortevik.SqlBak3.Common.Resources.Job;
 using Tortevik.Utils;
 using Tortevik.Utils.Security;
 
@@ -44,7 +46,8 @@ internal partial class SqlBakCliApp
 	public string GetTempFolderPath() => TempFolderPath.NotNullOrWhiteSpace(this.GetDefaultWorkingFolder())!;
 
 	/// <summary>
-	/// Registers the app, its settings, the notification services and the logger that the commands resolve.
+	/// Registers the app, its settings, the logger, the notification services and the job-run services (log, tracer,
+	/// temporary objects) that the commands resolve.
 	/// </summary>
 	public IServiceCollection ConfigureServices(IServiceCollection services)
 	{
@@ -64,6 +67,12 @@ internal partial class SqlBakCliApp
 			.UseEmailNotifications()
 			.UseSlackNotifications()
 			.AddSingleton<INotificationsService, NotificationsService>()
+			.UseJobRunLogRecordIdGenerator(() => Guid.NewGuid().ToBase32String())
+			.UseResourceBasedJobRunLogMessageTemplateProvider([JobRunLogStrings.ResourceManager])
+			.UseDefaultJobRunLoggerFactory(CliDefs.CommonJobCommand.Defaults.JobRunLogLevel)
+			.UseJobRunLogConsoleWriter()
+			.UseDefaultJobRunTracerFactory()
+			.UseDefaultTemporaryObjectsHandler()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)
