@@ -77,7 +77,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
         database.Name, backupParams.BackupType, backupType, context.SourceId, context.JobId, context.JobRunId);
     }
 
-    var backupDatabaseJobLogRecord = jobRunLogger == null ? null : await jobRunLogger.WriteAsync(JobRunLogLevelEnum.Detail, "ObjectBackupI4",
+    var backupDatabaseJobLogRecord = jobRunLogger == null ? null : await jobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ObjectBackupI4",
       ("obj-name", database.Name),
       ("bak-type", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(backupType)),
       ("obj-kind", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(SourceObjectKindEnum.Database)),
@@ -86,7 +86,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
 
     switch(backupType)
     {
-      case BackupTypeEnum.SqlPlainBackup:
+      case BackupTypeEnum.PgSQL_Dump:
         {
           var dumpBackupParams = new DumpBackupParams(backupParams) { Database = database, BackupFolder = backupFolder };
           var dumpBackupContext = new DumpBackupContext(context);
@@ -117,7 +117,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
 
       backupType = expectedBackupType switch
       {
-        BackupTypeEnum.SqlPlainBackup => BackupTypeEnum.SqlPlainBackup,
+        BackupTypeEnum.PgSQL_Dump => BackupTypeEnum.PgSQL_Dump,
         _ => throw new Tortevik.Common.DevException($"Unsupported backup type: {expectedBackupType}."),
       };
 
@@ -256,20 +256,30 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
         throw new Tortevik.Common.DevException($"Only \"{BackupKindEnum.Full}\" backup supported. Unexpected backup: \"{backupKind}\".");
       }
 
-      var restoreDatabaseJobLogRecord = jobRunLogger == null ? null : await jobRunLogger.WriteAsync(JobRunLogLevelEnum.Detail, "DB_RestoreProgressI4",
+      var restoreDatabaseJobLogRecord = jobRunLogger == null ? null : await jobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "DB_RestoreProgressI4",
         ("obj-name", restoreParams.TargetObjectName),
         ("bak-type", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(backup.BackupType)),
-        ("bak-time", JobRunLoggerUtils.ToParameterValue(backup.BackupAt, isUTC: true)),
+        ("bak-time", JobRunLoggerUtils.ToParameterValue(backup.BackupAt)),
         ("rst-phase", "R_RestorePhaseRestoringDots"),
         cancellationToken);
 
       switch(backup.BackupType)
       {
-        case BackupTypeEnum.SqlPlainBackup:
+        case BackupTypeEnum.PgSQL_Dump:
           {
             var pgRestoreCommand = new PgSqlDumpRestoreCommand(connection, Logger) { DumpFilePath = backup.BackupFiles.Single(), RestoreParams = restoreParams };
 
-            await pgRestoreCommand.ExecuteAsync(cancellationToken).ConfigureAwait(false);
+            var restorePointTraceInfo = context.JobRunTracer == null || backup.Tag == null ? null : await context.JobRunTracer.TraceRestorePointStartedAsync(backup.Tag, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+            var isRestored = false;
+            try
+            {
+              await pgRestoreCommand.ExecuteAsync(cancellationToken).ConfigureAwait(false);
+              isRestored = true;
+            }
+            finally
+            {
+              if(restorePointTraceInfo != null) await context.JobRunTracer!.TraceRestorePointFinishedAsync(restorePointTraceInfo, DateTime.UtcNow, isRestored, CancellationToken.None).ConfigureAwait(false);
+            }
 
             if(restoreDatabaseJobLogRecord != null)
             {
@@ -294,7 +304,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
 
     await command.ExecuteAsync(cancellationToken);
 
-    return SourceScriptExecuteResultEnum.Executed;
+    return SourceScriptExecuteResultEnum.Success;
   }
 
   private PgSqlCommand CreatePgSqlCliCommand(PgSqlConnection connection, SourceScript script, ScriptExecuteContext context)
@@ -302,7 +312,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
     return new PgSqlCommand(connection, script.Text, Logger)
     {
       CommandTimeout = script.CommandTimeout == 0 ? Timeout.InfiniteTimeSpan : TimeSpan.FromSeconds(script.CommandTimeout),
-      OutputStringReceivedAsync = async (s, ct) => { if(context.JobRunLogger != null) await context.JobRunLogger.WriteAsync(JobRunLogLevelEnum.Detail, "ScriptOutputI1", ("text", s), ct).ConfigureAwait(false); },
+      OutputStringReceivedAsync = async (s, ct) => { if(context.JobRunLogger != null) await context.JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ScriptOutputI1", ("text", s), ct).ConfigureAwait(false); },
       ErrorStringReceivedAsync = async (s, ct) => { if(context.JobRunLogger != null) await context.JobRunLogger.WriteAsync(JobRunLogLevelEnum.Error, "ScriptOutputI1", ("text", s), ct).ConfigureAwait(false); },
     };
   }

@@ -5,12 +5,13 @@ using Tortevik.SqlBak3.App.Source.PgSql.Cli.Connection;
 using Tortevik.SqlBak3.App.Utils.Shell;
 using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Backup.Ext;
+using Tortevik.TemporaryObjects;
 
 namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump;
 internal class PgSqlDumpBackupCommand(PgSqlConnection connection, ILogger logger)
     : AbstractPgSqlCommand(connection, logger), IPgSqlCommand<SourceObjectBackup>
 {
-    public const BackupTypeEnum BackupType = BackupTypeEnum.Sql;
+    public const BackupTypeEnum BackupType = BackupTypeEnum.PgSQL_Dump;
 
     private Version? _dumpAppVersion;
 
@@ -30,7 +31,7 @@ internal class PgSqlDumpBackupCommand(PgSqlConnection connection, ILogger logger
             , Connection.Settings.Host, Connection.Settings.Port, BackupParams.Database.Name, BackupContext.SourceId, BackupContext.JobId, BackupContext.JobRunId);
 
         BackupStartedNotificationArgs backupStartedArgs = new BackupStartedNotificationArgs(BackupContext.SourceId, BackupParams.Database.Name
-            , BackupTypeEnum.Sql, DateTimeOffset.Now, null);
+            , BackupTypeEnum.PgSQL_Dump, DateTimeOffset.Now, null);
         string baseFileName = await BackupContext.NotifyBackupStartedAsync(backupStartedArgs, cancellationToken).ConfigureAwait(false);
         string backupFileName = baseFileName + BackupType.GetPrimaryBackupFileExtension();
         string backupFolder = BackupParams.BackupFolder;

@@ -4,10 +4,9 @@ using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Source.PgSql.Cli.Command;
 using Tortevik.SqlBak3.App.Source.PgSql.Cli.Connection;
 using Tortevik.SqlBak3.App.Source.PgSql.Helpers;
-using Tortevik.SqlBak3.App.Utils.Ext;
 using Tortevik.SqlBak3.App.Utils.Shell;
 using Tortevik.SqlBak3.Common.Backup;
-using Tortevik.SqlBak3.Common.Database;
+using Tortevik.TemporaryObjects;
 using Tortevik.Utils;
 
 namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump;
@@ -25,11 +24,19 @@ internal class PgSqlDumpRestoreCommand(PgSqlConnection connection, ILogger logge
 
     public async Task ExecuteAsync(CancellationToken cancellationToken = default)
     {
-        Logger?.LogInformation("Restoring \"{databaseName}\" MySQL database from the dump file: \"{filePath}\".", RestoreParams.TargetObjectName, DumpFilePath);
+        Logger?.LogInformation("Restoring \"{databaseName}\" PostgreSQL database from the dump file: \"{filePath}\".", RestoreParams.TargetObjectName, DumpFilePath);
 
         // Read dump file
         Encoding encoding = await DumpFileInfo.ReadEncodingAsync(DumpFilePath, Logger, cancellationToken).ConfigureAwait(false);
         DumpFileInfo dumpFileInfo = await DumpFileInfo.LoadAsync(DumpFilePath, encoding, Logger, cancellationToken).ConfigureAwait(false);
+
+        // Verify only: the dump reads and names its database; the database is left as it is
+        if (RestoreParams.VerifyOnly)
+        {
+            _ = dumpFileInfo.DatabaseName ?? throw new Common.Exceptions.SourceUnexpectedException($"The file \"{DumpFilePath}\" is not a PostgreSQL database dump.");
+            Logger?.LogInformation("The dump file \"{filePath}\" of \"{databaseName}\" database verified.", DumpFilePath, dumpFileInfo.DatabaseName);
+            return;
+        }
 
         // Update database name in the dump file, if needed
         if (dumpFileInfo.DatabaseName is not null && dumpFileInfo.DatabaseName != RestoreParams.TargetObjectName)
@@ -74,7 +81,7 @@ internal class PgSqlDumpRestoreCommand(PgSqlConnection connection, ILogger logge
         await using (FileStream sourceFileStream = File.OpenRead(filePath))
         using (StreamReader sourceStreamReader = new(sourceFileStream, encoding, true, -1, true))
         {
-            await using FileStream targetFileStream = File.OpenWrite(tempFilePath);
+            await using FileStream targetFileStream = File.Create(tempFilePath);
             await using StreamWriter targetStreamWriter = new(targetFileStream, sourceStreamReader.CurrentEncoding, -1, true);
             while (!sourceStreamReader.EndOfStream)
             {

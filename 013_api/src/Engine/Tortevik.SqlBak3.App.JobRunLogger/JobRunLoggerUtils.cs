@@ -401,7 +401,7 @@ public static partial class JobRunLoggerUtils
                 case FileSizeValuePreffix:
                     if (Base36Number.TryParse<long>(v, out var valueFileSize))
                     {
-                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, digits: 2, insertSpaceBeforeSuffix: true) : FileUtils.ToHumanFileSize(valueFileSize, format, insertSpaceBeforeSuffix: true);
+                        return String.IsNullOrEmpty(format) ? FileUtils.ToHumanFileSize(valueFileSize, precision: 2) : FileUtils.ToHumanFileSize(valueFileSize, format);
                     }
                     break;
 

@@ -25,7 +25,7 @@ public static class CommonSourceDefs
             result = sourceType switch
             {
                 Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySql => Path.Combine(appFolder ?? ".", SourceSubFolder, MySqlSubFolder),
-                Tortevik.SqlBak3.Common.Source.SourceTypeEnum.PostgreSql => Path.Combine(appFolder ?? ".", SourceSubFolder,
+                Tortevik.SqlBak3.Common.Source.SourceTypeEnum.PgSql => Path.Combine(appFolder ?? ".", SourceSubFolder,
                     PgSqlSubFolder),
                 _ => null
             };

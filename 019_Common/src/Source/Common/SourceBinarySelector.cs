@@ -11,7 +11,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Utils;
+using Tortevik.Utils;
 
 /// <summary>
 /// Abstract base class for selecting the appropriate source binary.

@@ -1,5 +1,4 @@
 using Tortevik.SqlBak3.Common.Source.PgSql;
-using Tortevik.SqlBak3.App.Source.PgSql.Cli.Settings;
 using System;
 using System.Linq;
 

@@ -28,8 +28,8 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Helpers
 
         internal static SourceObjectTypeEnum GetObjectTypeByName(string name) {
             return name switch {
-                PostgresDatabaseName or Template0DatabaseName or Template1DatabaseName => SourceObjectTypeEnum.SystemDatabase,
-                _ => SourceObjectTypeEnum.Database,
+                PostgresDatabaseName or Template0DatabaseName or Template1DatabaseName => SourceObjectTypeEnum.PgSql_System,
+                _ => SourceObjectTypeEnum.PgSql_Custom,
             };
         }
 
@@ -92,6 +92,7 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Helpers
         private static IEnumerable<(char, string)> EnumerateConsoleEscapeStrings(PgSqlProgramEnum pgSqlProgram, bool isObjectName) {
             if (OperatingSystem.IsLinux()) {
                 yield return ('`', @"\`");
+                yield return ('$', @"\$");
             }
 
             switch (pgSqlProgram as PgSqlProgramEnum?) {

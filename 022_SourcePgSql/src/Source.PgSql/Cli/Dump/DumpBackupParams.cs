@@ -22,6 +22,9 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump {
 
         [PgSqlCliArgument("if-exists", DefaultValue = false)]
         public bool IfExists => true;
+
+        [PgSqlCliArgument("quote-all-identifiers", DefaultValue = false)]
+        public bool QuoteAllIdentifiers => true; // the restore puts another database name between the quotes
     }
 
     static class DumpBackupParamsExt { 

@@ -16,19 +16,19 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump {
             yield return GetUseDatabaseRegex();
         }
 
-        [GeneratedRegex(@"^DROP\s+DATABASE\s+(IF EXISTS\s+)?""(?'dbname'.*)"";$", RegexOptions.IgnoreCase)]
+        [GeneratedRegex(@"^DROP\s+DATABASE\s+(IF EXISTS\s+)?(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+));$", RegexOptions.IgnoreCase)]
         public static partial Regex GetDropDatabaseRegex();
 
         [GeneratedRegex(@"^--\s*Name:\s*(?'dbname'.*);\s+Type:\s*DATABASE;\s*Schema:\s*.*;\s+Owner:\s*.*$", RegexOptions.IgnoreCase)]
         public static partial Regex GetDatabaseInfoCommenctRegex();
 
-        [GeneratedRegex(@"^CREATE\s+DATABASE\s+""(?'dbname'.*)"".*;$", RegexOptions.IgnoreCase)]
+        [GeneratedRegex(@"^CREATE\s+DATABASE\s+(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+)).*;$", RegexOptions.IgnoreCase)]
         public static partial Regex GetCreateDatabaseRegex();
 
-        [GeneratedRegex(@"^ALTER\s+DATABASE\s+""(?'dbname'.*)"".*$", RegexOptions.IgnoreCase)]
+        [GeneratedRegex(@"^ALTER\s+DATABASE\s+(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+)).*$", RegexOptions.IgnoreCase)]
         public static partial Regex GetAlterDatabaseRegex();
 
-        [GeneratedRegex(@"^\\connect\s+-reuse-previous\s*=\s*on\s+""dbname\s*=\s*'(?'dbname'.*)'""$", RegexOptions.IgnoreCase)]
+        [GeneratedRegex(@"^\\connect\s+(-reuse-previous\s*=\s*on\s+""dbname\s*=\s*'(?'dbname'.*)'""|""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s""]+))$", RegexOptions.IgnoreCase)]
         public static partial Regex GetUseDatabaseRegex();
 
         [GeneratedRegex(@"^SET\s+client_encoding\s*=\s*\'(?'codepage'.*)\'\s*;$", RegexOptions.IgnoreCase)]

@@ -6,6 +6,7 @@ using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
 using Tortevik.SqlBak3.Common.Net;
+using Tortevik.Ssh.Common;
 using Tortevik.Utils;
 using Tortevik.Utils.Security;
 
@@ -56,6 +57,7 @@ internal partial class SqlBakCliApp
 			.AddSingleton(MsSqlSettings)
 			.AddSingleton(MySqlSettings)
 			.AddSingleton(PgSqlSettings)
+			.AddSingleton<ISshTunnelManager, SshTunnelManager>()
 			.AddSingleton<IStringProtector, StringProtector>()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
