@@ -8,5 +8,5 @@ public abstract class JobRunSuccessNotificationSettings : AbstractJobNotificatio
     IJobRunSuccessNotificationSettings
 {
     protected JobRunSuccessNotificationSettings()
-        : base(NotificationTypeEnum.JobRunSucceeded) { }
+        : base(NotificationTypeEnum.JobRunSuccess) { }
 }

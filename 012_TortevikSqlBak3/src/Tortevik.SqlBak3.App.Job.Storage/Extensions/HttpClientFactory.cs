@@ -23,7 +23,7 @@ public static class HttpClientFactory
             };
         var connectCallback = HttpUtils.GetHttpHanlderConnectCallback(o);
 
-        services.AddHttpClient(Options.DefaultName, p =>
+        services.AddHttpClient(Microsoft.Extensions.Options.Options.DefaultName, p =>
             {
                 p.Timeout = Timeout.InfiniteTimeSpan;
             })
@@ -39,7 +39,7 @@ public static class HttpClientFactory
                     ConnectCallback = connectCallback,
                     AutomaticDecompression = DecompressionMethods.None,
                     Proxy = webProxySettings.GetWebProxy(),
-                    UseProxy = webProxySettings.ProxyType != WebProxyType.NONE
+                    UseProxy = webProxySettings.ProxyType != WebProxyTypeEnum.None
                 };
 
                 return handler;
@@ -60,7 +60,7 @@ public static class HttpClientFactory
                     ConnectCallback = connectCallback,
                     AutomaticDecompression = DecompressionMethods.None,
                     Proxy = webProxySettings.GetWebProxy(),
-                    UseProxy = webProxySettings.ProxyType != WebProxyType.NONE,
+                    UseProxy = webProxySettings.ProxyType != WebProxyTypeEnum.None,
                     SslOptions = new SslClientAuthenticationOptions
                     {
                         RemoteCertificateValidationCallback = HttpUtils.RemoteCertificateValidationCallback

@@ -13,7 +13,7 @@ namespace Tortevik.SqlBak3.App.Job.Source.Settings.Common
 
         public PatternBasedObjectFilter()
         {
-            this.PatternType = PatternTypeEnum.WildCard;
+            this.PatternType = PatternTypeEnum.Wildcard;
             this.InverseCondition = false;
             this.CaseSensitive = false;
         }
@@ -42,7 +42,7 @@ namespace Tortevik.SqlBak3.App.Job.Source.Settings.Common
             {
                 PatternTypeEnum.Regex => this.Pattern,
 
-                PatternTypeEnum.WildCard => "^" + Regex.Escape(this.Pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$",
+                PatternTypeEnum.Wildcard => "^" + Regex.Escape(this.Pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$",
 
                 _ => throw new NotSupportedException($"Unknown pattern type: \"{this.PatternType}\".")
             };

@@ -13,10 +13,10 @@ namespace Tortevik.SqlBak3.Common.Storage
         Folder = 1,
 
         [Display(Order = 2, ResourceType = typeof(EnumStrings), Name = "StorageType_FTP_Name", ShortName = "StorageType_FTP_ShortName"), System.Runtime.Serialization.EnumMember(Value = StorageTypeEnumDefs.Ftp_EnumMember)]
-        FTP = 2,
+        Ftp = 2,
 
         [Display(Order = 3, ResourceType = typeof(EnumStrings), Name = "StorageType_SFTP_Name", ShortName = "StorageType_SFTP_ShortName"), System.Runtime.Serialization.EnumMember(Value = StorageTypeEnumDefs.Sftp_EnumMember)]
-        SFTP = 21,
+        Sftp = 21,
 
         [Display(Order = 4, ResourceType = typeof(EnumStrings), Name = "StorageType_AmazonS3_Name", ShortName = "StorageType_AmazonS3_ShortName"), System.Runtime.Serialization.EnumMember(Value = StorageTypeEnumDefs.AmazonS3_EnumMember)]
         AmazonS3 = 3,

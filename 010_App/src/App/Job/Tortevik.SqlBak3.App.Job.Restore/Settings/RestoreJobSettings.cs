@@ -8,7 +8,7 @@ namespace Tortevik.SqlBak3.App.Job.Restore.Settings;
 
 public class RestoreJobSettings : AbstractJobSettings, IRestoreJobSettings
 {
-	public RestoreJobSettings() : base(JobTypeEnum.RESTORE)
+	public RestoreJobSettings() : base(JobTypeEnum.Restore)
 	{
 	}
 

@@ -1,0 +1,20 @@
+using Tortevik.SqlBak3.Common.Jobs;
+
+namespace Tortevik.SqlBak3.App.Job.Common;
+
+/// <summary>
+/// What one run of a job is started with, beside its settings.
+/// </summary>
+public interface IJobRunParams
+{
+    string JobRunId { get; }
+
+    JobStartModeEnum StartMode { get; }
+}
+
+public class JobRunParams : IJobRunParams
+{
+    public required string JobRunId { get; init; }
+
+    public JobStartModeEnum StartMode { get; init; } = JobStartModeEnum.FromCommandLine;
+}
