@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Tortevik.Common;
 using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Job.Common;
 using Tortevik.SqlBak3.App.Job.Common.BackupJob;
 using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Common.RestoreJob;
@@ -162,12 +163,12 @@ public class SourceObjectsHandlerFactory : ISourceObjectsHandlerFactory
             var backupType = backupKind switch
             {
                 BackupKindEnum.Full => copyOnly
-                    ? BackupTypeEnum.CopyOnlyFull
-                    : BackupTypeEnum.Full,
-                BackupKindEnum.Differential => BackupTypeEnum.Differential,
-                BackupKindEnum.Log => copyOnly
-                    ? BackupTypeEnum.CopyOnlyLog
-                    : BackupTypeEnum.Log,
+                    ? BackupTypeEnum.MSSQL_Full_CopyOnly
+                    : BackupTypeEnum.MSSQL_Full,
+                BackupKindEnum.Differential => BackupTypeEnum.MSSQL_Differential,
+                BackupKindEnum.Incremental => copyOnly
+                    ? BackupTypeEnum.MSSQL_TransactionLog_CopyOnly
+                    : BackupTypeEnum.MSSQL_TransactionLog,
                 _ => throw new DevException($"Unsupported backup kind {backupKind} for {SourceTypeEnum.MsSql}."),
             };
 
@@ -244,8 +245,8 @@ public class SourceObjectsHandlerFactory : ISourceObjectsHandlerFactory
             var backupKind = backupKindOverride ?? jobRunParams.BackupKind;
             var backupType = backupKind switch
             {
-                BackupKindEnum.Full => BackupTypeEnum.MySqlFull,
-                BackupKindEnum.Log => BackupTypeEnum.MySqlIncremental,
+                BackupKindEnum.Full => BackupTypeEnum.MySql_Dump,
+                BackupKindEnum.Incremental => BackupTypeEnum.MySQL_BinaryLog,
                 _ => throw new DevException($"Unsupported backup kind {backupKind} for {SourceTypeEnum.MySql}."),
             };
 
@@ -312,7 +313,7 @@ public class SourceObjectsHandlerFactory : ISourceObjectsHandlerFactory
             var backupKind = backupKindOverride ?? jobRunParams.BackupKind;
             var backupType = backupKind switch
             {
-                BackupKindEnum.Full => BackupTypeEnum.PgSqlFull,
+                BackupKindEnum.Full => BackupTypeEnum.PgSQL_Dump,
                 _ => throw new DevException($"Unsupported backup kind {backupKind} for {SourceTypeEnum.PgSql}."),
             };
 
@@ -328,7 +329,10 @@ public class SourceObjectsHandlerFactory : ISourceObjectsHandlerFactory
                                                                              RestoreJobPgSqlSettings sourceSettings,
                                                                              IRestoreJobRunParams jobRunParams)
         {
-            return new PgSqlDatabaseRestoreParams(objectRestoreSettings.SourceName, objectRestoreSettings.TargetName, backups);
+            return new PgSqlDatabaseRestoreParams(objectRestoreSettings.SourceName, objectRestoreSettings.TargetName, backups)
+            {
+                VerifyOnly = jobRunParams.VerifyOnly ?? false,
+            };
         }
 
         // private
