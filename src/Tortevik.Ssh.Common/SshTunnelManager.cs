@@ -4,11 +4,58 @@ using Renci.SshNet;
 namespace Tortevik.Ssh.Common;
 
 /// <summary>
-/// SSH tunnels through SSH.NET: a local port forwarded to the remote host and port.
+/// SSH tunnels through SSH.NET: a local port forwarded to the remote host and port. Connections opened while a tunnel
+/// on the same local port is open share it; the tunnel closes when the last of them is disposed.
 /// </summary>
 public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTunnelManager
 {
+	private sealed class Tunnel(SshClient client)
+	{
+		public SshClient Client { get; } = client;
+		public int UseCount { get; set; }
+	}
+
+	private readonly SemaphoreSlim _syncRoot = new(1, 1);
+	private readonly Dictionary<int, Tunnel> _tunnels = [];
+
 	public async Task<IDisposable> CreateOutgoingTunnelAsync(SshTunnelSettings settings, CancellationToken cancellationToken = default)
+	{
+		await _syncRoot.WaitAsync(cancellationToken).ConfigureAwait(false);
+		try
+		{
+			if (!_tunnels.TryGetValue(settings.TunnelLocalPort, out var tunnel))
+			{
+				tunnel = new Tunnel(await OpenAsync(settings, cancellationToken).ConfigureAwait(false));
+				_tunnels.Add(settings.TunnelLocalPort, tunnel);
+			}
+			tunnel.UseCount++;
+			return new Handle(() => Release(settings.TunnelLocalPort, tunnel));
+		}
+		finally
+		{
+			_syncRoot.Release();
+		}
+	}
+
+	private void Release(int localPort, Tunnel tunnel)
+	{
+		_syncRoot.Wait();
+		try
+		{
+			if (--tunnel.UseCount == 0)
+			{
+				_tunnels.Remove(localPort);
+				tunnel.Client.Dispose();
+				logger?.LogDebug("SSH tunnel from 127.0.0.1:{localPort} closed.", localPort);
+			}
+		}
+		finally
+		{
+			_syncRoot.Release();
+		}
+	}
+
+	private async Task<SshClient> OpenAsync(SshTunnelSettings settings, CancellationToken cancellationToken)
 	{
 		AuthenticationMethod authenticationMethod = settings.SshServerAuthenticationMethod == SshServerAuthenticationMethodEnum.PublicKey
 			? new PrivateKeyAuthenticationMethod(settings.SshServerUserName,
@@ -34,5 +81,12 @@ public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTu
 			client.Dispose();
 			throw;
 		}
+	}
+
+	private sealed class Handle(Action release) : IDisposable
+	{
+		private Action? _release = release;
+
+		public void Dispose() => Interlocked.Exchange(ref _release, null)?.Invoke();
 	}
 }
