@@ -1,10 +1,9 @@
 using System.Numerics;
-using System.Text;
 
 namespace Tortevik.Utils;
 
 /// <summary>
-/// Integers written with the digits 0-9 and a-z.
+/// Integers written with the digits 0-9 and a-z (lower case), with a leading "-" when negative.
 /// </summary>
 public static class Base36Number
 {
@@ -12,29 +11,47 @@ public static class Base36Number
 
 	public static string ToString<T>(T value) where T : IBinaryInteger<T>
 	{
-		var radix = T.CreateTruncating(Digits.Length);
-		var result = new StringBuilder();
-		var isNegative = T.IsNegative(value);
+		var negative = T.IsNegative(value);
+		var radix = T.CreateTruncating(36);
+		var result = new System.Text.StringBuilder();
 		do
 		{
-			result.Insert(0, Digits[int.CreateTruncating(T.Abs(value % radix))]);
-			value /= radix;
+			(value, var digit) = T.DivRem(value, radix);
+			result.Insert(0, Digits[Math.Abs(int.CreateTruncating(digit))]);
 		}
-		while (!T.IsZero(value));
-		return isNegative ? "-" + result : result.ToString();
+		while (value != T.Zero);
+		return negative ? "-" + result : result.ToString();
 	}
 
-	public static bool TryParse<T>(string s, out T value) where T : IBinaryInteger<T>
+	public static bool TryParse<T>(string s, out T result) where T : IBinaryInteger<T>
 	{
-		value = T.Zero;
-		var isNegative = s.StartsWith('-');
-		var radix = T.CreateTruncating(Digits.Length);
-		foreach (var c in isNegative ? s[1..] : s)
+		result = T.Zero;
+		var negative = s.StartsWith('-');
+		var digits = negative || s.StartsWith('+') ? s[1..] : s;
+		if (digits.Length == 0)
 		{
-			var digit = Digits.IndexOf(char.ToLowerInvariant(c));
-			if (digit < 0) return false;
-			value = isNegative ? value * radix - T.CreateTruncating(digit) : value * radix + T.CreateTruncating(digit);
+			return false;
 		}
-		return s.Length > (isNegative ? 1 : 0);
+		var radix = T.CreateTruncating(36);
+		try
+		{
+			foreach (var c in digits)
+			{
+				var digit = Digits.IndexOf(char.ToLowerInvariant(c));
+				if (digit < 0)
+				{
+					result = T.Zero;
+					return false;
+				}
+				var v = T.CreateTruncating(digit);
+				result = negative ? checked(result * radix - v) : checked(result * radix + v);
+			}
+		}
+		catch (OverflowException)
+		{
+			result = T.Zero;
+			return false;
+		}
+		return true;
 	}
 }
