@@ -12,6 +12,7 @@ using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
 using Tortevik.SqlBak3.Common.Net;
 using Tortevik.SqlBak3.Common.Resources.Job;
+using Tortevik.Ssh.Common;
 using Tortevik.Utils;
 using Tortevik.Utils.Security;
 
@@ -63,6 +64,7 @@ internal partial class SqlBakCliApp
 			.AddSingleton(MsSqlSettings)
 			.AddSingleton(MySqlSettings)
 			.AddSingleton(PgSqlSettings)
+			.AddSingleton<ISshTunnelManager, SshTunnelManager>()
 			.AddSingleton<IStringProtector, StringProtector>()
 			.UseEmailNotifications()
 			.UseSlackNotifications()
