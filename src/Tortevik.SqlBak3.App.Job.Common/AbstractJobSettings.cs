@@ -13,19 +13,19 @@ public abstract class AbstractJobSettings : IJobSettings
 
     public JobTypeEnum JobType { get; }
 
-    public string? JobId { get; init; }
+    public string? JobId { get; set; }
 
-    public string? JobName { get; init; }
+    public string? JobName { get; set; }
 
-    public string? WorkingFolder { get; init; }
+    public string? WorkingFolder { get; set; }
 
-    public IJobRunSuccessNotificationSettings? SuccessNotification { get; init; }
+    public IJobRunSuccessNotificationSettings? SuccessNotification { get; set; }
 
-    public IJobRunFailedNotificationSettings? FailureNotification { get; init; }
+    public IJobRunFailedNotificationSettings? FailureNotification { get; set; }
 
-    public IEnumerable<IAfterJobStartedEventHandlerSettings> AfterJobStartedEventHandlers { get; init; } = [];
+    public IEnumerable<IAfterJobStartedEventHandlerSettings> AfterJobStartedEventHandlers { get; set; } = [];
 
-    public IEnumerable<IBeforeJobFinishedEventHandlerSettings> BeforeJobFinishedEventHandlers { get; init; } = [];
+    public IEnumerable<IBeforeJobFinishedEventHandlerSettings> BeforeJobFinishedEventHandlers { get; set; } = [];
 
     public abstract IJobSchedule? GetSchedule();
 }

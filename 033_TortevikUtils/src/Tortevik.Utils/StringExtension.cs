@@ -404,7 +404,7 @@ public static partial class StringExtension
     /// <param name="hexString">HEX encoded string.</param>
     /// <returns>Binary data representation of HEX encoded string.</returns>
     /// <exception cref="ArgumentException">Thrown if expected HEX encoded string is provided.</exception>
-    public static byte[] ConvertHexStringToByteArray(string hexString)
+    public static byte[] ConvertHexStringToByteArray(this string hexString)
     {
         if (hexString.Length % 2 != 0)
             throw new ArgumentException("The binary key cannot have an odd number of digits.", nameof(hexString));

@@ -8,14 +8,8 @@ namespace Tortevik.SqlBak3.App.Job.Common.EventHandler;
 public sealed class ShellScriptAfterJobStartedEventHandlerSettings()
     : AbstractEventHandlerSettings(EventHandlerTypeEnum.ShellScript, JobRunEventTypeEnum.AfterJobStarted), IAfterJobStartedEventHandlerSettings;
 
-public sealed class SourceScriptAfterJobStartedEventHandlerSettings()
-    : AbstractSourceScriptEventHandlerSettings(JobRunEventTypeEnum.AfterJobStarted), IAfterJobStartedEventHandlerSettings;
-
 public sealed class ShellScriptBeforeJobFinishedEventHandlerSettings()
     : AbstractEventHandlerSettings(EventHandlerTypeEnum.ShellScript, JobRunEventTypeEnum.BeforeJobFinished), IBeforeJobFinishedEventHandlerSettings;
-
-public sealed class SourceScriptBeforeJobFinishedEventHandlerSettings()
-    : AbstractSourceScriptEventHandlerSettings(JobRunEventTypeEnum.BeforeJobFinished), IBeforeJobFinishedEventHandlerSettings;
 
 public sealed class ShellScriptBeforeBackupStartedEventHandlerSettings()
     : AbstractEventHandlerSettings(EventHandlerTypeEnum.ShellScript, JobRunEventTypeEnum.BeforeBackupStarted), IBeforeBackupStartedEventHandlerSettings;

@@ -20,6 +20,7 @@ public enum EventHandlerTypeEnum : short
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterRestoreFinished)]
     [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MsSql)]
     [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySql)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.PgSql)]
     [EnumMember(Value = ShellScript_EnumMember)]
     ShellScript = 1,
 
@@ -29,6 +30,7 @@ public enum EventHandlerTypeEnum : short
     [EnumLink(typeof(JobRunEventTypeEnum), JobRunEventTypeEnum.AfterRestoreFinished)]
     [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MsSql)]
     [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.MySql)]
+    [EnumLink(typeof(Tortevik.SqlBak3.Common.Source.SourceTypeEnum), Tortevik.SqlBak3.Common.Source.SourceTypeEnum.PgSql)]
     [EnumMember(Value = SourceScript_EnumMember)]
     SourceScript = 2
 }

@@ -16,12 +16,14 @@ public enum MaintenanceHandlerTypeEnum : short
 
     [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
     [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSql)]
     [EnumMember(Value = ShellScript_EnumMember)]
     [Display(Name = nameof(EnumStrings.MaintenanceHandlerType_ShellScript_Name), ShortName = nameof(EnumStrings.MaintenanceHandlerType_ShellScript_ShortName), ResourceType = typeof(EnumStrings), Order = 0)]
     ShellScript = 1,
 
     [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MsSql)]
     [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.MySql)]
+    [EnumLink(typeof(SourceTypeEnum), SourceTypeEnum.PgSql)]
     [EnumMember(Value = SourceScript_EnumMember)]
     [Display(Name = nameof(EnumStrings.MaintenanceHandlerType_SourceScript_Name), ShortName = nameof(EnumStrings.MaintenanceHandlerType_SourceScript_ShortName), ResourceType = typeof(EnumStrings), Order = 0)]
     SourceScript = 2

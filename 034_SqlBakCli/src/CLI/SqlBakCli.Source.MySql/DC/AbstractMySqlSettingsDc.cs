@@ -25,7 +25,7 @@ internal abstract class AbstractMySqlSettingsDc : AbstractJobSourceSettingsDc
 
    [JsonPropertyName(AuthMethod_JsonProperty)]
    [JsonConverter(typeof(JsonEnumConverter))]
-   public MySqlConnectionAuthEnum AuthMethod { get; init; } = MySqlConnectionAuthEnum.Password;
+   public MySqlConnectionAuthEnum AuthMethod { get; init; } = MySqlConnectionAuthEnum.TemporaryFile;
 
    [JsonPropertyName(LoginPath_JsonProperty)]
    [JsonConverter(typeof(JsonProtectedStringConverter<StringProtector>))]
@@ -76,7 +76,7 @@ internal abstract class AbstractMySqlSettingsDc : AbstractJobSourceSettingsDc
 
             break;
 
-         case MySqlConnectionAuthEnum.Password:
+         case MySqlConnectionAuthEnum.TemporaryFile:
             if (string.IsNullOrWhiteSpace(UserName))
             {
                yield return JsonValidationHelper.RequiredValueNotSpecified(path, UserName_JsonProperty);
@@ -112,7 +112,7 @@ internal abstract class AbstractMySqlSettingsDc : AbstractJobSourceSettingsDc
 
       if (SshTunnelSettings != null)
       {
-         foreach (var vr in SshTunnelSettings.Validate(path))
+         foreach (var vr in SshTunnelSettings.Validate(JsonValidationHelper.CombineJsonPath(path, SshTunnelSettings_JsonProperty)))
          {
             yield return vr;
          }

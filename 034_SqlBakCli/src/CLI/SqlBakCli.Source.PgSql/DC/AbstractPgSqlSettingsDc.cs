@@ -36,6 +36,7 @@ internal abstract class AbstractPgSqlSettingsDc : AbstractJobSourceSettingsDc
    [JsonConverter(typeof(JsonProtectedStringConverter<StringProtector>))]
    public string? UserPassword { get; init; } = null;
 
+   [JsonPropertyName(DatabaseName_JsonProperty)]
    public string? ConnectedDatabase { get; init; } = "template1";
 
    [JsonPropertyName(ConnectTimeout_JsonProperty)]
@@ -95,7 +96,7 @@ internal abstract class AbstractPgSqlSettingsDc : AbstractJobSourceSettingsDc
 
       if (SshTunnelSettings != null)
       {
-         foreach (var vr in SshTunnelSettings.Validate(path))
+         foreach (var vr in SshTunnelSettings.Validate(JsonValidationHelper.CombineJsonPath(path, SshTunnelSettings_JsonProperty)))
          {
             yield return vr;
          }

@@ -24,6 +24,16 @@ namespace Tortevik.SqlBak3.App.SqlBakCli.DC.Storage
     [JsonPropertyName(Path_JsonProperty)]
     public string Path { get; init; } = default;
 
+    [JsonPropertyName(ValidateFileChecksum_JsonProperty)]
+    public bool ValidateFileChecksum { get; init; }
+
+    // For the backup storages (IBackupJobStorageSettingsDc).
+    [JsonPropertyName(BackupJob.IBackupJobStorageSettingsDc.IsEmergency_JsonProperty)]
+    public bool IsEmergency { get; init; }
+
+    [JsonPropertyName(BackupJob.IBackupJobStorageSettingsDc.KeepSettings_JsonProperty)]
+    public BackupJob.StorageKeepSettingsDc[]? KeepSettings { get; init; }
+
     protected AbstractJobStorageSettingsDc(StorageTypeEnum storageType)
     {
       StorageType = storageType;
@@ -45,6 +55,14 @@ namespace Tortevik.SqlBak3.App.SqlBakCli.DC.Storage
       if (Path == default)
       {
         yield return JsonValidationHelper.RequiredValueNotSpecified(path, Path_JsonProperty);
+      }
+
+      if (this is BackupJob.IBackupJobStorageSettingsDc backupStorage)
+      {
+        foreach (var vr in Validation.DcValidationHelper.Validate(backupStorage, path))
+        {
+          yield return vr;
+        }
       }
     }
   }

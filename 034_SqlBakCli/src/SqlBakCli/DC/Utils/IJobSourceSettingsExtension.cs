@@ -21,6 +21,7 @@ using Tortevik.SqlBak3.App.SqlBakCli.DC.Source.PgSql;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.SqlBak3.Common.Source.MsSql;
 using Tortevik.SqlBak3.Common.Source.MySql;
+using Tortevik.SqlBak3.Common.Source.PgSql;
 using Tortevik.Utils;
 
 namespace Tortevik.SqlBak3.App.SqlBakCli.DC.Utils;
@@ -31,11 +32,11 @@ internal static class IJobSourceSettingsExtension
     this IBackupJobSourceSettingsDc dc)
   {
     return dc is BackupJobMsSqlSettingsDc jobSourceSettingsDc1
-      ? FromDc(jobSourceSettingsDc1)
+      ? MsSql.FromDc(jobSourceSettingsDc1)
       : dc is BackupJobMySqlSettingsDc jobSourceSettingsDc2
-        ? FromDc(jobSourceSettingsDc2)
+        ? MySql.FromDc(jobSourceSettingsDc2)
         : dc is BackupJobPgSqlSettingsDc jobSourceSettingsDc3
-          ? FromDc(jobSourceSettingsDc3)
+          ? PgSql.FromDc(jobSourceSettingsDc3)
           : throw new DevException(
             $"Can't cast {"IBackupJobSourceSettingsDc"} to {"AbstractBackupJobSourceSettings"}. Source type: {dc.SourceType}.");
   }
@@ -44,11 +45,11 @@ internal static class IJobSourceSettingsExtension
     this IRestoreJobSourceSettingsDc dc)
   {
     return dc is RestoreJobMsSqlSettingsDc jobSourceSettingsDc1
-      ? FromDc(jobSourceSettingsDc1)
+      ? MsSql.FromDc(jobSourceSettingsDc1)
       : dc is RestoreJobMySqlSettingsDc jobSourceSettingsDc2
-        ? FromDc(jobSourceSettingsDc2)
+        ? MySql.FromDc(jobSourceSettingsDc2)
         : dc is RestoreJobPgSqlSettingsDc jobSourceSettingsDc3
-          ? FromDc(jobSourceSettingsDc3)
+          ? PgSql.FromDc(jobSourceSettingsDc3)
           : throw new DevException(
             $"Can't cast {"IRestoreJobSourceSettingsDc"} to {"AbstractRestoreJobSourceSettings"}. Source type: {dc.SourceType}.");
   }
@@ -57,11 +58,11 @@ internal static class IJobSourceSettingsExtension
     this IMaintenanceJobSourceSettingsDc dc)
   {
     return dc is MaintenanceJobMsSqlSettingsDc jobSourceSettingsDc1
-      ? FromDc(jobSourceSettingsDc1)
+      ? MsSql.FromDc(jobSourceSettingsDc1)
       : dc is MaintenanceJobMySqlSettingsDc jobSourceSettingsDc2
-        ? FromDc(jobSourceSettingsDc2)
+        ? MySql.FromDc(jobSourceSettingsDc2)
         : dc is MaintenanceJobPgSqlSettingsDc jobSourceSettingsDc3
-          ? FromDc(jobSourceSettingsDc3)
+          ? PgSql.FromDc(jobSourceSettingsDc3)
           : throw new DevException(
             $"Can't cast {"IMaintenanceJobSourceSettingsDc"} to {"AbstractMaintenanceJobSourceSettings"}. Source type: {dc.SourceType}.");
   }
@@ -322,9 +323,9 @@ internal static class IJobSourceSettingsExtension
         ServerSideCompression
           = msSqlSettingsDc.UseServerSideCompression.HasValue
             ? msSqlSettingsDc.UseServerSideCompression.Value
-              ? MsSqlServerSideCompressionEnum.Enable
-              : MsSqlServerSideCompressionEnum.Disable
-            : MsSqlServerSideCompressionEnum.Default,
+              ? MsSqlServerSideCompressionEnum.Enabled
+              : MsSqlServerSideCompressionEnum.Disabled
+            : MsSqlServerSideCompressionEnum.ServerDefault,
         CopyOnly = false,
         BackupThreadsCount = msSqlSettingsDc.BackupThreadsCount.GetValueOrDefault(1),
         EnableChecksum = msSqlSettingsDc.EnableChecksum.GetValueOrDefault(),
@@ -682,7 +683,7 @@ internal static class IJobSourceSettingsExtension
         CommandTimeout = value.CommandTimeout
         , ConnectedDatabase = value.ConnectedDatabase
         , ConnectTimeout = value.ConnectTimeout
-        , Encoding = value.Encoding,
+        , Encoding = value.Encoding == null ? null : PgSqlDefaults.EnumerateCharSets().First(p => p.WinName == value.Encoding).PgName,
         Host = value.Host,
         PgSqlBinFolder = value.PgSqlBinFolder,
         Port = value.Port,

@@ -21,8 +21,9 @@ internal static class ICompressionSettingsExtension
           IsEnabled = value.IsEnabled,
           MaxVolumeSize = value.MaxVolumeSizeMB.HasValue ? new long?((long) value.MaxVolumeSizeMB.GetValueOrDefault() * 1048576) : new long?(),
           CompressionLevel = value.CompressionLevel,
+          Password = value.Password,
           CompressionMethod = new ZipCompressionMethodEnum?(ZipCompressionMethodEnum.Deflate),
-          EncryptionAlgorithm = new ZipEncryptionAlgorithmEnum?(ZipEncryptionAlgorithmEnum.Aes256)
+          EncryptionAlgorithm = new ZipEncryptionAlgorithmEnum?(ZipEncryptionAlgorithmEnum.WinZipAes256)
         };
       default:
         throw new InvalidOperationException($"Unsupported archive engine \"{value.ArchiveEngine}\".");

@@ -31,7 +31,7 @@ internal static class DcValidationHelper
   {
     if (!Regex.IsMatch(value, SettingsDefs.IdValueRegexPattern))
     {
-      yield return JsonValidationHelper.InvalidValueD(value == null ? ((object) value) : ("\"" + value + "\""), DcStrings.ValidCustomId, paths);
+      yield return JsonValidationHelper.InvalidValueD(value, DcStrings.ValidCustomId, paths);
     }
   }
 
@@ -58,7 +58,7 @@ internal static class DcValidationHelper
       for (int i = 0; i < ((IBackupJobSourceSettingsDc) value).BackupItemTypes.Length; i++)
       {
         string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{((IBackupJobSourceSettingsDc) value).BackupItemTypes_JsonProperty}[{i:d}]");
-        foreach (JsonValidationResult vr in JsonValidationHelper.ValidateEnumValue(((IBackupJobSourceSettingsDc) value).BackupItemTypes[i], invalidObjectTypes, path, itemPath))
+        foreach (JsonValidationResult vr in JsonValidationHelper.ValidateEnumValue(((IBackupJobSourceSettingsDc) value).BackupItemTypes[i], invalidObjectTypes, itemPath))
         {
           yield return vr;
         }
@@ -66,7 +66,7 @@ internal static class DcValidationHelper
     }
     if (!((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers, JobRunEventTypeEnum.OnBackupStart, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers, JobRunEventTypeEnum.BeforeBackupStarted, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
       {
         yield return vr;
@@ -74,13 +74,13 @@ internal static class DcValidationHelper
     }
     if (!((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers, JobRunEventTypeEnum.OnBackupFinish, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers, JobRunEventTypeEnum.AfterBackupFinished, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
     if (!((IBackupJobSourceSettingsDc) value).AfterUploadsFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterUploadsFinishedEventHandlers, JobRunEventTypeEnum.OnUploadsComplete, ((IBackupJobSourceSettingsDc) value).SourceType, path, "after_uploads");
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterUploadsFinishedEventHandlers, JobRunEventTypeEnum.AfterUploadsFinished, ((IBackupJobSourceSettingsDc) value).SourceType, path, "after_uploads");
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
@@ -103,13 +103,13 @@ internal static class DcValidationHelper
     }
     if (!((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers, JobRunEventTypeEnum.OnRestoreStart, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers, JobRunEventTypeEnum.BeforeRestoreStarted, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
     if (!((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers, JobRunEventTypeEnum.OnRestoreFinish, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers, JobRunEventTypeEnum.AfterRestoreFinished, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
@@ -129,6 +129,20 @@ internal static class DcValidationHelper
         foreach (JsonValidationResult vr in value.MaintenanceHandlers[i].Validate(itemPath))
           yield return vr;
       }
+    }
+  }
+
+  public static IEnumerable<JsonValidationResult> ValidateItems(IValidatableJson[]? items, string path, string propertyName)
+  {
+    if (items.IsNullOrEmpty())
+    {
+      yield return JsonValidationHelper.RequiredValueNotSpecified(path, propertyName);
+      yield break;
+    }
+    for (int i = 0; i < items.Length; i++)
+    {
+      foreach (JsonValidationResult vr in items[i].Validate(JsonValidationHelper.CombineJsonPath(path, $"{propertyName}[{i:d}]")))
+        yield return vr;
     }
   }
 
@@ -154,10 +168,12 @@ internal static class DcValidationHelper
   {
     SupportedArchiveEngines = new ArchiveEngineEnum[1] { ArchiveEngineEnum.DotNetZip };
     UnsupportedArchiveEngines = Enum.GetValues<ArchiveEngineEnum>().Where((ArchiveEngineEnum p) => !SupportedArchiveEngines.Contains(p)).ToArray();
-    SupportedStorageTypes = new StorageTypeEnum[2]
+    SupportedStorageTypes = new StorageTypeEnum[4]
     {
-      StorageTypeEnum.LocalDisk,
-      StorageTypeEnum.Ssh
+      StorageTypeEnum.Folder,
+      StorageTypeEnum.Ftp,
+      StorageTypeEnum.Sftp,
+      StorageTypeEnum.BackblazeB2
     };
   }
 

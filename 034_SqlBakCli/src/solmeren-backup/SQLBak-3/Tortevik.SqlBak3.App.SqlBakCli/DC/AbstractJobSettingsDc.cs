@@ -27,6 +27,8 @@ internal abstract class AbstractJobSettingsDc : IValidatableJson
     public const string FailureNotification_JsonProperty = "failure_notification";
     public const string AfterJobStartedEventHandlers_JsonProperty = "after_job_started";
     public const string BeforeJobFinishedEventHandlers_JsonProperty = "before_job_finished";
+    public const string Sources_JsonProperty = "sources";
+    public const string Storages_JsonProperty = "storages";
 
     protected AbstractJobSettingsDc()
     {
@@ -85,7 +87,7 @@ internal abstract class AbstractJobSettingsDc : IValidatableJson
 
         if (!AfterJobStartedEventHandlers.IsNullOrEmpty())
         {
-            var vrs = DcValidationHelper.ValidateEventHandlers(AfterJobStartedEventHandlers!, JobRunEventTypeEnum.BeforeJobStarted, null, path, AfterJobStartedEventHandlers_JsonProperty);
+            var vrs = DcValidationHelper.ValidateEventHandlers(AfterJobStartedEventHandlers!, JobRunEventTypeEnum.AfterJobStarted, null, path, AfterJobStartedEventHandlers_JsonProperty);
             foreach (var vr in vrs)
             {
                 yield return vr;
@@ -94,7 +96,7 @@ internal abstract class AbstractJobSettingsDc : IValidatableJson
         
         if (!BeforeJobFinishedEventHandlers.IsNullOrEmpty())
         {
-            var vrs = DcValidationHelper.ValidateEventHandlers(BeforeJobFinishedEventHandlers!, JobRunEventTypeEnum.BeforeJobFinishing, null, path, BeforeJobFinishedEventHandlers_JsonProperty);
+            var vrs = DcValidationHelper.ValidateEventHandlers(BeforeJobFinishedEventHandlers!, JobRunEventTypeEnum.BeforeJobFinished, null, path, BeforeJobFinishedEventHandlers_JsonProperty);
             foreach (var vr in vrs)
             {
                 yield return vr;

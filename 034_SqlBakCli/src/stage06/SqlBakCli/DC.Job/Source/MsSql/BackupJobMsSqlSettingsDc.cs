@@ -136,7 +136,7 @@ internal class BackupJobMsSqlSettingsDc
 
         if (BackupThreadsCount <= 0)
         {
-            yield return JsonValidationHelper.InvalidValue(path, BackupThreadsCount_JsonProperty);
+            yield return JsonValidationHelper.InvalidValue(BackupThreadsCount, path, BackupThreadsCount_JsonProperty);
         }
     }
 }

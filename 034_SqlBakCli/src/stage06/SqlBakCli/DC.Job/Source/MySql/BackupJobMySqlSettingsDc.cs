@@ -155,11 +155,11 @@ internal class BackupJobMySqlSettingsDc : AbstractMySqlSettingsDc, IBackupJobSou
 
             if (csColInfo.Item1 == null && csColInfo.Item2 == null)
             {
-                yield return JsonValidationHelper.InvalidValue(this, path, DefaultCharacterSet_JsonProperty);
+                yield return JsonValidationHelper.InvalidValue(DefaultCharacterSet, path, DefaultCharacterSet_JsonProperty);
             }
             else if (csColInfo.Item2 == null)
             {
-                yield return JsonValidationHelper.UnsupportedValue(this, path, DefaultCharacterSet_JsonProperty);
+                yield return JsonValidationHelper.UnsupportedValue(DefaultCharacterSet, path, DefaultCharacterSet_JsonProperty);
             }
         }
     }
