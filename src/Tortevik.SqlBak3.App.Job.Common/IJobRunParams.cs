@@ -10,6 +10,11 @@ public interface IJobRunParams
     string JobRunId { get; }
 
     JobStartModeEnum StartMode { get; }
+
+    /// <summary>
+    /// The file the job was read from, for the job-run log.
+    /// </summary>
+    string? JobSettingsFilePath { get; }
 }
 
 public class JobRunParams : IJobRunParams
@@ -17,4 +22,6 @@ public class JobRunParams : IJobRunParams
     public required string JobRunId { get; init; }
 
     public JobStartModeEnum StartMode { get; init; } = JobStartModeEnum.FromCommandLine;
+
+    public string? JobSettingsFilePath { get; init; }
 }

@@ -34,10 +34,10 @@ public class PgSqlSourceTests
 	private PgSqlObjectsHandler CreateHandler(string? connectedDatabase = "postgres") =>
 		new(new ServiceCollection().BuildServiceProvider(), new Settings(connectedDatabase), _folder);
 
-	private static string Psql(string database, string sql)
+	internal static string Psql(string database, string sql, string sqlOption = "-c")
 	{
 		var settings = new Settings(null);
-		var startInfo = new ProcessStartInfo("psql", ["-h", settings.Host, "-p", $"{settings.Port}", "-U", "postgres", "-d", database, "-tAX", "-v", "ON_ERROR_STOP=1", "-c", sql])
+		var startInfo = new ProcessStartInfo("psql", ["-h", settings.Host, "-p", $"{settings.Port}", "-U", "postgres", "-d", database, "-tAX", "-v", "ON_ERROR_STOP=1", sqlOption, sql])
 		{
 			RedirectStandardOutput = true,
 			RedirectStandardError = true,
@@ -50,7 +50,7 @@ public class PgSqlSourceTests
 		return process.ExitCode == 0 ? output.Trim() : throw new InvalidOperationException(error);
 	}
 
-	private static string CreateDatabase(string rows)
+	internal static string CreateDatabase(string rows)
 	{
 		var name = $"src_{Guid.NewGuid():N}"[..16];
 		Psql("postgres", $"CREATE DATABASE {name}");

@@ -4,6 +4,6 @@ using Tortevik.SqlBak3.App.Job.Archive.Factory;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Config {
+public static partial class Config {
   public static IServiceCollection UseDefaultArchiveHandleFactory(this IServiceCollection services) => services.AddSingleton<IArchiveHandlerFactory, ArchiveHandlerFactory>();
 }

@@ -30,8 +30,8 @@ namespace Tortevik.SqlBak3.Cleanup.Handlers
             var knownBackupTypes = SourceType.EnumerateBackupTypes().ToArrayIfNotArray();
 
             var fullBackupTypes = knownBackupTypes.Where(p => p.GetBackupKind() == BackupKindEnum.Full).ToArray();
-            var diffBackupTypes = knownBackupTypes.Where(p => p.GetBackupKind() == BackupKindEnum.Diff).ToArray();
-            var incBackupTypes = knownBackupTypes.Where(p => p.GetBackupKind() == BackupKindEnum.Inc).ToArray();
+            var diffBackupTypes = knownBackupTypes.Where(p => p.GetBackupKind() == BackupKindEnum.Differential).ToArray();
+            var incBackupTypes = knownBackupTypes.Where(p => p.GetBackupKind() == BackupKindEnum.Incremental).ToArray();
 
             if (fullBackupTypes.Length != 1)
             {
@@ -74,7 +74,7 @@ namespace Tortevik.SqlBak3.Cleanup.Handlers
             {
                 var utcNow = DateTimeOffset.UtcNow;
 
-                if (cleanupParams.KeepSettings.TryGetValue(BackupKindEnum.Full, out KeepSettings? fullBackupKeepSettings))
+                if (keepSettings.TryGetValue(BackupKindEnum.Full, out KeepSettings? fullBackupKeepSettings))
                 {
                     Logger?.LogDebug("Keep settings for Full backups: \"{keepSettings}\".", fullBackupKeepSettings);
 
@@ -114,7 +114,7 @@ namespace Tortevik.SqlBak3.Cleanup.Handlers
                     Logger?.LogDebug("No keep settings for Full backups.");
                 }
 
-                if (cleanupParams.KeepSettings.TryGetValue(BackupKindEnum.Inc, out KeepSettings? incBackupKeepSettings))
+                if (keepSettings.TryGetValue(BackupKindEnum.Incremental, out KeepSettings? incBackupKeepSettings))
                 {
                     Logger?.LogDebug("Keep settings for Inc backups: \"{keepSettings}\".", incBackupKeepSettings);
 

@@ -13,5 +13,8 @@ namespace Tortevik.SqlBak3.Cleanup.Handlers
         ILogger<MsSqlCleanupHandler> logger
     ) : AbstractCleanupHandler(logger)
     {
+        // The rules for SQL Server's backups (two full backup types, the log chain) come with the MsSql source.
+        protected override Task<IEnumerable<IBackupItem>> SelectBackupsToDeleteAsync(ICleanupContext cleanupContext, CleanupParams cleanupParams, CancellationToken cancellationToken)
+            => throw new NotImplementedException("The cleanup of SQL Server backups is not written yet.");
     }
 }

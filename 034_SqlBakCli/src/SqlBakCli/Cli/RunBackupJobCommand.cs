@@ -41,7 +41,7 @@ internal class RunBackupJobCommand : AbstractJobRunCommand<BackupJobSettingsDc>
     protected override IDictionary<string, object?> GetArgs()
     {
         IDictionary<string, object?> dic = base.GetArgs();
-        dic["backup-type"] = this.BackupKind ?? BackupKindEnum.SplitFull;
+        dic["backup-type"] = this.BackupKind ?? CliDefs.BackupCommand.Defaults.BackupKind;
         dic["is-copy-only"] = this.CopyOnly == true;
 
         return dic;

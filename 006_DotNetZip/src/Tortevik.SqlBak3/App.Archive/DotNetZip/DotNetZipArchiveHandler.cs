@@ -125,7 +125,7 @@ public sealed class DotNetZipArchiveHandler(ILogger<DotNetZipArchiveHandler> log
                 zipFile.AddFiles(files.Select(p => p.Name), false, string.Empty);
                 zipFile.Save(archiveFullFilePath);
                 cancellationToken.ThrowIfCancellationRequested();
-                int lastSegment = zipFile.NumberOfSegmentsForMostRecentSave;
+                int lastSegment = zipFile.MaxOutputSegmentSize64 > 0 ? zipFile.NumberOfSegmentsForMostRecentSave : 1; // DotNetZip gives 2 for an unsplit save
                 return new[] { archiveFullFilePath }
                     .Concat(Enumerable.Range(1, lastSegment - 1).Select(i => Path.ChangeExtension(archiveFullFilePath, $".z{i:d2}")))
                     .ToArray();

@@ -1,6 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Job.Common;
+using Tortevik.SqlBak3.App.Job.Common.Factory;
+using Tortevik.SqlBak3.App.Job.Runner;
+using Tortevik.SqlBak3.App.Job.Source.Factory;
+using Tortevik.SqlBak3.App.Job.Storage.Factory;
 using Tortevik.SqlBak3.App.Logging;
 using Tortevik.SqlBak3.App.Notification;
 using Tortevik.SqlBak3.App.Notification.Common;
@@ -10,6 +15,7 @@ using Tortevik.SqlBak3.App.SqlBakCli.Cli.Common;
 using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.App.Source.MySql;
 using Tortevik.SqlBak3.App.Source.PgSql;
+using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Net;
 using Tortevik.SqlBak3.Common.Resources.Job;
 using Tortevik.Ssh.Common;
@@ -48,7 +54,7 @@ internal partial class SqlBakCliApp
 
 	/// <summary>
 	/// Registers the app, its settings, the logger, the notification services and the job-run services (log, tracer,
-	/// temporary objects) that the commands resolve.
+	/// temporary objects, the source, storage and archive handler factories, the job runners) that the commands resolve.
 	/// </summary>
 	public IServiceCollection ConfigureServices(IServiceCollection services)
 	{
@@ -75,6 +81,10 @@ internal partial class SqlBakCliApp
 			.UseJobRunLogConsoleWriter()
 			.UseDefaultJobRunTracerFactory()
 			.UseDefaultTemporaryObjectsHandler()
+			.UseDefaultArchiveHandleFactory()
+			.AddSingleton<ISourceObjectsHandlerFactory, SourceObjectsHandlerFactory>()
+			.AddSingleton<IStorageObjectsHandlerFactory, StorageObjectsHandlerFactory>()
+			.AddKeyedTransient<IJobRunner, BackupJobRunner>(JobTypeEnum.Backup)
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)

@@ -10,7 +10,12 @@ internal sealed class RunJobCommandConverter : CliCommandAttributeConverter
 	public override string? GetDescription(string? description, Type resourceType)
 	{
 		string s = base.GetDescription(description, resourceType);
-		s = string.Format(s, CliHelper.GetEntryProgramName(), CliDefs.RestoreCommand.CommandName);
+		s = string.Format(s, CliHelper.GetEntryProgramName(), description switch
+		{
+			nameof(CliStrings.RunBackupJob_Cmd_Description2) => CliDefs.BackupCommand.CommandName,
+			nameof(CliStrings.RunMaintenanceJob_Cmd_Description2) => CliDefs.MaintenanceCommand.CommandName,
+			_ => CliDefs.RestoreCommand.CommandName,
+		});
 
 		return s;
 	}

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Tortevik.SqlBak3.App.Storage.Folder.FolderObjectsHandler;
+using static Tortevik.SqlBak3.App.Storage.Folder.FolderObjectsHandler;
 
 namespace Tortevik.SqlBak3.App.Job.Storage.Settings.Folder
 {

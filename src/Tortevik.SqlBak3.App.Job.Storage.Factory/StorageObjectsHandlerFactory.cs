@@ -1,0 +1,25 @@
+using Microsoft.Extensions.DependencyInjection;
+using Tortevik.Common;
+using Tortevik.SqlBak3.App.Job.Common.Factory;
+using Tortevik.SqlBak3.App.Job.Common.Storage;
+using Tortevik.SqlBak3.App.Job.Storage.Settings.Folder;
+using Tortevik.SqlBak3.App.Storage.Common;
+using Tortevik.SqlBak3.App.Storage.Folder;
+
+namespace Tortevik.SqlBak3.App.Job.Storage.Factory;
+
+/// <summary>
+/// Turns a job's storage settings into a handler through the storage's <c>*ObjectsHandlerSettings</c> adapter (012).
+/// </summary>
+public class StorageObjectsHandlerFactory(IServiceProvider serviceProvider) : IStorageObjectsHandlerFactory
+{
+    public IStorageObjectsHandler CreateHandler(IJobStorageSettings storageSettings) => storageSettings switch
+    {
+        BackupJobFolderSettings settings => Create<FolderObjectsHandler>(new FolderObjectsHandlerSettings(settings)),
+        RestoreJobFolderSettings settings => Create<FolderObjectsHandler>(new FolderObjectsHandlerSettings(settings)),
+        // FTP, SFTP (026) and Backblaze B2 (023): their adapters come in here with their handlers.
+        _ => throw new DevException($"Can't create a storage objects handler for an instance of {storageSettings.GetType()}."),
+    };
+
+    private T Create<T>(params object[] parameters) => ActivatorUtilities.CreateInstance<T>(serviceProvider, parameters);
+}
