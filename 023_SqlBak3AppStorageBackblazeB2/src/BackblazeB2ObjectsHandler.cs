@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Storage.Common;
 using Tortevik.SqlBak3.App.Storage.Common.Exceptions;
+using Tortevik.SqlBak3.Common.Storage;
 using Tortevik.Utils;
 
 namespace Tortevik.SqlBak3.App.Storage.BackblazeB2;
@@ -43,7 +44,8 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
             result.Skipped = false;
 
-            long total = localStream.Length, completed = 0;
+            long total = localStream.Length;
+            var validationProgressHandler = CreatePreparationProgressHandler(total, validationProgress ?? EmptyProgressD);
 
             using HashAlgorithm hashAlgorithm = checksum.GetHashAlgorithm();
             Logger?.LogDebug("Checksum type {hashAlgorithm}.", hashAlgorithm);
@@ -64,13 +66,13 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
                     for (int partIndex = 0; partIndex < checksum.PartCount - 1; partIndex++)
                     {
-                        using StreamRangeAsyncReader partStream = new(localStream, null, partStartIndex, checksum.PartSize, (length, _) => { if (validationProgress != null) validationProgress(Interlocked.Add(ref completed, length), total); return Task.CompletedTask; }, null);
+                        using StreamRangeAsyncReader partStream = new(localStream, null, partStartIndex, checksum.PartSize, validationProgressHandler);
                         byte[] partHash = await hashAlgorithm.ComputeStreamHashAsync(partStream, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                         totalHash = totalHash.Concat(partHash).ToArray();
                         partStartIndex += checksum.PartSize;
                     }
 
-                    using (StreamRangeAsyncReader lastPartStream = new(localStream, null, partStartIndex, fileInfo.Length - partStartIndex, (length, _) => { if (validationProgress != null) validationProgress(Interlocked.Add(ref completed, length), total); return Task.CompletedTask; }, null))
+                    using (StreamRangeAsyncReader lastPartStream = new(localStream, null, partStartIndex, fileInfo.Length - partStartIndex, validationProgressHandler))
                     {
                         byte[] lastPartHash = await hashAlgorithm.ComputeStreamHashAsync(lastPartStream, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                         totalHash = totalHash.Concat(lastPartHash).ToArray();
@@ -79,7 +81,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
                 }
                 else
                 {
-                    using StreamRangeAsyncReader tmpStream = new(localStream, null, 0, total, (length, _) => { if (validationProgress != null) validationProgress(Interlocked.Add(ref completed, length), total); return Task.CompletedTask; }, null);
+                    using StreamRangeAsyncReader tmpStream = new(localStream, null, 0, total, validationProgressHandler);
                     byte[] hash = await hashAlgorithm.ComputeStreamHashAsync(tmpStream, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                     checksumCalculated = BytesToHexString(hash);
                 }
@@ -103,7 +105,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
         return result;
     }
 
-    private static StorageObject? TransformStorageObjectByObjectTypes(StorageObject? storageObject, StorageObjectTypes objectTypes)
+    private static StorageObject? TransformStorageObjectByObjectTypes(StorageObject? storageObject, StorageObjectTypeEnum objectTypes)
     {
         if (storageObject != null && objectTypes.HasFlag(storageObject.ObjectType))
         {

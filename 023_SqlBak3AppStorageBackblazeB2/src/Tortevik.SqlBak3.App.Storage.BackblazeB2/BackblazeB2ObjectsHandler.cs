@@ -1,13 +1,12 @@
 using Tortevik.SqlBak3.App.Storage.BackblazeB2.Data;
 using Tortevik.SqlBak3.App.Storage.BackblazeB2.Interaction;
 using Tortevik.SqlBak3.App.Storage.Common;
-using Tortevik.SqlBak3.App.Storage.Common.ObjectsHandling;
 using System.Security.Cryptography;
 using System.Text.Json;
 
 namespace Tortevik.SqlBak3.App.Storage.BackblazeB2;
 
-public sealed partial class BackblazeB2ObjectsHandler(StorageContextData storageContextData) : HttpBasedStorageObjectsHandler(storageContextData)
+public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsHandler
 {
     private async Task<HttpRequestMessage> CreateListFileNamesRequestMessageAsync(CancellationToken cancellationToken, string? prefix, string? startFileName)
     {
@@ -80,7 +79,7 @@ public sealed partial class BackblazeB2ObjectsHandler(StorageContextData storage
 
         string uri = BuildUri(authorizationData.ApiUrl, ApiVersionUrl, "b2_start_large_file").AbsoluteUri;
 
-        B2StartLargeFileRequest b2StartLargeFileRequest = new(uri, authorizationData.AuthorizationToken, bucketId, fileName, ContentType: null)
+        B2StartLargeFileRequest b2StartLargeFileRequest = new(uri, authorizationData.AuthorizationToken, bucketId, fileName, contentType: null)
         {
             FileInfo = fileInfo
         };

@@ -75,7 +75,7 @@ namespace Tortevik.SqlBak3.App.Storage.Common
         protected virtual StorageInvalidDirectoryNameException CreateInvalidDirectoryNameException(string directoryName, Exception innerException)
             => new StorageInvalidDirectoryNameException(directoryName, innerException);
 
-        protected virtual StorageFileNotFoundException CreateFileNotFoundException(StorageObjectId fileId, Exception innerException)
+        protected virtual StorageFileNotFoundException CreateFileNotFoundException(StorageObjectId fileId, Exception innerException = null)
             => new StorageFileNotFoundException(GetObjectDisplayPath(fileId), innerException);
 
         protected virtual StorageDirectoryNotFoundException CreateDirectoryNotFoundException(StorageObjectId directoryId, Exception innerException)

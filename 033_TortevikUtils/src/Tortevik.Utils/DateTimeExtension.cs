@@ -11,4 +11,9 @@ public static class DateTimeExtension
 		DateTimeKind.Unspecified => DateTime.SpecifyKind(value, DateTimeKind.Utc),
 		_ => value,
 	};
+
+	/// <summary>
+	/// Milliseconds since the Unix epoch.
+	/// </summary>
+	public static long ToUnixMilliseconds(this DateTime value) => new DateTimeOffset(value.ToUTC()).ToUnixTimeMilliseconds();
 }

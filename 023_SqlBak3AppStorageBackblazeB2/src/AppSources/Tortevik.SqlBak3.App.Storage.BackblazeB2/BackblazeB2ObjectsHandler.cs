@@ -60,7 +60,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
             attemptNumber++;
 
-            var data = await DoGetUploadUrlRequestAsync (cancellationToken).ConfigureAwait (false);
+            var data = await GetUploadUrlAsync (cancellationToken).ConfigureAwait (false);
 
             if (string.IsNullOrEmpty (sha1))
             {
@@ -136,17 +136,6 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
         }
     }
 
-    private async Task<HttpRequestMessage> CreateCancelLargeFileRequestMessageAsync (string fileId, CancellationToken cancellationToken)
-    {
-        var authorizationData = await GetAuthorizationDataAsync (cancellationToken).ConfigureAwait (false);
-        var uri               = BuildUri (authorizationData.ApiUrl, [ApiVersionUrl, "b2_cancel_large_file"]).AbsoluteUri;
-
-        var rr = new B2CancelLargeFileRequest (uri, authorizationData.AuthorizationToken, fileId);
-
-        var request = rr.CreateRequestMessage();
-        return request;
-    }
-
     private Func<int, CancellationToken, ValueTask> CreateUploadPartsAction (string fileId, Stream sourceStream, SemaphoreSlim sourceStreamLock, BackblazeB2FileUploadInfo fileUploadInfo, UploadPartData[] uploadParts, Func<long, CancellationToken, Task> uploadProgress, CancellationTokenSource cts)
     {
         return InlineUploadActionAsync;
@@ -216,7 +205,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
                             }
                         }
 
-                        var data = await DoGetUploadPartUrlRequestAsync (fileId).ConfigureAwait (false);
+                        var data = await DoGetUploadPartUrlRequestAsync (fileId, ct).ConfigureAwait (false);
 
                         var rr = new B2UploadPartRequest (data.UploadUrl, data.AuthorizationToken, partNumber, partSha1);
 

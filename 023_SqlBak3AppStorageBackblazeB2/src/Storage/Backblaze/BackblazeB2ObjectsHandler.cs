@@ -143,7 +143,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
         bool isBreak;
         do
         {
-            var response = await DoListFileVersionsRequestAsync(absolutePath, startFileName, startFileId, cancellationToken).ConfigureAwait(false);
+            var response = await ListFileVersionsAsync(absolutePath, startFileName, startFileId, cancellationToken).ConfigureAwait(false);
 
             if (response.Files.Any())
             {
@@ -195,19 +195,10 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
     protected override async Task<StorageFile> DoDownloadFileAsync(Stream targetStream, StorageFile file, Func<long, CancellationToken, Task>? downloadProgress, CancellationToken cancellationToken)
     {
-        var b2Request = new Func<Task<HttpRequestMessage>>(async () =>
-        {
-            var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
+        var downloadPartSize = Math.Max(MinDownloadPartSize, (long)Math.Ceiling(file.Length / (double)Math.Max(1, _storageSettings.DownloadThreadsCount)));
 
-            var httpRequest = new HttpRequestMessage(HttpMethod.Get, authorizationData.DownloadUrl + "/file/" + authorizationData.BucketName + "/" + Uri.EscapeDataString(file.ObjectId.RelativePath));
-
-            httpRequest.Headers.TryAddWithoutValidation(B2HttpHeaders.AUTHORIZATION, authorizationData.AuthorizationToken);
-
-            return httpRequest;
-        });
-
-
-        await HttpDownloadFileAsync(targetStream, file, downloadProgress, b2Request, cancellationToken).ConfigureAwait(false);
+        await DoDownloadFileAsync(targetStream, file.Length, downloadPartSize, (from, to, ct) => CreateDownloadFileRequestMessageAsync(file.ObjectId.NativeId!, from, to, ct),
+            RequestHeadersAsync, TransferBufferSize, TransferBufferTimeout, GetMaxRetries(), downloadProgress, cancellationToken).ConfigureAwait(false);
 
         return file;
     }
@@ -280,14 +271,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
         var position = sourceStream.Position;
         var total = sourceStream.Length;
-        long completed = 0;
-
-        Task ReportPreparationProgressAsync(long bytesRead, CancellationToken token)
-        {
-            completed += bytesRead;
-            preparationProgress(completed, total);
-            return Task.CompletedTask;
-        }
+        var reportPreparationProgressAsync = CreatePreparationProgressHandler(total, preparationProgress);
 
         try
         {
@@ -296,7 +280,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
             {
                 uploadParts = null;
 
-                using var tmpStream = new StreamRangeAsyncReader(sourceStream, null, 0, total, ReportPreparationProgressAsync, null);
+                using var tmpStream = new StreamRangeAsyncReader(sourceStream, null, 0, total, reportPreparationProgressAsync);
 
                 var fileHashData = await sha1.ComputeStreamHashAsync(tmpStream, cancellationToken).ConfigureAwait(false);
                 fileHash = BytesToHexString(fileHashData);
@@ -321,7 +305,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
                     var from = uploadPartSize * partIndex;
                     var partSize = partIndex == partsCount - 1 ? total - from : uploadPartSize;
 
-                    using var partStream = new StreamRangeAsyncReader(sourceStream, null, from, partSize, ReportPreparationProgressAsync, null);
+                    using var partStream = new StreamRangeAsyncReader(sourceStream, null, from, partSize, reportPreparationProgressAsync);
                     var partHash = await sha1.ComputeStreamHashAsync(partStream, cancellationToken).ConfigureAwait(false);
 
                     uploadParts[partIndex] = new UploadPartData
@@ -389,83 +373,9 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
         {
             var sourceStream = fileUploadInfo.SourceStream;
             var total = sourceStream.Length;
-            long transferred = 0;
-            var attemptNumber = 1;
             var sha1Str = fileUploadInfo.FileHash;
 
-            async Task<HttpRequestMessage> B2Request()
-            {
-                // If request fails make new request
-                if (attemptNumber > 1)
-                {
-                    // Progress back
-                    if (uploadProgress != null)
-                    {
-                        await uploadProgress(-transferred, cancellationToken).ConfigureAwait(false);
-                    }
-
-                    transferred = 0;
-                }
-
-                attemptNumber++;
-
-                using var memoryStream = new MemoryStream();
-                var p = new StorageProgressHandler(async currTransferred =>
-                {
-                    transferred += currTransferred;
-
-                    // Transfer progress
-                    if (uploadProgress != null)
-                    {
-                        await uploadProgress(transferred, cancellationToken).ConfigureAwait(false);
-                    }
-                }, cancellationToken);
-
-                using var sha1 = SHA1.Create();
-                sourceStream.Position = 0;
-
-                await sourceStream.CopyToAsync(memoryStream, sha1, 0, total, p.Hander, cancellationToken).ConfigureAwait(false);
-
-                if (sha1Str != string.Empty)
-                {
-                    var sha1Str2 = BytesToHexString(sha1.Hash!);
-                    if (sha1Str != sha1Str2)
-                    {
-                        throw new StorageUnexpectedException(string.Format(BackblazeB2Strings.ERROR_Sha1ValuesIsNotEqual3, sha1Str2, sha1Str, absolutePath), null);
-                    }
-                }
-
-                var bytes = memoryStream.ToArray();
-
-                var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-                // POST https://api005.backblazeb2.com/file/{someBucket}/{fileName}
-                // 2021-10-15: b2_upload_file https://www.backblaze.com/b2/docs/b2_upload_file.html
-                // 2023-10-15: Choose the right domain for Upload Calls https://www.backblaze.com/b2/docs/integration_checklist.html#choose-the-right-domain-for-upload-calls
-                var httpRequest = new HttpRequestMessage(HttpMethod.Post, authorizationData.UploadUrl + "/file/" + authorizationData.BucketName + "/" + Uri.EscapeDataString(fileUploadInfo.Directory.RelativePathWithName));
-
-                httpRequest.Headers.Remove(HttpRequestHeader.Connection.ToString());
-                httpRequest.Headers.TryAddWithoutValidation(HttpRequestHeader.ContentLength.ToString(), bytes.Length.ToString());
-                httpRequest.Headers.TryAddWithoutValidation(HttpRequestHeader.ContentType.ToString(), fileUploadInfo.ContentType); // "application/octet-stream"
-                httpRequest.Headers.TryAddWithoutValidation(B2HttpHeaders.X_BZ_FILE_NAME, Uri.EscapeDataString(absolutePath));
-                httpRequest.Headers.TryAddWithoutValidation(B2HttpHeaders.X_BZ_CONTENT_SHA1, sha1Str);
-                httpRequest.Headers.TryAddWithoutValidation(B2HttpHeaders.AUTHORIZATION, authorizationData.AuthorizationToken);
-
-                if (fileUploadInfo.CreatedAt != null)
-                {
-                    httpRequest.Headers.TryAddWithoutValidation($"{B2HttpHeaders.X_BZ_INFO_PREFIX}src_created_at", ((DateTimeOffset)fileUploadInfo.CreatedAt.Value).ToUnixTimeMilliseconds().ToString());
-                }
-
-                if (fileUploadInfo.ModifiedAt != null)
-                {
-                    httpRequest.Headers.TryAddWithoutValidation($"{B2HttpHeaders.X_BZ_INFO_PREFIX}src_last_modified_millis", ((DateTimeOffset)fileUploadInfo.ModifiedAt.Value).ToUnixTimeMilliseconds().ToString());
-                }
-
-                httpRequest.Content = new ByteArrayContent(bytes);
-                httpRequest.Content.Headers.TryAddWithoutValidation("Content-Type", fileUploadInfo.ContentType);
-
-                return httpRequest;
-            }
+            var B2Request = CreateUploadFileRequestRequestMessageFactory(sha1Str, absolutePath, fileUploadInfo, sourceStream, total, uploadProgress ?? EmptyProgressL, cancellationToken);
 
             try
             {
@@ -514,8 +424,12 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
     {
         var sourceStream = fileUploadInfo.SourceStream;
 
-        var fileId = await DoStartLargeFileRequestAsync(fileUploadInfo.AbsoluteFilePath, fileUploadInfo.ContentType, fileUploadInfo.CreatedAt, fileUploadInfo.ModifiedAt, cancellationToken)
-                     .ConfigureAwait(false);
+        var fileInfo = new Dictionary<string, string> { [B2FileData.LargeFileSha1FileInfo] = fileUploadInfo.FileHash };
+        if (fileUploadInfo.CreatedAt != null) fileInfo[B2FileData.SrcCreatedMillisFileInfo] = fileUploadInfo.CreatedAt.Value.ToUnixMilliseconds().ToString();
+        if (fileUploadInfo.ModifiedAt != null) fileInfo[B2FileData.SrcLastModifiedMillisFileInfo] = fileUploadInfo.ModifiedAt.Value.ToUnixMilliseconds().ToString();
+
+        var fileId = (await StartLargeFileAsync(fileUploadInfo.AbsoluteFilePath, fileInfo, cancellationToken)
+                     .ConfigureAwait(false)).FileId;
 
         try
         {
@@ -535,6 +449,25 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
             throw;
         }
+    }
+
+    /// <summary>
+    /// Uploads the parts of a started large file, several at a time, and finishes it.
+    /// </summary>
+    private async Task<StorageFile> DoUploadLargeFileRequestAsync(BackblazeB2FileUploadInfo fileUploadInfo, string fileId, Func<long, CancellationToken, Task>? uploadProgress, CancellationToken cancellationToken)
+    {
+        var uploadParts = fileUploadInfo.UploadParts!;
+
+        using var sourceStreamLock = new SemaphoreSlim(1, 1);
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+
+        await Parallel.ForEachAsync(Enumerable.Range(0, uploadParts.Length),
+            new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, _storageSettings.UploadThreadsCount), CancellationToken = cts.Token },
+            CreateUploadPartsAction(fileId, fileUploadInfo.SourceStream, sourceStreamLock, fileUploadInfo, uploadParts, uploadProgress ?? EmptyProgressL, cts)).ConfigureAwait(false);
+
+        var response = await DoFinishLargeFileRequestAsync(fileId, uploadParts.Select(p => p.Sha1!), cancellationToken).ConfigureAwait(false);
+
+        return ToStorageFile(response);
     }
 
     #endregion

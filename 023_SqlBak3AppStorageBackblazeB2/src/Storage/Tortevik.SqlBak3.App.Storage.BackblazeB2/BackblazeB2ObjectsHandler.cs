@@ -27,26 +27,14 @@ using System.Security.Cryptography;
 
 namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 {
-	using
-		StorageFileChecksum =
-			Tortevik.SqlBak3.App.Storage.Common.Checksum.StorageFileChecksum<Tortevik.SqlBak3.App.Storage.Common.StorageObject>;
-
 	public sealed partial class BackblazeB2ObjectsHandler: HttpBasedStorageObjectsHandler
 	{
-		private const string BackblazeB2ApiUrl = "https://api.backblazeb2.com";
+		private static readonly string BackblazeB2ApiUrl = Environment.GetEnvironmentVariable("SQLBAK_CLI_B2_API_URL") ?? "https://api.backblazeb2.com";
 		private const string ApiVersionUrl = "b2api/v2";
 		private const char DirectorySeparatorChar = '/';
 		private const string EmptyFileName = ".bzEmpty";
 		private const string ContentTypeDefault = "b2/x-auto";
 		private const int MinDownloadPartSize = 1024 * 1024; // Minimum download part size.
-
-		private static readonly Regex InvalidCharsRegex = new(
-			@"[\u007F\p{Cc}\\/:*?""<>|]",
-			RegexOptions.Compiled);
-
-		private static readonly Regex LargeFileSha1ValidValue = new(@"^(?<h>[0-9a-fA-F]{40})[,;](?<ps>\d{1,20})[,;](?<pc>\d{1,20})$", RegexOptions.Compiled);
-		private static readonly Regex Sha1ValidValue = new(@"^(?!\s*$)(?<h>\S+)$", RegexOptions.Compiled);
-		private static readonly Regex Md5ValidValue = new(@"^(?!\s*$)(?<h>\S+)$", RegexOptions.Compiled);
 
 		private readonly BackblazeB2Settings _storageSettings;
 		private B2AuthorizationData? _authorizationData;
@@ -80,7 +68,7 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 		private static StorageUnexpectedException CreateUsageCapExceededRequestException(string request, Exception innerException) =>
 			new StorageUnexpectedException(string.Format(BackblazeB2Strings.ERROR_UsageCapExceeded1, request), innerException);
 
-		private StorageFileNotFoundException CreateFileNotFoundException(string absolutePath, Exception innerException) =>
+		private StorageFileNotFoundException CreateFileNotFoundException(string absolutePath, Exception? innerException = null) =>
 			new(ToDisplayPath(_storageSettings.BucketName, absolutePath), innerException);
 
 		#endregion
@@ -170,7 +158,7 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 
 			if (fileInfo.Sha1 is not null && (match = Sha1ValidValue.Match(fileInfo.Sha1)).Success) {
 				checksum = new(match.Groups["h"].Value, fileInfo.Length, 1, static () => SHA1.Create());
-			} else if (fileInfo.FileInfo.TryGetValue("large_file_sha1", out var largeFileSha1) && largeFileSha1 is not null && (match = LargeFileSha1ValidValue.Match(largeFileSha1)).Success) {
+			} else if (fileInfo.FileInfo?.TryGetValue("large_file_sha1", out var largeFileSha1) == true && largeFileSha1 is not null && (match = LargeFileSha1ValidValue.Match(largeFileSha1)).Success) {
 				checksum = new(largeFileSha1, long.Parse(match.Groups["ps"].Value), int.Parse(match.Groups["pc"].Value), static () => SHA1.Create());
 			} else if (fileInfo.Md5 is not null && (match = Md5ValidValue.Match(fileInfo.Md5)).Success) {
 				checksum = new(fileInfo.Md5, fileInfo.Length, 1, static () => CustomMD5.Create());
@@ -258,6 +246,15 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 			return result;
 		}
 
+		private async Task<T> DoRequestAsync<T>(Func<Task<HttpRequestMessage>> requestMessageBuilder, CancellationToken cancellationToken)
+			where T : class
+		{
+			using var responseMessage = await RequestHeadersAsync(requestMessageBuilder, cancellationToken).ConfigureAwait(false);
+			await EnsureSuccessStatusCodeAsync(responseMessage, cancellationToken).ConfigureAwait(false);
+
+			return await RestHelper.ReadContentAsJsonAsync<T>(responseMessage, BackblazeB2Helper.JsonSerializerOptionsDefault, cancellationToken).ConfigureAwait(false);
+		}
+
 		private async Task<B2AuthorizeAccountResponseData> DoAuthorizeAccountRequestAsync(CancellationToken cancellationToken)
 		{
 			var requestUri = BuildUri(BackblazeB2ApiUrl, ApiVersionUrl, "b2_authorize_account");
@@ -302,239 +299,68 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 			return authorizationData;
 		}
 
-		private async Task<B2BucketData> GetBucketDataAsync(CancellationToken cancellationToken)
-		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_list_buckets");
-
-			var response = await RequestAsync<B2ListBucketsResponseData>(() =>
-			{
-				B2ListBucketsRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					BucketId: null);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			var bucket = response.Buckets.Single(b => b.BucketName == _storageSettings.BucketName);
-			return bucket;
-		}
-
 		private async Task<string> GetBucketIdAsync(CancellationToken cancellationToken)
 		{
 			var result = _bucketId;
 
-			result ??= _bucketId = (await GetBucketDataAsync(cancellationToken).ConfigureAwait(false)).BucketId;
+			result ??= _bucketId = (await ValidateBucketAsync(cancellationToken).ConfigureAwait(false)).BucketId;
 
 			return result;
 		}
 
 		private async Task<B2GetFileInfoResponseData> DoGetFileInfoRequestAsync(string fileId, CancellationToken cancellationToken)
 		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
+			try {
+				var response = await RequestAsync<B2GetFileInfoResponseData>(async () =>
+				{
+					var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
 
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_get_file_info");
+					var requestUri = BuildUri(
+						authorizationData.ApiUrl,
+						ApiVersionUrl, "b2_get_file_info");
 
-			var response = await RequestAsync<B2GetFileInfoResponseData>(() =>
-			{
-				B2GetFileInfoRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken, fileId);
-				var requestMessage = request.CreateRequestMessage();
+					B2GetFileInfoRequest request = new(
+						requestUri.AbsoluteUri,
+						authorizationData.AuthorizationToken, fileId);
+					var requestMessage = request.CreateRequestMessage();
 
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
+					return requestMessage;
+				}, cancellationToken).ConfigureAwait(false);
 
-			return response;
-		}
-
-		private async Task<B2ListFileNamesResponseData> DoListFileNamesRequestAsync(string? prefix, string? startFileName, CancellationToken cancellationToken)
-		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var bucketId = await GetBucketIdAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_list_file_names");
-
-			var response = await RequestAsync<B2ListFileNamesResponseData>(() =>
-			{
-				B2ListFileNamesRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					bucketId, prefix, startFileName);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			return response;
-		}
-
-		private async Task<B2ListFileVersionsResponseData> DoListFileVersionsRequestAsync(string? prefix, string? startFileName, string? startFileId, CancellationToken cancellationToken)
-		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var bucketId = await GetBucketIdAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_list_file_versions");
-
-			var response = await RequestAsync<B2ListFileVersionsResponseData>(() =>
-			{
-				B2ListFileVersionsRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					bucketId, prefix, startFileName, startFileId);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			return response;
+				return response;
+			} catch (BackblazeB2Exception e) when (e.ErrorCodeLowCase == "not_found") {
+				throw CreateFileNotFoundException($"id:{fileId}", e);
+			}
 		}
 
 		private async Task<B2DeleteFileVersionResponseData> DoDeleteFileVersionRequestAsync(string fileName, string fileId, CancellationToken cancellationToken)
 		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
+			try {
+				var response = await RequestAsync<B2DeleteFileVersionResponseData>(() => CreateDeleteFileVersionRequestMessageAsync(cancellationToken, fileName, fileId), cancellationToken).ConfigureAwait(false);
 
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_delete_file_version");
-
-			var response = await RequestAsync<B2DeleteFileVersionResponseData>(() =>
-			{
-				B2DeleteFileVersionRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					fileName, fileId);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			return response;
-		}
-
-		private async Task<B2GetUploadUrlResponseData> DoGetUploadUrlRequestAsync(CancellationToken cancellationToken)
-		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var bucketId = await GetBucketIdAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_get_upload_url");
-
-			var response = await RequestAsync<B2GetUploadUrlResponseData>(() =>
-			{
-				B2GetUploadUrlRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					bucketId);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			return response;
-		}
-
-		private async Task<B2StartLargeFileResponseData> DoStartLargeFileRequestAsync(string fileName, IDictionary<string, string?>? fileInfo, CancellationToken cancellationToken)
-		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var bucketId = await GetBucketIdAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_start_large_file");
-
-			var response = await RequestAsync<B2StartLargeFileResponseData>(() =>
-			{
-				B2StartLargeFileRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					bucketId, fileName, null, fileInfo);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
-
-			return response;
+				return response;
+			} catch (BackblazeB2Exception e) when (e.ErrorCodeLowCase == "file_not_present") {
+				throw CreateFileNotFoundException(fileName, e);
+			}
 		}
 
 		private async Task<B2FinishLargeFileResponseData> DoFinishLargeFileRequestAsync(string fileId, IEnumerable<string> partSha1Array, CancellationToken cancellationToken)
 		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_finish_large_file");
-
-			var response = await RequestAsync<B2FinishLargeFileResponseData>(() =>
-			{
-				B2FinishLargeFileRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					fileId, partSha1Array);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
+			var response = await RequestAsync<B2FinishLargeFileResponseData>(() => CreateFinishLargeFileRequestMessageAsync(cancellationToken, fileId, partSha1Array), cancellationToken).ConfigureAwait(false);
 
 			return response;
 		}
 
 		private async Task<B2CancelLargeFileResponseData> DoCancelLargeFileRequestAsync(string fileId, CancellationToken cancellationToken)
 		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_cancel_large_file");
-
-			var response = await RequestAsync<B2CancelLargeFileResponseData>(() =>
-			{
-				B2CancelLargeFileRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					fileId);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
+			var response = await RequestAsync<B2CancelLargeFileResponseData>(() => CreateCancelLargeFileRequestMessageAsync(cancellationToken, fileId), cancellationToken).ConfigureAwait(false);
 
 			return response;
 		}
 
 		private async Task<B2GetUploadPartUrlResponseData> DoGetUploadPartUrlRequestAsync(string fileId, CancellationToken cancellationToken)
 		{
-			var authorizationData = await GetAuthorizationDataAsync(cancellationToken).ConfigureAwait(false);
-
-			var requestUri = BuildUri(
-				authorizationData.ApiUrl,
-				ApiVersionUrl, "b2_get_upload_part_url");
-
-			var response = await RequestAsync<B2GetUploadPartUrlResponseData>(() =>
-			{
-				B2GetUploadPartUrlRequest request = new(
-					requestUri.AbsoluteUri,
-					authorizationData.AccountId, authorizationData.AuthorizationToken,
-					fileId);
-				var requestMessage = request.CreateRequestMessage();
-
-				return Task.FromResult(requestMessage);
-			}, cancellationToken).ConfigureAwait(false);
+			var response = await RequestAsync<B2GetUploadPartUrlResponseData>(() => CreateGetUploadPartUrlRequestMessageAsync(fileId, cancellationToken), cancellationToken).ConfigureAwait(false);
 
 			return response;
 		}
@@ -610,20 +436,21 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 			B2ListFileNamesResponseData fileInfoListInfo;
 
 			string? startFileName = null;
+			var prefix = (absolutePath.Length > 0 ? absolutePath + DirectorySeparatorChar : absolutePath) + Regex.Match(draftMask ?? string.Empty, @"^[^\?\*]*").Value;
 
 			do {
-				fileInfoListInfo = (await DoListFileNamesRequestAsync(absolutePath, startFileName, cancellationToken).ConfigureAwait(false));
+				fileInfoListInfo = (await ListFileNamesAsync(prefix, startFileName, cancellationToken).ConfigureAwait(false));
 
 				foreach (var item in fileInfoListInfo.Files) {
 					var storageObject = ToStorageObject(item);
 
-					if (storageObject is not null && objectTypes.HasFlag(storageObject.Type) &&
-					    FileNamesMaskParser.IsNameMatchMask(storageObject.Id.Name, draftMask)) {
+					if (storageObject is not null && objectTypes.HasFlag(storageObject.ObjectType) &&
+					    FileNamesMaskParser.IsNameMatchMask(storageObject.Name, draftMask)) {
 						yield return storageObject;
 					}
-
-					startFileName = fileInfoListInfo.NextFileName;
 				}
+
+				startFileName = fileInfoListInfo.NextFileName;
 			} while (fileInfoListInfo.NextFileName is not null);
 		}
 

@@ -125,7 +125,7 @@ public abstract class HttpBasedStorageObjectsHandler : AbstractStorageObjectsHan
 
         while (restSize > 0)
         {
-            long partSize = downloadPartSize + restSize % downloadPartSize;
+            long partSize = restSize < downloadPartSize ? restSize : downloadPartSize + restSize % downloadPartSize;
             long rangeTo = rangeFrom + partSize - 1;
 
             var downloadPartTask = DownloadPartAsync(rangeFrom, rangeTo, downloadPartNumber, cts.Token);

@@ -27,11 +27,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 		try
 		{
 			var b2GetUploadUrlResponse = await RequestAsync<B2GetUploadUrlResponseData>(
-				async () =>
-				{
-					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
-					return new B2GetUploadUrlRequest(authorizationData.AuthorizationToken, authorizationData.Buckets.Allowed.BucketId);
-				},
+				() => CreateGetUploadUrlRequestMessageAsync(cancellationToken),
 				cancellationToken).ConfigureAwait(false);
 
 			return b2GetUploadUrlResponse;
@@ -63,12 +59,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 		try
 		{
 			var pathListRequestResponseData = await RequestAsync<B2ListFileVersionsResponseData>(
-				async () =>
-				{
-					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
-					var bucketData = await ValidateBucketAsync(cancellationToken);
-					return new B2ListFileVersionsRequest(authorizationData.AuthorizationToken, bucketData.BucketId, startFileName, startFileId, new B2ListFileVersionsRequestSettings(Prefix: prefix));
-				},
+				() => CreateListFileVersionsRequestMessageAsync(cancellationToken, prefix, startFileName, startFileId),
 				cancellationToken).ConfigureAwait(false);
 
 			return pathListRequestResponseData;
@@ -94,19 +85,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 		try
 		{
 			var response = await RequestAsync<B2ListFileNamesResponseData>(
-				async () =>
-				{
-					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
-					var bucketData = await ValidateBucketAsync(cancellationToken);
-					return new B2ListFileNamesRequest(
-						authorizationToken: authorizationData.AuthorizationToken,
-						bucketId: bucketData.BucketId,
-						startFileName: startFileName,
-						settings: new B2ListFileNamesRequestSettings(
-							Prefix: prefix
-						)
-					);
-				},
+				() => CreateListFileNamesRequestMessageAsync(cancellationToken, prefix, startFileName),
 				cancellationToken).ConfigureAwait(false);
 
 			return response;
@@ -132,20 +111,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 		try
 		{
 			var largeFileResponse = await RequestAsync<B2StartLargeFileResponseData>(
-				async () =>
-				{
-					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
-					return new B2StartLargeFileRequest
-					(
-						authorizationToken: authorizationData.AuthorizationToken,
-						bucketId: authorizationData.Buckets.Allowed.BucketId,
-						settings: new BackblazeB2LargeFileRequestSettings
-						(
-							FileName: fileName,
-							FileInfo: fileInfo
-						)
-					);
-				},
+				() => CreateStartLargeFileRequestMessageAsync(cancellationToken, fileName, fileInfo),
 				cancellationToken).ConfigureAwait(false);
 
 			return largeFileResponse;
@@ -173,8 +139,8 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 			var response = await RequestAsync<B2ListBucketsResponseData>(
 				async () =>
 				{
-					var authorizationData = await ValidateAuthorizationDataAsync(cancellationToken);
-					return new B2ListBucketsRequest(authorizationData.AuthorizationToken);
+					var authorizationData = await GetAuthorizationDataAsync(cancellationToken);
+					return new B2ListBucketsRequest(BuildUri(authorizationData.ApiUrl, ApiVersionUrl, "b2_list_buckets").AbsoluteUri, authorizationData.AccountId, authorizationData.AuthorizationToken) { BucketName = _storageSettings.BucketName }.CreateRequestMessage();
 				},
 				cancellationToken).ConfigureAwait(false);
 

@@ -71,6 +71,12 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2 {
             }
         }
         
+        internal static string ERROR_Sha1ValuesIsNotEqual3 {
+            get {
+                return ResourceManager.GetString("ERROR_Sha1ValuesIsNotEqual3", resourceCulture);
+            }
+        }
+        
         internal static string ERROR_UnexpectedFileAction1 {
             get {
                 return ResourceManager.GetString("ERROR_UnexpectedFileAction1", resourceCulture);
