@@ -19,6 +19,8 @@ namespace Tortevik.SqlBak3.App.Storage.FTP
     /// </summary>
     public sealed class FtpObjectsHandler : FtpObjectsHandlerBase<Ftp, FtpObjectsHandler.IStorageSettings>
     {
+        private const int MaxLogMessageLines = 20;
+
         /// <summary>
         ///     Инициализирует новый экземпляр класса <see cref="FtpObjectsHandler" />.
         /// </summary>
@@ -72,9 +74,9 @@ namespace Tortevik.SqlBak3.App.Storage.FTP
         private static FtpProxyAuthentication ToRebexFtpProxyAuthentication(FtpProxyAuthenticationMethodEnum ftpProxyAuthentication)
         {
             FtpProxyAuthentication rebexFtpProxyAuthentication =
-                ftpProxyAuthentication == FtpProxyAuthenticationMethodEnum.Auto ? FtpProxyAuthentication.Auto :
+                ftpProxyAuthentication == FtpProxyAuthenticationMethodEnum.Digest ? FtpProxyAuthentication.Digest :
                 ftpProxyAuthentication == FtpProxyAuthenticationMethodEnum.Basic ? FtpProxyAuthentication.Basic :
-                ftpProxyAuthentication == FtpProxyAuthenticationMethodEnum.NtlmOrNegotiate ? FtpProxyAuthentication.NtlmOrNegotiate :
+                ftpProxyAuthentication == FtpProxyAuthenticationMethodEnum.Ntlm ? FtpProxyAuthentication.NtlmOrNegotiate :
                 throw new ArgumentOutOfRangeException(nameof(ftpProxyAuthentication));
 
             return rebexFtpProxyAuthentication;
@@ -105,24 +107,24 @@ namespace Tortevik.SqlBak3.App.Storage.FTP
         {
             Ftp client = new();
 
-            FtpClientLogWriter logWriter = new(Logger, _storageSettings.MaxLogMessageLines);
+            FtpClientLogWriter logWriter = new(Logger, MaxLogMessageLines);
             client.LogWriter = logWriter;
 
-            client.Timeout = (int)_storageSettings.IoTimeout.TotalMilliseconds;
+            client.Timeout = _storageSettings.Timeout;
             client.Passive = _storageSettings.Passive;
 
             client.ValidatingCertificate += this.OnValidatingCertificate;
 
-            string serverHost = _storageSettings.Host;
-            int serverPort = _storageSettings.Port;
+            string serverHost = _storageSettings.ServerName;
+            int serverPort = _storageSettings.ServerPort;
 
             IFtpProxySettings proxySettings = _storageSettings.ProxySettings;
             if (proxySettings is not null)
             {
-                client.Proxy.ProxyType = ToRebexFtpProxyType(proxySettings.Type);
+                client.Proxy.ProxyType = ToRebexFtpProxyType(proxySettings.ProxyType);
                 client.Proxy.Host = proxySettings.Host;
-                client.Proxy.Port = proxySettings.Port ?? client.Proxy.Port;
-                client.Proxy.UserName = proxySettings.Username;
+                client.Proxy.Port = proxySettings.Port;
+                client.Proxy.UserName = proxySettings.UserName;
                 client.Proxy.Password = proxySettings.Password;
                 client.Proxy.AuthenticationMethod = ToRebexFtpProxyAuthentication(proxySettings.AuthenticationMethod);
             }

@@ -34,9 +34,9 @@ public sealed class SftpObjectsHandler : FtpObjectsHandlerBase<Sftp, SftpObjects
     {
         return sftpProxyAuthentication switch
         {
-            SftpProxyAuthenticationMethodEnum.None => ProxyAuthentication.None,
+            SftpProxyAuthenticationMethodEnum.Digest => ProxyAuthentication.Digest,
             SftpProxyAuthenticationMethodEnum.Basic => ProxyAuthentication.Basic,
-            SftpProxyAuthenticationMethodEnum.NtlmSspi => ProxyAuthentication.NtlmSspi,
+            SftpProxyAuthenticationMethodEnum.Ntlm => ProxyAuthentication.NtlmSspi,
             _ => throw new System.ArgumentOutOfRangeException(nameof(sftpProxyAuthentication)),
         };
     }
@@ -99,11 +99,11 @@ public sealed class SftpObjectsHandler : FtpObjectsHandlerBase<Sftp, SftpObjects
 
         if (((SftpSettings)_storageSettings).ProxySettings is { } proxySettings)
         {
-            client.Proxy.ProxyType = ToRebexFtpProxyType(proxySettings.Type);
-            client.Proxy.Host = proxySettings.ServerName;
-            client.Proxy.Port = proxySettings.ServerPort;
+            client.Proxy.ProxyType = ToRebexFtpProxyType(proxySettings.ProxyType);
+            client.Proxy.Host = proxySettings.Host;
+            client.Proxy.Port = proxySettings.Port;
             client.Proxy.Credentials = new System.Net.NetworkCredential(proxySettings.UserName, proxySettings.Password);
-            client.Proxy.AuthenticationMethod = ToRebexFtpProxyAuthentication(proxySettings.Authentication);
+            client.Proxy.AuthenticationMethod = ToRebexFtpProxyAuthentication(proxySettings.AuthenticationMethod);
         }
 
         if (Logger is not null)
@@ -117,7 +117,7 @@ public sealed class SftpObjectsHandler : FtpObjectsHandlerBase<Sftp, SftpObjects
 
         byte[] serverFingerprint = client.Fingerprint.ToArray(SignatureHashAlgorithm.MD5);
 
-        if (!System.Linq.Enumerable.SequenceEqual(((SftpSettings)_storageSettings).ServerFingerprintMD5, serverFingerprint))
+        if (((SftpSettings)_storageSettings).ServerFingerprintMD5 is { } serverFingerprintMD5 && !System.Linq.Enumerable.SequenceEqual(serverFingerprintMD5, serverFingerprint))
         {
             client.Close();
             client.Dispose();
@@ -130,9 +130,9 @@ public sealed class SftpObjectsHandler : FtpObjectsHandlerBase<Sftp, SftpObjects
 
         Task loginTask = _storageSettings.AuthenticationMethod switch
         {
-            SftpAuthenticationMethodEnum.NONE => client.LoginAsync(sourceSettings.UserName, sourceSettings.Password),
-            SftpAuthenticationMethodEnum.PASSWORD => client.LoginAsync(sourceSettings.UserName, sourceSettings.Password),
-            SftpAuthenticationMethodEnum.SSH_KEY => InitializeKeyAuthenticationAsync(client, sourceSettings.UserName, sourceSettings.SshPrivateKeyData, sourceSettings.SshPrivateKeyPassword),
+            SftpAuthenticationMethodEnum.None => client.LoginAsync(sourceSettings.UserName, sourceSettings.Password),
+            SftpAuthenticationMethodEnum.Password => client.LoginAsync(sourceSettings.UserName, sourceSettings.Password),
+            SftpAuthenticationMethodEnum.PublicKey => InitializeKeyAuthenticationAsync(client, sourceSettings.UserName, sourceSettings.SshPrivateKeyData, sourceSettings.SshPrivateKeyPassword),
             _ => throw new System.InvalidOperationException(string.Format(FtpStrings.ERROR_UnsupportedSftpAuthenticationMethod1, _storageSettings.AuthenticationMethod)),
         };
 

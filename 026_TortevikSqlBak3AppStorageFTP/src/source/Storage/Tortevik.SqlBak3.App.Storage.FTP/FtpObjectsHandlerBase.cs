@@ -271,7 +271,14 @@ public abstract class
 		{
 			try
 			{
-				_ftpClient ??= await DoConnectAsync(cancellationToken).ConfigureAwait(false);
+				try
+				{
+					_ftpClient ??= await DoConnectAsync(cancellationToken).ConfigureAwait(false);
+				}
+				catch (Exception e) when (e is not StorageException && !e.IsCancellationException(cancellationToken))
+				{
+					throw new StorageConnectionException(e);
+				}
 			}
 			catch (StorageConnectionException e)
 			{
