@@ -18,5 +18,5 @@ public static class SourceObjectBackupExt
     }
     
     public static bool AlwaysCompress(this SourceObjectBackup sourceObjectBackup)
-        => sourceObjectBackup.BackupType == Tortevik.SqlBak3.Common.Backup.BackupTypeEnum.MySQL_BinaryLog;
+        => sourceObjectBackup.BackupType == Tortevik.SqlBak3.Common.Backup.BackupTypeEnum.MySQL_BinaryLog || sourceObjectBackup.BackupFiles.Skip(1).Any();
 }

@@ -5,7 +5,6 @@ using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.Utils;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.TemporaryObjects;
-using Tortevik.TemporaryObjects.SqlServer;
 
 namespace Tortevik.SqlBak3.App.Source.MsSql;
 
@@ -21,7 +20,7 @@ internal class MsSqlDatabase : SourceObject
     public string? SourceDatabaseName { get; init; }
     internal MsSqlDatabaseFile[] DbFiles { get; }
 
-    public override bool IsVisible => ObjectType != SourceObjectTypeEnum.Snapshot;
+    public override bool IsVisible => ObjectType != SourceObjectTypeEnum.MSSQL_Temporary;
     public override bool IsBackupAllowed => IsVisible && string.IsNullOrEmpty(SourceDatabaseName);
 
     public void EnsureHasDbFilesInfo()

@@ -8,7 +8,6 @@ namespace System.Text.RegularExpressions.Generated
 
     /// <summary>Custom <see cref="Regex"/>-derived type matching account names in the form user@domain or domain\user.</summary>
     [GeneratedCode("System.Text.RegularExpressions.Generator", "8.0.10.11423")]
-    [SkipLocalsInit]
     internal sealed class UserDomainRegex : Regex
     {
         /// <summary>Initializes the instance.</summary>

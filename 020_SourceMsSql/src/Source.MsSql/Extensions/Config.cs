@@ -3,7 +3,7 @@ using Tortevik.TemporaryObjects;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
-	public static class Config
+	public static partial class Config
 	{
 		public static IServiceCollection UseMsSqlTemporaryObjectsRemover(this IServiceCollection services)
 		{

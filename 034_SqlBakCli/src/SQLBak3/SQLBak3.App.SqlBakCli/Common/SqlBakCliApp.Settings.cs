@@ -75,6 +75,7 @@ internal partial class SqlBakCliApp
 			.UseJobRunLogConsoleWriter()
 			.UseDefaultJobRunTracerFactory()
 			.UseDefaultTemporaryObjectsHandler()
+			.UseMsSqlTemporaryObjectsRemover()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)
