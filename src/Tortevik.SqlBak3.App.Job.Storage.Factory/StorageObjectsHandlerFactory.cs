@@ -2,8 +2,13 @@ using Microsoft.Extensions.DependencyInjection;
 using Tortevik.Common;
 using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Common.Storage;
+using Tortevik.SqlBak3.App.Job.Storage.Settings.BackblazeB2;
 using Tortevik.SqlBak3.App.Job.Storage.Settings.Folder;
+using Tortevik.SqlBak3.App.Job.Storage.Settings.Ftp;
+using Tortevik.SqlBak3.App.Job.Storage.Settings.Sftp;
+using Tortevik.SqlBak3.App.Storage.BackblazeB2;
 using Tortevik.SqlBak3.App.Storage.Common;
+using Tortevik.SqlBak3.App.Storage.FTP;
 using Tortevik.SqlBak3.App.Storage.Folder;
 
 namespace Tortevik.SqlBak3.App.Job.Storage.Factory;
@@ -17,7 +22,12 @@ public class StorageObjectsHandlerFactory(IServiceProvider serviceProvider) : IS
     {
         BackupJobFolderSettings settings => Create<FolderObjectsHandler>(new FolderObjectsHandlerSettings(settings)),
         RestoreJobFolderSettings settings => Create<FolderObjectsHandler>(new FolderObjectsHandlerSettings(settings)),
-        // FTP, SFTP (026) and Backblaze B2 (023): their adapters come in here with their handlers.
+        BackupJobFtpSettings settings => Create<FtpObjectsHandler>(new FtpObjectsHandlerSettings(settings)),
+        RestoreJobFtpSettings settings => Create<FtpObjectsHandler>(new FtpObjectsHandlerSettings(settings)),
+        BackupJobSftpSettings settings => Create<SftpObjectsHandler>(new SftpObjectsHandlerSettings(settings)),
+        RestoreJobSftpSettings settings => Create<SftpObjectsHandler>(new SftpObjectsHandlerSettings(settings)),
+        BackupJobBackblazeB2Settings settings => Create<BackblazeB2ObjectsHandler>(new BackblazeB2ObjectsHandlerSettings(settings)),
+        RestoreJobBackblazeB2Settings settings => Create<BackblazeB2ObjectsHandler>(new BackblazeB2ObjectsHandlerSettings(settings)),
         _ => throw new DevException($"Can't create a storage objects handler for an instance of {storageSettings.GetType()}."),
     };
 

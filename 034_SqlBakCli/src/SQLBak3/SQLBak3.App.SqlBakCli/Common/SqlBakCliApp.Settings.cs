@@ -84,7 +84,9 @@ internal partial class SqlBakCliApp
 			.UseDefaultArchiveHandleFactory()
 			.AddSingleton<ISourceObjectsHandlerFactory, SourceObjectsHandlerFactory>()
 			.AddSingleton<IStorageObjectsHandlerFactory, StorageObjectsHandlerFactory>()
+			.ConfigureHttpClientFactory()
 			.AddKeyedTransient<IJobRunner, BackupJobRunner>(JobTypeEnum.Backup)
+			.UseMsSqlTemporaryObjectsRemover()
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Tortevik.SqlBak3.App.Storage.BackblazeB2.BackblazeB2ObjectsHandler;
+using static Tortevik.SqlBak3.App.Storage.BackblazeB2.BackblazeB2ObjectsHandler;
 
 namespace Tortevik.SqlBak3.App.Job.Storage.Settings.BackblazeB2
 {

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
-using Tortevik.SqlBak3.App.Storage.FTP.SftpObjectsHandler;
+using static Tortevik.SqlBak3.App.Storage.FTP.SftpObjectsHandler;
 using Tortevik.SqlBak3.Common.Net;
 using Tortevik.SqlBak3.Common.Storage.Ftp;
 
