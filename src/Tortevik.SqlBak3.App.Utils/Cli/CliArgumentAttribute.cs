@@ -30,6 +30,16 @@ public class CliArgumentBuilderOptions<TProgram>
 	public Version? ProgramVersion { get; init; }
 
 	/// <summary>
+	/// Only the arguments marked for <see cref="Program"/>, not those of every program (e.g. for an option file of its own).
+	/// </summary>
+	public bool OnlyProgramArguments { get; init; }
+
+	/// <summary>
+	/// Goes before each argument's name.
+	/// </summary>
+	public string Prefix { get; init; } = "--";
+
+	/// <summary>
 	/// A true value is written as a bare <c>--name</c> (and a false one is left out), not as <c>--name=1</c>.
 	/// </summary>
 	public bool EmptyBoolValue { get; init; }

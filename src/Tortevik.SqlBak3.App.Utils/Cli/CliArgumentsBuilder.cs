@@ -16,7 +16,8 @@ public static class CliArgumentsBuilder
 		foreach (var property in value.GetType().GetProperties())
 		{
 			var attribute = property.GetCustomAttribute<TAttribute>();
-			if (attribute is null || (attribute.Program is { } program && options is not null && !program.Equals(options.Program)))
+			if (attribute is null || (attribute.Program is { } program && options is not null && !program.Equals(options.Program))
+				|| (attribute.Program is null && options?.OnlyProgramArguments == true))
 			{
 				continue;
 			}
@@ -27,7 +28,7 @@ public static class CliArgumentsBuilder
 				continue;
 			}
 
-			var name = "--" + attribute.ArgumentName;
+			var name = (options?.Prefix ?? "--") + attribute.ArgumentName;
 			if (propertyValue is bool flag)
 			{
 				if (options?.EmptyBoolValue != true)
@@ -41,20 +42,21 @@ public static class CliArgumentsBuilder
 			}
 			else
 			{
-				yield return $"{name}=\"{Escape(Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty)}\"";
+				yield return $"{name}=\"{Escape(Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty, options?.Prefix == string.Empty)}\"";
 			}
 		}
 	}
 
 	/// <summary>
-	/// Escapes a value put between double quotes on the shell's command line.
+	/// Escapes a value put between double quotes on the shell's command line, or (with no prefix) in a line of an option file,
+	/// which takes <c>$</c> and <c>`</c> as they are.
 	/// </summary>
-	private static string Escape(string value)
+	private static string Escape(string value, bool isOptionFileLine)
 	{
 		var result = new StringBuilder(value.Length);
 		foreach (var c in value)
 		{
-			if (c == '"' || (!OperatingSystem.IsWindows() && c is '\\' or '$' or '`'))
+			if (c == '"' || ((isOptionFileLine || !OperatingSystem.IsWindows()) && c == '\\') || (!isOptionFileLine && !OperatingSystem.IsWindows() && c is '$' or '`'))
 			{
 				result.Append('\\');
 			}

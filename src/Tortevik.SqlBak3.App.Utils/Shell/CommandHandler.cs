@@ -1,4 +1,8 @@
 using System.Diagnostics;
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using Microsoft.Extensions.Logging;
@@ -61,6 +65,29 @@ public static class CommandHandler
 
 	public static async Task<string> LoadConsoleOutputAsStringAsync(CommandInfo commandInfo, CommandContext commandContext, CancellationToken cancellationToken = default) =>
 		string.Join(Environment.NewLine, await LoadConsoleOutputAsync(commandInfo, commandContext, cancellationToken).ConfigureAwait(false));
+
+	/// <summary>
+	/// The rows of a command's XML output (<c>&lt;row&gt;&lt;field name="…"&gt;</c>, as <c>mysql --xml</c> writes them), each field set
+	/// to the property of its name (in any case).
+	/// </summary>
+	public static async IAsyncEnumerable<T> EnumerateXmlOutputAsync<T>(CommandInfo commandInfo, CommandContext commandContext,
+		[EnumeratorCancellation] CancellationToken cancellationToken = default) where T : class, new()
+	{
+		var output = await LoadConsoleOutputAsStringAsync(commandInfo, commandContext, cancellationToken).ConfigureAwait(false);
+		foreach (var row in XDocument.Parse(output).Descendants("row"))
+		{
+			var item = new T();
+			foreach (var field in row.Elements("field"))
+			{
+				var property = typeof(T).GetProperty((string?)field.Attribute("name") ?? string.Empty, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+				if (property is not null && field.Attributes().All(x => x.Name.LocalName != "nil"))
+				{
+					property.SetValue(item, Convert.ChangeType(field.Value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType, CultureInfo.InvariantCulture));
+				}
+			}
+			yield return item;
+		}
+	}
 
 	/// <summary>
 	/// The name of the user who runs the program (under sudo: the user who called sudo).

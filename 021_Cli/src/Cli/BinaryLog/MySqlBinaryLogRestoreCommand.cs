@@ -15,6 +15,7 @@ internal class MySqlBinaryLogRestoreCommand : AbstractMySqlCommand, IMySqlComman
   public required IEnumerable<string> BinaryLogsFilePaths { get; init; }
   public required ulong StartPosition { get; init; }
   public ITemporaryObjectsHandler? TemporaryObjectsHandler { get; init; }
+  public Helpers.MySqlDbmsEnum MySqlDbms { get; init; }
   public async Task ExecuteAsync(CancellationToken cancellationToken = default)
   {
     IEnumerable<string> binLogFilePaths = BinaryLogsFilePaths
@@ -55,9 +56,11 @@ internal class MySqlBinaryLogRestoreCommand : AbstractMySqlCommand, IMySqlComman
 
       yield return $"\"{binaryLogFilePath}\"";
       yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.DisableLogBin}";
-      yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.Database}=\"{targetDatabaseName}\"";
-      yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.StartPosition}={this.StartPosition}";
-      yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.RewriteDatabase}=\"{targetDatabaseName}->{tempDatabaseName}\"";
+      // MariaDB's mysqlbinlog picks the events by their database name before it rewrites the name, MySQL's after.
+      yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.Database}=\"{(this.MySqlDbms == Helpers.MySqlDbmsEnum.MariaDb ? sourceDatabaseName : targetDatabaseName)}\"";
+      // The position is in the first file; the later ones are read from their start.
+      if (binaryLogFilePath == BinaryLogsFilePaths.MinBy(x => new MySqlBinaryLogIndexInfo(Path.GetFileName(x)))) yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.StartPosition}={this.StartPosition}";
+      if (this.MySqlDbms != Helpers.MySqlDbmsEnum.MariaDb && sourceDatabaseName != targetDatabaseName) yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.RewriteDatabase}=\"{targetDatabaseName}->{tempDatabaseName}\"";
       yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.RewriteDatabase}=\"{sourceDatabaseName}->{targetDatabaseName}\"";
       yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.ResultFile}=\"{sqlFilePath}\"";
     }

@@ -5,6 +5,7 @@ using Tortevik.Common;
 using Tortevik.SqlBak3.App.Utils;
 using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.SqlBak3.App.Source.MySql.Cli.Command;
+using Tortevik.SqlBak3.App.Source.MySql.Cli.Connection;
 using Tortevik.SqlBak3.App.Source.MySql.Ext;
 using Tortevik.SqlBak3.App.Source.MySql.Helpers;
 using Tortevik.SqlBak3.App.Utils.Shell;

@@ -268,7 +268,10 @@ public class SourceObjectsHandlerFactory : ISourceObjectsHandlerFactory
                                                                              RestoreJobMySqlSettings sourceSettings,
                                                                              IRestoreJobRunParams jobRunParams)
         {
-            return new MySqlDatabaseRestoreParams(objectRestoreSettings.SourceName, objectRestoreSettings.TargetName, backups);
+            return new MySqlDatabaseRestoreParams(objectRestoreSettings.SourceName, objectRestoreSettings.TargetName, backups)
+            {
+                VerifyOnly = jobRunParams.VerifyOnly ?? false,
+            };
         }
 
         // private

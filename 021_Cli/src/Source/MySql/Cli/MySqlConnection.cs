@@ -194,7 +194,7 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
                 }
 
                 {
-                    using var fileStream = File.Create(filePath, 1024);
+                    using var fileStream = new FileStream(filePath, new FileStreamOptions { Mode = FileMode.Create, Access = FileAccess.Write, UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite });
 
                     await WriteToFileAsync(settings, fileStream, cancellationToken).ConfigureAwait(false);
                 }
@@ -404,7 +404,7 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
             await using var streamWriter = new StreamWriter(fileStream, encoding);
             await streamWriter.WriteLineAsync("[client]".AsMemory(), cancellationToken).ConfigureAwait(false);
 
-            foreach (var argLine in MySqlCliArgumentAttribute.EnumerateCliArguments(settings, new CliArgumentBuilderOptions<MySqlProgramEnum> { Program = MySqlProgramEnum.MySqlDump, OnlyProgramArguments = true, Prefix = string.Empty }))
+            foreach (var argLine in MySqlCliArgumentAttribute.EnumerateCliArguments(settings, new CliArgumentBuilderOptions<MySqlProgramEnum> { Program = MySqlProgramEnum.CommonConnection, OnlyProgramArguments = true, Prefix = string.Empty }))
                 await streamWriter.WriteLineAsync(argLine.AsMemory(), cancellationToken).ConfigureAwait(false);
         }
 

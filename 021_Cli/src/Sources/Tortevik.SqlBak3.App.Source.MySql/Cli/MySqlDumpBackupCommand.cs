@@ -26,7 +26,7 @@ internal class MySqlDumpBackupCommand : AbstractMySqlCommand, IMySqlCommand<Sour
 	/// <summary>
 	/// Backup type.
 	/// </summary>
-	public const BackupTypeEnum BackupType = BackupTypeEnum.MySqlDump;
+	public const BackupTypeEnum BackupType = BackupTypeEnum.MySql_Dump;
 
 	private Version? _dumpAppVersion;
 
@@ -83,7 +83,7 @@ internal class MySqlDumpBackupCommand : AbstractMySqlCommand, IMySqlCommand<Sour
 		MySqlDumpSpecificInfo? backupSpecificInfo = null;
 
 		//NOTE: Analyze only "standard" (first scheduled) dump backups
-		if (BackupContext.ScheduledBackupKinds?.Any(x => x is BackupKindEnum.StandardFull) ?? false)
+		if (BackupContext.ScheduledBackupKinds?.Any(x => x is BackupKindEnum.Full) ?? false)
 		{
 			//NOTE: Only one dump file is expected in the backup - it is enough to analyze it.
 			backupSpecificInfo = await CreateMySqlDumpSpecificInfoAsync(backupFilePaths.Single(), cancellationToken).ConfigureAwait(false);
@@ -200,7 +200,7 @@ internal class MySqlDumpBackupCommand : AbstractMySqlCommand, IMySqlCommand<Sour
 		}
 
 		//NOTE: Use logBin only for first scheduled "standard" backups.
-		if (BackupContext.ScheduledBackupKinds?.Any(x => x is BackupKindEnum.StandardFull) ?? false)
+		if (BackupContext.ScheduledBackupKinds?.Any(x => x is BackupKindEnum.Full) ?? false)
 		{
 			// It is recommended to use --source-data for MySQL and --master-data for MariaDB to obtain binary log file information.
 			switch (BackupContext.MySqlDbms)
@@ -279,7 +279,7 @@ internal class MySqlDumpBackupCommand : AbstractMySqlCommand, IMySqlCommand<Sour
 				using var fs = File.OpenRead(resultFilePath);
 
 				var hashBytes = await SHA256.HashDataAsync(fs, cancellationToken).ConfigureAwait(false);
-				result = hashBytes.ToHexString();
+				result = HashCodeUtils.ToHexString(hashBytes);
 			}
 		}
 		finally

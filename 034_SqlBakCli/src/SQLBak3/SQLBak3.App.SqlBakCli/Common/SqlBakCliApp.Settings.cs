@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Job.Common;
 using Tortevik.SqlBak3.App.Logging;
 using Tortevik.SqlBak3.App.Notification;
 using Tortevik.SqlBak3.App.Notification.Common;
@@ -75,6 +76,8 @@ internal partial class SqlBakCliApp
 			.UseJobRunLogConsoleWriter()
 			.UseDefaultJobRunTracerFactory()
 			.UseDefaultTemporaryObjectsHandler()
+			.AddSingleton(new BackupStatistics(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "backup-statistics.json")))
+			.AddSingleton<IBackupStatistics>(sp => sp.GetRequiredService<BackupStatistics>())
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)

@@ -72,6 +72,6 @@ internal abstract partial class AbstractMySqlCommand : IMySqlBaseCommand
         return result;
     }
 
-    [GeneratedRegex(@"\s+(Ver|from)\s+(?'version'\d+(?:\.\d+){1,2})", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"\s+(Ver\s+\S+\s+Distrib|Ver|from)\s+(?'version'\d+(?:\.\d+){1,2})", RegexOptions.IgnoreCase)]
     private static partial Regex GetMySqlProgramVersionRegex();
 }

@@ -42,6 +42,6 @@ internal class MySqlFileCommand : AbstractMySqlCommand, IMySqlCommand
         foreach (string cliArg in Connection.EnumerateCommonCliArguments(MySqlProgramEnum.MySql, null))
             yield return cliArg;
         string filePathArg = MySqlHelper.EscapeSourceFilePathArgumentValue(FilePath, MySqlProgramEnum.MySql);
-        yield return $"--execute=\"source {filePathArg}\"";
+        yield return $"< \"{filePathArg}\""; // from standard input mysql stops at the first error; "source" goes on
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Source.MySql.Cli.Command;
 using Tortevik.SqlBak3.App.Source.MySql.Helpers;
+using Tortevik.TemporaryObjects;
 using Tortevik.Utils;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
@@ -38,6 +39,13 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli.Dump
             
             // Do not overwrite restore parameters like codepage name if the dump file contains different values.
             RestoreParams.UpdateFrom(dumpFileInfo);
+
+            // Verify only: the dump reads and names its database; the database is left as it is.
+            if (RestoreParams.VerifyOnly)
+            {
+                _ = dumpFileInfo.DatabaseName ?? throw new Common.Exceptions.SourceUnexpectedException($"The file \"{DumpFilePath}\" is not a MySQL database dump.");
+                return;
+            }
 
             // Update database name in the dump file.
             if (dumpFileInfo.DatabaseName is not null && dumpFileInfo.DatabaseName != RestoreParams.TargetObjectName)

@@ -36,7 +36,7 @@ internal class MySqlBinaryLogBackupCommand : AbstractMySqlCommand, IMySqlCommand
         IBackupJobRunTraceInfo? processedJob = Context.JobRunTraceInfo;
         IBackupTraceInfo? processedBackup = processedJob?.Backups
             .Where(x => x.SourceId == Context.SourceId)
-            .Where(x => x.BackupType == BackupTypeEnum.BinaryLog)
+            .Where(x => x.BackupType == BackupTypeEnum.MySQL_BinaryLog)
             .Where(x => JobRunTracerUtils.IsBackupStarted(x))
             .Where(x => x.BackupSpecificInfo is not null)
             .OrderByDescending(x => x.BackupStartedAt)
@@ -48,13 +48,13 @@ internal class MySqlBinaryLogBackupCommand : AbstractMySqlCommand, IMySqlCommand
             .ToArrayAsync(cancellationToken)
             .ConfigureAwait(false);
         MySqlDumpSpecificInfo dumpBackupInfo = backupStatistics
-            .Where(x => x.BackupType == BackupTypeEnum.FullRoutines)
+            .Where(x => x.BackupType == BackupTypeEnum.MySql_Dump)
             .Select(x => x.BackupSpecificInfo)
             .OfType<MySqlDumpSpecificInfo>()
             .FirstOrDefault() ?? throw new DevException("Full backup information is not found.");
         Guid chainId = dumpBackupInfo.ChainId ?? throw new NullReferenceException("ChainId of full specific info is null.");
         MySqlBinaryLogSpecificInfo? binLogBackupInfo = backupStatistics
-            .Where(x => x.BackupType == BackupTypeEnum.BinaryLog)
+            .Where(x => x.BackupType == BackupTypeEnum.MySQL_BinaryLog)
             .Select(x => x.BackupSpecificInfo)
             .OfType<MySqlBinaryLogSpecificInfo>()
             .FirstOrDefault();
@@ -129,7 +129,7 @@ internal class MySqlBinaryLogBackupCommand : AbstractMySqlCommand, IMySqlCommand
             ChainId = chainId
         };
         SourceObjectBackup result = new(new MySqlDatabase("my-bin-log"),
-                                        BackupTypeEnum.BinaryLog,
+                                        BackupTypeEnum.MySQL_BinaryLog,
                                         processedBackup.StartedAt,
                                         Enumerable.Empty<string>());
 
@@ -168,7 +168,7 @@ internal class MySqlBinaryLogBackupCommand : AbstractMySqlCommand, IMySqlCommand
         string[] backupFiles = await command.ExecuteAsync(cancellationToken).ConfigureAwait(false);
 
         SourceObjectBackup result = new(new MySqlDatabase("my-bin-log"),
-                                        BackupTypeEnum.BinaryLog,
+                                        BackupTypeEnum.MySQL_BinaryLog,
                                         flushedAt,
                                         backupFiles);
 
