@@ -87,6 +87,8 @@ internal partial class SqlBakCliApp
 			.ConfigureHttpClientFactory()
 			.AddKeyedTransient<IJobRunner, BackupJobRunner>(JobTypeEnum.Backup)
 			.UseMsSqlTemporaryObjectsRemover()
+			.AddSingleton(new BackupStatistics(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "backup-statistics.json")))
+			.AddSingleton<IBackupStatistics>(sp => sp.GetRequiredService<BackupStatistics>())
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)
