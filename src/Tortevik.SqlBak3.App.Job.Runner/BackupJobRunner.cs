@@ -47,6 +47,8 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
             {
                 await BackupSourceAsync(source, cancellationToken).ConfigureAwait(false);
             }
+            // The successful backups, for the next incremental ones (MySQL binary logs).
+            await ServiceProvider.GetRequiredService<BackupStatistics>().SaveAsync(JobRun, cancellationToken).ConfigureAwait(false);
         }
         finally
         {
@@ -122,7 +124,7 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
                 string? baseName = null;
                 var context = new ObjectBackupContext
                 {
-                    JobId = _jobSettings.JobId,
+                    JobId = JobRun.JobId,
                     JobRunId = _jobRunParams.JobRunId,
                     SourceId = source.SourceId,
                     JobRunLogger = JobRunLogger,
