@@ -62,7 +62,7 @@ public class MySqlSourceTests
 
 	private static string Rows(string database) => Sql($"SELECT GROUP_CONCAT(name ORDER BY name) FROM `{database}`.items");
 
-	private static string CreateDatabase(string rows)
+	internal static string CreateDatabase(string rows)
 	{
 		var name = $"src_{Guid.NewGuid():N}"[..16];
 		Sql($"CREATE DATABASE {name}; CREATE TABLE {name}.items(name varchar(20)); INSERT INTO {name}.items VALUES {rows};");
