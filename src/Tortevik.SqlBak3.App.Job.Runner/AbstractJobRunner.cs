@@ -113,40 +113,47 @@ public abstract class AbstractJobRunner<TTracer, TJobRun>(IServiceProvider servi
         return true;
     }
 
-    private async Task<bool> ExecuteEventHandlerAsync(IEventHandlerSettings eventHandler, ISourceObjectsHandler? sourceHandler, string? sourceName, CancellationToken cancellationToken)
+    private Task<bool> ExecuteEventHandlerAsync(IEventHandlerSettings eventHandler, ISourceObjectsHandler? sourceHandler, string? sourceName, CancellationToken cancellationToken) =>
+        ExecuteScriptAsync(eventHandler.Text, (eventHandler as AbstractSourceScriptEventHandlerSettings)?.Timeout, eventHandler.ContinueOnError,
+            JobRunLoggerUtils.ToEnumDisplayNameParameterValue(eventHandler.EventType), sourceHandler, sourceName, cancellationToken);
+
+    /// <summary>
+    /// Runs a shell script, or, given a timeout (seconds, 0 = none), a script of the source (e.g. SQL) on its handler; logs it and
+    /// gives false when it fails (an error, or a warning with <paramref name="continueOnError"/>).
+    /// </summary>
+    protected async Task<bool> ExecuteScriptAsync(string text, int? sourceScriptTimeout, bool continueOnError, string operation, ISourceObjectsHandler? sourceHandler, string? sourceName, CancellationToken cancellationToken)
     {
-        var sourceScript = eventHandler as AbstractSourceScriptEventHandlerSettings;
         try
         {
-            if (sourceScript != null)
+            if (sourceScriptTimeout is int timeout)
             {
                 await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ExecutingSourceScriptI3", ("source-name", sourceName ?? string.Empty),
-                    ("event", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(eventHandler.EventType)), ("text", sourceScript.Text),
-                    ("timeout", sourceScript.Timeout.ToParameterValue()), cancellationToken).ConfigureAwait(false);
-                var result = await sourceHandler!.ExecuteScriptAsync(new SourceScript(sourceScript.Text, sourceScript.Timeout), new ScriptExecuteContext { JobRunLogger = JobRunLogger }, cancellationToken).ConfigureAwait(false);
+                    ("event", operation), ("text", text),
+                    ("timeout", timeout.ToParameterValue()), cancellationToken).ConfigureAwait(false);
+                var result = await sourceHandler!.ExecuteScriptAsync(new SourceScript(text, timeout), new ScriptExecuteContext { JobRunLogger = JobRunLogger }, cancellationToken).ConfigureAwait(false);
                 if (result == SourceScriptExecuteResultEnum.Error)
                 {
                     throw new InvalidOperationException(result.ToString());
                 }
-                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "SourceScriptExecutedI3", ("text", sourceScript.Text), ("result", result.ToString()), cancellationToken).ConfigureAwait(false);
+                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "SourceScriptExecutedI3", ("text", text), ("result", result.ToString()), cancellationToken).ConfigureAwait(false);
             }
             else
             {
-                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ExecutingShellScriptI2", ("text", eventHandler.Text), ("timeout", "none"), cancellationToken).ConfigureAwait(false);
+                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ExecutingShellScriptI2", ("text", text), ("timeout", "none"), cancellationToken).ConfigureAwait(false);
                 var commandContext = new CommandContext(Logger)
                 {
                     OutputDataReceivedAsync = (_, line, ct) => JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ScriptOutputI1", ("name", "shell"), ("text", line), ct),
                 };
-                await CommandHandler.ExecuteCommandAsync(new CommandInfo(eventHandler.Text), commandContext, cancellationToken).ConfigureAwait(false);
-                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ShellScriptExecutedI2", ("text", eventHandler.Text), ("exit-code", 0.ToParameterValue()), cancellationToken).ConfigureAwait(false);
+                await CommandHandler.ExecuteCommandAsync(new CommandInfo(text), commandContext, cancellationToken).ConfigureAwait(false);
+                await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ShellScriptExecutedI2", ("text", text), ("exit-code", 0.ToParameterValue()), cancellationToken).ConfigureAwait(false);
             }
             return true;
         }
         catch (Exception e) when (!e.IsCancellationException(cancellationToken))
         {
-            Logger.LogWarning(e, "Event handler failed: {text}", eventHandler.Text);
-            await JobRunLogger.WriteAsync(eventHandler.ContinueOnError ? JobRunLogLevelEnum.Warning : JobRunLogLevelEnum.Error,
-                sourceScript != null ? "SourceScriptFailedE3" : "ShellScriptFailedE2", ("text", eventHandler.Text), ("error", e.Message), cancellationToken).ConfigureAwait(false);
+            Logger.LogWarning(e, "Script failed: {text}", text);
+            await JobRunLogger.WriteAsync(continueOnError ? JobRunLogLevelEnum.Warning : JobRunLogLevelEnum.Error,
+                sourceScriptTimeout != null ? "SourceScriptFailedE3" : "ShellScriptFailedE2", ("text", text), ("error", e.Message), cancellationToken).ConfigureAwait(false);
             return false;
         }
     }

@@ -60,7 +60,7 @@ public class MySqlSourceTests
 		return process.ExitCode == 0 ? output.Trim() : throw new InvalidOperationException(error);
 	}
 
-	private static string Rows(string database) => Sql($"SELECT GROUP_CONCAT(name ORDER BY name) FROM `{database}`.items");
+	internal static string Rows(string database) => Sql($"SELECT GROUP_CONCAT(name ORDER BY name) FROM `{database}`.items");
 
 	internal static string CreateDatabase(string rows)
 	{
