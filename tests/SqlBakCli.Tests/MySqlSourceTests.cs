@@ -44,7 +44,7 @@ public class MySqlSourceTests
 	private MySqlObjectsHandler CreateHandler(IServiceProvider? services = null) =>
 		new(services ?? new ServiceCollection().BuildServiceProvider(), new Settings(), _folder);
 
-	private static string Sql(string sql)
+	internal static string Sql(string sql)
 	{
 		var settings = new Settings();
 		var startInfo = new ProcessStartInfo("mysql", ["--no-defaults", "-h", settings.Host, "-P", $"{settings.Port}", "-u", settings.UserName, "-N", "-e", sql])
@@ -60,7 +60,7 @@ public class MySqlSourceTests
 		return process.ExitCode == 0 ? output.Trim() : throw new InvalidOperationException(error);
 	}
 
-	private static string Rows(string database) => Sql($"SELECT GROUP_CONCAT(name ORDER BY name) FROM `{database}`.items");
+	internal static string Rows(string database) => Sql($"SELECT GROUP_CONCAT(name ORDER BY name) FROM `{database}`.items");
 
 	internal static string CreateDatabase(string rows)
 	{

@@ -4,9 +4,11 @@ using System.Linq;
 
 using Microsoft.Extensions.Logging;
 
+using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Backup.Ext;
 using Tortevik.SqlBak3.Common.BackupChain;
 using Tortevik.SqlBak3.Common.Source;
+using Tortevik.SqlBak3.Common.Source.Ext;
 
 
 namespace Tortevik.SqlBak3.BackupChain.Builders
@@ -28,30 +30,38 @@ namespace Tortevik.SqlBak3.BackupChain.Builders
 
         public override async IAsyncEnumerable<T> GetBackupChainAsync<T>(IBackupChainBuilderContext<T> builderContext, DateTimeOffset? restorePoint)
         {
-            var backupItems = (await builderContext.GetUnorderedBackupsAsync().ConfigureAwait(false)).OrderBackupItemsAsDescending();
+            var backupTypes = SourceType.EnumerateBackupTypes().ToArray();
 
-            // build backup chain
+            var backupItems = (await builderContext.GetBackupsAsync(backupTypes).ConfigureAwait(false)).OrderByDescending(p => p.BackupAt);
+
+            // build backup chain: the newest full backup at or before the restore point and the backups after it
             {
                 bool haveFullBackup = false;
 
-                var backupTypes = builderContext.GetPossibleBackupTypes();
+                var chain = new List<T>();
 
                 foreach (var logBackup in backupItems)
                 {
                     if (restorePoint.HasValue && logBackup.BackupAt > restorePoint.Value)
                         continue;
 
-                    if (!haveFullBackup && logBackup.BackupType.GetBackupKind().ContainData())
-                        haveFullBackup = true;
-
                     if (!backupTypes.Contains(logBackup.BackupType))
                         continue;
 
-                    if (!haveFullBackup)
-                        continue;
+                    chain.Insert(0, logBackup);
 
-                    yield return logBackup;
+                    if (logBackup.BackupType.GetBackupKind() == BackupKindEnum.Full)
+                    {
+                        haveFullBackup = true;
+                        break;
+                    }
                 }
+
+                if (!haveFullBackup)
+                    yield break;
+
+                foreach (var logBackup in chain)
+                    yield return logBackup;
             }
         }
     }

@@ -5,7 +5,10 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.Common.Backup;
+using Tortevik.SqlBak3.Common.Backup.Ext;
 using Tortevik.SqlBak3.Common.BackupChain;
+using Tortevik.SqlBak3.Common.Source;
+using Tortevik.SqlBak3.Common.Source.Ext;
 
 namespace Tortevik.SqlBak3.BackupChain.Builders;
 
@@ -26,19 +29,21 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
 
         async IAsyncEnumerable<T> BuildBackupChainAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
+            T[] backups = await builderContext.GetBackupsAsync(SourceTypeEnum.MySql.EnumerateBackupTypes(), cancellationToken).ConfigureAwait(false);
+
             // Ограничиваем перечень полных бэкапов только теми, что были сделаны "до" restorePoint для исключения лишних
-            T[] fullBackups = builderContext.FullBackups.Where(p => p.BackupAt <= restorePoint.Value).ToArray();
+            T[] fullBackups = backups.Where(p => p.BackupType.GetBackupKind() == BackupKindEnum.Full && (restorePoint == null || p.BackupAt <= restorePoint.Value)).ToArray();
 
             // Ищем полный бэкап (последний)
             T? fullBackup = fullBackups.OrderByDescending(p => p.BackupAt).FirstOrDefault();
 
-            // Ищем все остальные полные бэкапы
-            T[] otherFullBackups = fullBackups.Where(p => p.BackupId != fullBackup?.BackupId).ToArray();
+            // Ищем все остальные полные бэкапы (they are not restored: the newest full backup holds what they hold)
+            T[] otherFullBackups = fullBackups.Where(p => !Equals(p, fullBackup)).ToArray();
 
             // Ищем дифференциальный бэкап
-            BackupTypeEnum[] differentialBackupTypes = new[]{ BackupTypeEnum.DifferentialBackup };
-            T? differentialBackup = builderContext.DifferentialBackups
-                .Where(p => p.BackupAt <= restorePoint.Value && differentialBackupTypes.Contains(p.BackupType))
+            BackupTypeEnum[] differentialBackupTypes = SourceTypeEnum.MySql.EnumerateBackupTypes().Where(p => p.GetBackupKind() == BackupKindEnum.Differential).ToArray();
+            T? differentialBackup = backups
+                .Where(p => (restorePoint == null || p.BackupAt <= restorePoint.Value) && differentialBackupTypes.Contains(p.BackupType))
                 .OrderByDescending(p => p.BackupAt)
                 .FirstOrDefault();
 
@@ -51,8 +56,8 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                     ? differentialBackup
                     : fullBackup;
 
-                binLogBackups = builderContext.BinLogBackups
-                    .Where(p => p.BackupAt > fullBackupForBinLog.BackupAt)
+                binLogBackups = backups
+                    .Where(p => p.BackupType == BackupTypeEnum.MySQL_BinaryLog && p.BackupAt > fullBackupForBinLog.BackupAt)
                     .OrderBy(p => p.BackupAt)
                     .ToArray();
             }
@@ -67,12 +72,6 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                 if (differentialBackup != null)
                 {
                     yield return differentialBackup;
-                }
-
-                // Все остальные полные
-                foreach (var backupItemInfo in otherFullBackups)
-                {
-                    yield return backupItemInfo;
                 }
 
                 // Все бин логи
@@ -92,7 +91,7 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                     yield return differentialBackup;
 
                     // Ищем все другие дифференциальные бэкапы (что были раньше последнего и могут относиться к одной цепочке)
-                    T[] additionalDifferentialBackupItems = builderContext.DifferentialBackups
+                    T[] additionalDifferentialBackupItems = backups
                         .Where(p => p.BackupAt < differentialBackup.BackupAt && differentialBackupTypes.Contains(p.BackupType))
                         .OrderBy(p => p.BackupAt)
                         .ToArray();
@@ -104,8 +103,8 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                     }
 
                     // Ищем все бин логи (что были после последнего дифференциального бэкапа и могут относиться к одной цепочке)
-                    binLogBackups = builderContext.BinLogBackups
-                        .Where(p => p.BackupAt > differentialBackup.BackupAt)
+                    binLogBackups = backups
+                        .Where(p => p.BackupType == BackupTypeEnum.MySQL_BinaryLog && p.BackupAt > differentialBackup.BackupAt)
                         .OrderBy(p => p.BackupAt)
                         .ToArray();
 

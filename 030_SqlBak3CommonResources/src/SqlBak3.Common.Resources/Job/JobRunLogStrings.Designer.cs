@@ -121,6 +121,15 @@ namespace Tortevik.SqlBak3.Common.Resources.Job {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The backups found belong to more than one source.
+        /// </summary>
+        public static string BackupChainMultiplieSourcesError {
+            get {
+                return ResourceManager.GetString("BackupChainMultiplieSourcesError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Building a backup chain: {0}..
         /// </summary>
         public static string BackupChainBuildI1 {

@@ -86,6 +86,7 @@ internal partial class SqlBakCliApp
 			.AddSingleton<IStorageObjectsHandlerFactory, StorageObjectsHandlerFactory>()
 			.ConfigureHttpClientFactory()
 			.AddKeyedTransient<IJobRunner, BackupJobRunner>(JobTypeEnum.Backup)
+			.AddKeyedTransient<IJobRunner, RestoreJobRunner>(JobTypeEnum.Restore)
 			.UseMsSqlTemporaryObjectsRemover()
 			.AddSingleton(new BackupStatistics(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "backup-statistics.json")))
 			.AddSingleton<IBackupStatistics>(sp => sp.GetRequiredService<BackupStatistics>())

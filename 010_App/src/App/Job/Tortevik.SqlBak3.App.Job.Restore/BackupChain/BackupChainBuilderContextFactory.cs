@@ -16,7 +16,7 @@ internal static class BackupChainBuilderContextFactory
 	{
 		return sourceType switch
 		{
-			SourceTypeEnum.MYSQL => new MySqlBackupChainBuilderContext(storageInfos, objectName, sourceId, jobRunLogger, 
+			SourceTypeEnum.MySql => new MySqlBackupChainBuilderContext(storageInfos, objectName, sourceId, jobRunLogger, 
 				serviceProvider?.GetService<ILogger<MySqlBackupChainBuilderContext>>()),
 			
 			_ => new BackupChainBuilderContext(storageInfos, objectName, sourceId, jobRunLogger,

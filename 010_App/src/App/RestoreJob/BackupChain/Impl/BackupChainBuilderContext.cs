@@ -8,6 +8,7 @@ using Tortevik.SqlBak3.Common.BackupChain;
 using Tortevik.SqlBak3.Common.Storage;
 using Tortevik.Utils;
 using System.Runtime.CompilerServices;
+using Strings = Tortevik.SqlBak3.Common.Resources.Job.JobRunLogStrings;
 
 namespace Tortevik.SqlBak3.App.Job.Restore.BackupChain.Impl
 {
@@ -38,7 +39,7 @@ namespace Tortevik.SqlBak3.App.Job.Restore.BackupChain.Impl
 		public async Task<BackupItem[]> GetBackupsAsync(IEnumerable<BackupTypeEnum> backupTypes, CancellationToken cancellationToken = default)
 		{
 			if (JobRunLogger is not null)
-				await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, nameof(Strings.BackupsSearchI1), ("obj-name", ObjectName), cancellationToken).ConfigureAwait(false);
+				await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, nameof(Strings.BackupsSearchI1), ("count", StorageInfos.Count().ToParameterValue()), cancellationToken).ConfigureAwait(false);
 
 			BackupItem[] objectBackupFiles;
 			using (var progressBar = JobRunLogger is null ? null
@@ -57,7 +58,7 @@ namespace Tortevik.SqlBak3.App.Job.Restore.BackupChain.Impl
 			}
 
 			if (JobRunLogger is not null)
-				await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, nameof(Strings.BackupsFoundI1), ("count", objectBackupFiles.Length.ToParameterValue()), cancellationToken).ConfigureAwait(false);
+				await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, nameof(Strings.BackupsFoundI1), ("obj-name", ObjectName), ("count", objectBackupFiles.Length.ToParameterValue()), ("storage-name", string.Join(", ", StorageInfos.Select(p => p.StorageName))), cancellationToken).ConfigureAwait(false);
 			return objectBackupFiles;
 		}
 
@@ -157,7 +158,7 @@ namespace Tortevik.SqlBak3.App.Job.Restore.BackupChain.Impl
 			}
 			catch (Exception e)
 			{
-				if (!e.IsCancellationException(cancellationToken, previewException: false))
+				if (!e.IsCancellationException(cancellationToken, ensureCancellationTokenIsSame: false))
 					this.Logger?.LogWarning(e, "The storage search progress notification has failed.");
 			}
 		}
