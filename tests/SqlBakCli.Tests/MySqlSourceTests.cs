@@ -44,7 +44,7 @@ public class MySqlSourceTests
 	private MySqlObjectsHandler CreateHandler(IServiceProvider? services = null) =>
 		new(services ?? new ServiceCollection().BuildServiceProvider(), new Settings(), _folder);
 
-	private static string Sql(string sql)
+	internal static string Sql(string sql)
 	{
 		var settings = new Settings();
 		var startInfo = new ProcessStartInfo("mysql", ["--no-defaults", "-h", settings.Host, "-P", $"{settings.Port}", "-u", settings.UserName, "-N", "-e", sql])

@@ -87,6 +87,7 @@ internal partial class SqlBakCliApp
 			.ConfigureHttpClientFactory()
 			.AddKeyedTransient<IJobRunner, BackupJobRunner>(JobTypeEnum.Backup)
 			.AddKeyedTransient<IJobRunner, MaintenanceJobRunner>(JobTypeEnum.Maintenance)
+			.AddKeyedTransient<IJobRunner, RestoreJobRunner>(JobTypeEnum.Restore)
 			.UseMsSqlTemporaryObjectsRemover()
 			.AddSingleton(new BackupStatistics(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "backup-statistics.json")))
 			.AddSingleton<IBackupStatistics>(sp => sp.GetRequiredService<BackupStatistics>())
