@@ -17,7 +17,7 @@ namespace Tortevik.SqlBak3.App.Job.Runner;
 /// What every job run does around its own work: the job-run log, the tracer, the temporary objects, the job's own
 /// event handlers (<c>after_job_started</c>, <c>before_job_finished</c>) and the outcome. One instance runs one job.
 /// </summary>
-public abstract class AbstractJobRunner<TTracer, TJobRun>(IServiceProvider serviceProvider) : IJobRunner
+public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvider serviceProvider) : IJobRunner
     where TTracer : IJobRunTracer
     where TJobRun : IJobRunTraceInfo
 {
@@ -82,6 +82,7 @@ public abstract class AbstractJobRunner<TTracer, TJobRun>(IServiceProvider servi
         await JobRunLogger.WriteAsync(isSuccess ? JobRunLogLevelEnum.Info : JobRunLogLevelEnum.Error, "JobEndI2", ("job-name", jobName), ("result", isSuccess ? "Success" : "Failure"), cancellationToken).ConfigureAwait(false);
 
         // The job-run notifications (success_notification / failure_notification) are sent here.
+        await SendNotificationsAsync(jobSettings, jobRunParams, isSuccess, cancellationToken).ConfigureAwait(false);
 
         return JobRun;
     }

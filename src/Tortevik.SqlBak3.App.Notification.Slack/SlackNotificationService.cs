@@ -6,6 +6,7 @@ using Tortevik.Slack.Models;
 using Tortevik.SqlBak3.App.Common;
 using Tortevik.SqlBak3.App.Notification.Common;
 using Tortevik.SqlBak3.App.Notification.Common.Models;
+using Tortevik.SqlBak3.App.Notification.Email.Models;
 using Tortevik.SqlBak3.Common.Utils;
 
 namespace Tortevik.SqlBak3.App.Notification.Slack;
@@ -31,6 +32,45 @@ internal sealed class SlackNotificationService : AbstractNotificationService<Sla
 		]
 	};
 
+	/// <summary>
+	/// The job-run report: its subject as the header, the text of the e-mail report (details and log) in code blocks.
+	/// </summary>
+	private static async Task<SlackMessage> GetJobRunReportMessageAsync(JobRunReportNotificationModel model, ISqlBakAppInfo appInfo, CancellationToken cancellationToken)
+	{
+		JobRunReportEmailModel report = model switch
+		{
+			BackupJobRunReportNotificationModel x => new BackupJobRunReportEmailModel(x) { ProductName = appInfo.ProductName, AgentId = appInfo.AgentId, AgentName = appInfo.AgentName },
+			RestoreJobRunReportNotificationModel x => new RestoreJobRunReportEmailModel(x) { ProductName = appInfo.ProductName, AgentId = appInfo.AgentId, AgentName = appInfo.AgentName },
+			MaintenanceJobRunReportNotificationModel x => new MaintenanceJobRunReportEmailModel(x) { ProductName = appInfo.ProductName, AgentId = appInfo.AgentId, AgentName = appInfo.AgentName },
+			_ => throw new NotImplementedException(),
+		};
+		using var stream = new MemoryStream();
+		await report.WriteTxtAttachmentAsync(stream, cancellationToken).ConfigureAwait(false);
+		stream.Position = 0;
+		string text = (await new StreamReader(stream).ReadToEndAsync(cancellationToken).ConfigureAwait(false)).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+		var sections = new List<string> { string.Empty };
+		foreach (var line in text.TrimEnd().Split(Environment.NewLine).Select(p => p.Length > MaxSectionLength ? p[..MaxSectionLength] : p))
+		{
+			if (sections[^1].Length + line.Length > MaxSectionLength)
+			{
+				sections.Add(string.Empty);
+			}
+			sections[^1] += line + "\n";
+		}
+		return new SlackMessage
+		{
+			Text = report.Subject,
+			Blocks =
+			[
+				new HeaderBlock(report.Subject.Length > 150 ? report.Subject[..150] : report.Subject),
+				.. sections.Where(p => p.Length > 0).Take(10).Select(p => new SectionBlock { Text = new MarkdownTextElement("```" + p + "```") }),
+				new ContextBlock { Elements = [new PlainTextElement($"{appInfo.ProductName}, agent {appInfo.AgentName}")] },
+			]
+		};
+	}
+
+	private const int MaxSectionLength = 2990;
+
 	protected override IAsyncEnumerable<INotificationResult> DoSendNotificationAsync(INotificationChannel notificationChannel, BaseNotificationModel model, NotificationContext context)
 		=> notificationChannel is ISlackNotificationChannel slackNotificationChannel
 			? DoSendNotificationAsync(slackNotificationChannel, model, context)
@@ -38,16 +78,16 @@ internal sealed class SlackNotificationService : AbstractNotificationService<Sla
 
 	protected override IAsyncEnumerable<ISlackNotificationResult> DoSendNotificationAsync(ISlackNotificationChannel notificationChannel, BaseNotificationModel model, NotificationContext context)
 	{
-		var message = model switch
-		{
-			TestNotificationModel x => GetTestMessage(x, context.AppInfo),
-			_ => throw new NotImplementedException()
-		};
-
 		return SendToRecipientsAsync();
 
 		async IAsyncEnumerable<ISlackNotificationResult> SendToRecipientsAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
 		{
+			var message = model switch
+			{
+				TestNotificationModel x => GetTestMessage(x, context.AppInfo),
+				JobRunReportNotificationModel x => await GetJobRunReportMessageAsync(x, context.AppInfo, cancellationToken).ConfigureAwait(false),
+				_ => throw new NotImplementedException()
+			};
 			using var client = new SlackIncomingWebhookClient(notificationChannel.WebhookUrl, null!, Logger);
 			foreach (var recipient in notificationChannel.Recipients)
 			{

@@ -11,8 +11,8 @@ namespace SqlBakCli.Tests;
 [Collection(nameof(Cli))]
 public class NotificationTests
 {
-	private const string MailFolder = "/tmp/sqlbak-cli-services/mail/new";
-	private const string HookUrl = "http://127.0.0.1:8091/services/T0000/B0000/test-hook-secret";
+	internal const string MailFolder = "/tmp/sqlbak-cli-services/mail/new";
+	internal const string HookUrl = "http://127.0.0.1:8091/services/T0000/B0000/test-hook-secret";
 
 	private static int ClosedPort()
 	{
@@ -23,7 +23,7 @@ public class NotificationTests
 		return port;
 	}
 
-	private static void WriteSmtpSettings(int port)
+	internal static void WriteSmtpSettings(int port)
 	{
 		Directory.CreateDirectory(Path.GetDirectoryName(Cli.SettingsFilePath)!);
 		File.WriteAllText(Cli.SettingsFilePath,

@@ -3,7 +3,7 @@ using Tortevik.SqlBak3.App.Job.Notification.Factory;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
-public static class Config
+public static partial class Config
 {
     public static IServiceCollection UseDefaultNotificationChannelFactory(this IServiceCollection services) =>
         services.AddSingleton<INotificationChannelFactory, NotificationChannelFactory>();

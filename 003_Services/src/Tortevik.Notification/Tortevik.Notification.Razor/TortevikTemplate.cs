@@ -20,4 +20,13 @@ public class TortevikTemplate : RazorEngineTemplateBase
         => base.Write(obj is RawContent ? obj : WebUtility.HtmlEncode(obj?.ToString()));
 
     public object RenderBody() => RenderBodyCallback?.Invoke();
+
+    /// <summary>
+    /// The rendered template of that name (a partial), for the given model or this template's own.
+    /// </summary>
+    public async Task<object> IncludeAsync(string name, object model = null)
+    {
+        var content = IncludeCallback(name, model ?? (object)Model);
+        return content is Task<object> task ? await task.ConfigureAwait(false) : content;
+    }
 }

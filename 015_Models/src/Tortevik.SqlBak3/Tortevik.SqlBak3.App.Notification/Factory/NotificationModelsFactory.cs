@@ -67,7 +67,7 @@ namespace Tortevik.SqlBak3.App.Notification.Factory
                                                                                                                                           }).ToArray()
                                                           }).ToArray();
 
-            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevel.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
+            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevelEnum.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
 
             return new BackupJobRunReportNotificationModel(sources, logs)
                    {
@@ -113,7 +113,7 @@ namespace Tortevik.SqlBak3.App.Notification.Factory
                                                                                                                                              })
                                                           }).ToArray();
 
-            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevel.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
+            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevelEnum.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
 
             return new RestoreJobRunReportNotificationModel(targets, logs)
                    {
@@ -142,7 +142,7 @@ namespace Tortevik.SqlBak3.App.Notification.Factory
                                                                                                                                                                    })
                                                           }).ToArray();
 
-            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevel.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
+            var logs = logRecords.Where(p => p.LogLevel >= JobRunLogLevelEnum.Info).OrderBy(p => p.Timestamp).Select(p => new JobRunLogItem(p, _messageTemplateProvider, _parameterValueFormatter)).ToArray();
 
             return new MaintenanceJobRunReportNotificationModel(sources, logs)
                    {

@@ -6,6 +6,7 @@ using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Runner;
 using Tortevik.SqlBak3.App.Job.Source.Factory;
 using Tortevik.SqlBak3.App.Job.Storage.Factory;
+using Tortevik.SqlBak3.App.JobRunLogger;
 using Tortevik.SqlBak3.App.Logging;
 using Tortevik.SqlBak3.App.Notification;
 using Tortevik.SqlBak3.App.Notification.Common;
@@ -72,9 +73,9 @@ internal partial class SqlBakCliApp
 			.AddSingleton(PgSqlSettings)
 			.AddSingleton<ISshTunnelManager, SshTunnelManager>()
 			.AddSingleton<IStringProtector, StringProtector>()
-			.UseEmailNotifications()
-			.UseSlackNotifications()
-			.AddSingleton<INotificationsService, NotificationsService>()
+			.ConfigureNotifications()
+			.UseDefaultNotificationChannelFactory()
+			.AddSingleton<IJobRunLogParameterValueFormatter, JobRunLogParameterValueFormatter>()
 			.UseJobRunLogRecordIdGenerator(() => Guid.NewGuid().ToBase32String())
 			.UseResourceBasedJobRunLogMessageTemplateProvider([JobRunLogStrings.ResourceManager])
 			.UseDefaultJobRunLoggerFactory(CliDefs.CommonJobCommand.Defaults.JobRunLogLevel)
@@ -89,6 +90,7 @@ internal partial class SqlBakCliApp
 			.UseMsSqlTemporaryObjectsRemover()
 			.AddSingleton(new BackupStatistics(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "backup-statistics.json")))
 			.AddSingleton<IBackupStatistics>(sp => sp.GetRequiredService<BackupStatistics>())
+			.AddSingleton(new FailedJobRuns(Path.Combine(Path.GetDirectoryName(AppSettingsFilePath)!, "failed-job-runs.json")))
 			.AddLogging(builder => builder.AddAppFileLogging(LoggingSettings,
 				GetPathResolver().ResolvePath(LoggingSettings.Folder.NotNullOrWhiteSpace(this.GetDefaultLogFolderPath())!), ProductFolderName));
 		if (DefaultSmtpSettings != null)

@@ -84,6 +84,16 @@ internal abstract class AbstractJobRunCommand<T> : AbstractCliCommand where T : 
                 .RunAsync(jobSettings, jobRunParams, cancellationToken).ConfigureAwait(false);
 
             // The results of the job-run notifications (CliStrings.NotificationSuccess_Msg2 / NotificationFailed_Msg2) are printed here.
+            foreach (var notification in jobRun.Notifications)
+            {
+                string type = notification.NotificationType.GetDisplayShortName().ToLowerInvariant();
+                await Console.Out.WriteLineAsync(string.Format(notification.IsSuccess == true ? CliStrings.NotificationSuccess_Msg2 : CliStrings.NotificationFailed_Msg2,
+                    type, notification.Recipient.GetDisplayName())).ConfigureAwait(false);
+                if (notification.IsSuccess != true && !string.IsNullOrEmpty(notification.ErrorMessage))
+                {
+                    await Console.Error.WriteLineAsync(notification.ErrorMessage).ConfigureAwait(false);
+                }
+            }
             return jobRun.IsSuccess == true ? ExitCode.Ok : ExitCode.JobError;
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
