@@ -2,6 +2,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Tortevik.SqlBak3.App.Job.Common;
 using Tortevik.SqlBak3.App.Job.Common.EventHandler;
+using Tortevik.SqlBak3.App.Job.Common.Factory;
+using Tortevik.SqlBak3.App.Job.Common.Source;
 using Tortevik.SqlBak3.App.JobRunLogger;
 using Tortevik.SqlBak3.App.JobRunTracer;
 using Tortevik.SqlBak3.App.JobRunTracer.EventHandler;
@@ -44,6 +46,18 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
     /// Set when something failed that the trace does not hold (a source that could not be opened, a cleanup); the run fails then.
     /// </summary>
     protected bool HasErrors { get; set; }
+
+    protected ISourceObjectsHandlerFactory SourceObjectsHandlerFactory => ServiceProvider.GetRequiredService<ISourceObjectsHandlerFactory>();
+
+    /// <summary>
+    /// A source that could not be opened or listed: the run fails, the other sources go on.
+    /// </summary>
+    protected async Task WriteSourceErrorAsync(IJobSourceSettings source, Exception e, CancellationToken cancellationToken)
+    {
+        HasErrors = true;
+        Logger.LogError(e, "Can't open source \"{sourceName}\".", source.SourceName);
+        await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Error, "SourceGetInfoE1", ("source-name", source.SourceName), ("error", e.Message), cancellationToken).ConfigureAwait(false);
+    }
 
     protected abstract Task DoRunAsync(IJobSettings jobSettings, IJobRunParams jobRunParams, CancellationToken cancellationToken);
 

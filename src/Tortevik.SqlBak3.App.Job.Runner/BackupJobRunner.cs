@@ -30,8 +30,6 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
     private IBackupJobRunParams _jobRunParams = null!;
     private readonly List<(IBackupJobStorageSettings Settings, IStorageObjectsHandler Handler)> _storages = [];
 
-    private ISourceObjectsHandlerFactory SourceObjectsHandlerFactory => ServiceProvider.GetRequiredService<ISourceObjectsHandlerFactory>();
-
     protected override async Task DoRunAsync(IJobSettings jobSettings, IJobRunParams jobRunParams, CancellationToken cancellationToken)
     {
         _jobSettings = (IBackupJobSettings)jobSettings;
@@ -78,9 +76,7 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
         }
         catch (Exception e) when (!e.IsCancellationException(cancellationToken))
         {
-            HasErrors = true;
-            Logger.LogError(e, "Can't get the objects of source \"{sourceName}\".", source.SourceName);
-            await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Error, "SourceGetInfoE1", ("source-name", source.SourceName), ("error", e.Message), cancellationToken).ConfigureAwait(false);
+            await WriteSourceErrorAsync(source, e, cancellationToken).ConfigureAwait(false);
             return;
         }
 

@@ -1,6 +1,4 @@
-using Microsoft.Extensions.DependencyInjection;
 using Tortevik.SqlBak3.App.Job.Common;
-using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Common.MaintenanceJob;
 using Tortevik.SqlBak3.App.JobRunLogger;
 using Tortevik.SqlBak3.App.JobRunTracer.MaintenanceJob;
@@ -15,10 +13,9 @@ public class MaintenanceJobRunner(IServiceProvider serviceProvider) : AbstractJo
 {
     protected override async Task DoRunAsync(IJobSettings jobSettings, IJobRunParams jobRunParams, CancellationToken cancellationToken)
     {
-        var sourceObjectsHandlerFactory = ServiceProvider.GetRequiredService<ISourceObjectsHandlerFactory>();
         foreach (var source in ((IMaintenanceJobSettings)jobSettings).Sources)
         {
-            var handler = sourceObjectsHandlerFactory.CreateHandler(source, jobSettings);
+            var handler = SourceObjectsHandlerFactory.CreateHandler(source, jobSettings);
             foreach (var maintenanceHandler in source.MaintenanceHandlers)
             {
                 var operation = JobRunLoggerUtils.ToEnumDisplayNameParameterValue(maintenanceHandler.MaintenanceHandlerType);

@@ -31,8 +31,6 @@ public class RestoreJobRunner(IServiceProvider serviceProvider) : AbstractJobRun
     private IRestoreJobRunParams _jobRunParams = null!;
     private readonly List<StorageInfo> _storages = [];
 
-    private ISourceObjectsHandlerFactory SourceObjectsHandlerFactory => ServiceProvider.GetRequiredService<ISourceObjectsHandlerFactory>();
-
     protected override async Task DoRunAsync(IJobSettings jobSettings, IJobRunParams jobRunParams, CancellationToken cancellationToken)
     {
         _jobSettings = (IRestoreJobSettings)jobSettings;
@@ -70,9 +68,7 @@ public class RestoreJobRunner(IServiceProvider serviceProvider) : AbstractJobRun
         }
         catch (Exception e) when (!e.IsCancellationException(cancellationToken))
         {
-            HasErrors = true;
-            Logger.LogError(e, "Can't open source \"{sourceName}\".", source.SourceName);
-            await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Error, "SourceGetInfoE1", ("source-name", source.SourceName), ("error", e.Message), cancellationToken).ConfigureAwait(false);
+            await WriteSourceErrorAsync(source, e, cancellationToken).ConfigureAwait(false);
             return;
         }
 

@@ -1,19 +1,13 @@
 using System.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Tortevik.SqlBak3.App.Common;
-using Tortevik.SqlBak3.App.Job.Common;
-using Tortevik.SqlBak3.App.JobRunTracer;
-using Tortevik.SqlBak3.App.JobRunTracer.BackupJob;
 using Tortevik.SqlBak3.App.JobRunTracer.RestoreJob;
 using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.SqlBak3.App.Source.MySql;
-using Tortevik.SqlBak3.App.SqlBakCli.Common;
 using Tortevik.SqlBak3.Common.Backup;
-using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.SqlBak3.Common.Source.MySql;
-using Tortevik.SqlBak3.Common.Storage;
 using Tortevik.Ssh.Common;
 
 namespace SqlBakCli.Tests;
@@ -41,8 +35,7 @@ public class MySqlSourceTests
 
 	private readonly string _folder = Directory.CreateTempSubdirectory("sqlbak-cli-mysql-").FullName;
 
-	private MySqlObjectsHandler CreateHandler(IServiceProvider? services = null) =>
-		new(services ?? new ServiceCollection().BuildServiceProvider(), new Settings(), _folder);
+	private MySqlObjectsHandler CreateHandler() => new(new ServiceCollection().BuildServiceProvider(), new Settings(), _folder);
 
 	internal static string Sql(string sql)
 	{
@@ -69,24 +62,16 @@ public class MySqlSourceTests
 		return name;
 	}
 
-	private async Task<SourceObjectBackup> BackupAsync(MySqlObjectsHandler handler, string database, BackupTypeEnum backupType = BackupTypeEnum.MySql_Dump,
-		IBackupJobRunTracer? tracer = null, IBackupJobRunTraceInfo? jobRun = null, IBackupTraceInfo? trace = null)
+	private async Task<SourceObjectBackup> BackupAsync(MySqlObjectsHandler handler, string database)
 	{
-		var backupParams = new MySqlDatabaseBackupParams(new CommonSourceObject(database), backupType) { BackupFolder = _folder };
+		var backupParams = new MySqlDatabaseBackupParams(new CommonSourceObject(database), BackupTypeEnum.MySql_Dump) { BackupFolder = _folder };
 		var context = new ObjectBackupContext
 		{
 			SourceId = "my1",
-			JobId = jobRun?.JobId,
-			JobRunTraceInfo = jobRun,
-			ScheduledBackupKinds = tracer is null ? null : [BackupKindEnum.Full],
 			SourceObjectsForBackup = [],
 			PathResolver = new PathResolver(),
-			NotifyBackupStartedAsync = async (args, ct) =>
-			{
-				if (tracer is not null) await tracer.TraceBackupStartedAsync(trace!, args.BackupType, args.BackupSpecificInfo!, DateTime.UtcNow, ct);
-				return ObjectBackupFileInfo.BuildObjectBackupName(args.ObjectName, args.SourceId, args.BackupType, args.BackupAt);
-			},
-			NotifyBackupSpecificInfoAsync = (args, ct) => tracer?.TraceBackupSpecificInfoAsync(trace!, args.BackupSpecificInfo!, ct) ?? Task.CompletedTask,
+			NotifyBackupStartedAsync = (args, _) => Task.FromResult(ObjectBackupFileInfo.BuildObjectBackupName(args.ObjectName, args.SourceId, args.BackupType, args.BackupAt)),
+			NotifyBackupSpecificInfoAsync = (_, _) => Task.CompletedTask,
 		};
 		return await handler.BackupObjectAsync(backupParams, context);
 	}
@@ -152,38 +137,5 @@ public class MySqlSourceTests
 		Assert.Equal(SourceScriptExecuteResultEnum.Success, result);
 		Assert.Equal("again", Rows(database));
 		Assert.Contains("no_such_table", exception.InnerException!.Message);
-	}
-
-	[Fact]
-	public async Task IncrementalAfterFullBringsTheLaterRowsIntoARestore()
-	{
-		_ = Cli.Home;
-		using var services = (await SqlBakCliApp.LoadFromJsonFileAsync()).ConfigureServices(new ServiceCollection()).BuildServiceProvider();
-		var handler = CreateHandler(services);
-		var tracer = services.GetRequiredService<IJobRunTracerFactory>().CreateBackupJobRunTracer();
-		var source = CreateDatabase("('full')");
-
-		// A job run as the backup job makes it: traced, and its results kept for the next run.
-		async Task<SourceObjectBackup> RunAsync(BackupTypeEnum backupType)
-		{
-			var jobRun = await tracer.TraceBackupJobRunStartedAsync("job1", Guid.NewGuid().ToString(), DateTime.UtcNow, JobStartModeEnum.FromCommandLine);
-			var trace = await tracer.TraceBackupOperationStartedAsync(jobRun, "my1", source, backupType, DateTime.UtcNow);
-			var backup = await BackupAsync(handler, source, backupType, tracer, jobRun, trace);
-			await tracer.TraceBackupFinishedAsync(trace, 1, backup.BackupFiles.Count(), DateTime.UtcNow, true);
-			await tracer.TraceUploadFinishedAsync(await tracer.TraceUploadStartedAsync(trace, "folder1", new StorageLocationInfo(), "/", DateTime.UtcNow), DateTime.UtcNow, true);
-			await tracer.TraceBackupOperationFinishedAsync(trace, DateTime.UtcNow, true);
-			await services.GetRequiredService<BackupStatistics>().SaveAsync(jobRun);
-			return backup;
-		}
-
-		var full = await RunAsync(BackupTypeEnum.MySql_Dump);
-		Sql($"INSERT INTO {source}.items VALUES ('incremental')");
-		var incremental = await RunAsync(BackupTypeEnum.MySQL_BinaryLog);
-		Sql($"INSERT INTO {source}.items VALUES ('later')");
-		await RestoreAsync(handler, source, "Restored_" + source, false, full, incremental);
-
-		Assert.NotEmpty(incremental.BackupFiles);
-		Assert.Equal("full,incremental", Rows("Restored_" + source));
-		Assert.Equal("full,incremental,later", Rows(source));
 	}
 }

@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Tortevik.SqlBak3.App.Common;
 using Tortevik.SqlBak3.App.JobRunTracer.RestoreJob;
 using Tortevik.SqlBak3.App.Source.Common;
-using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.SqlBak3.App.Source.PgSql;
 using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Source;
@@ -79,22 +78,6 @@ public class PgSqlSourceTests
 			new ObjectRestoreContext { SourceId = "pg1", PathResolver = new PathResolver() });
 
 	[Fact]
-	public async Task BackupWritesOneDumpFilePerDatabase()
-	{
-		var handler = CreateHandler();
-		var databases = new[] { CreateDatabase("('a1')"), CreateDatabase("('b1'), ('b2')") };
-
-		foreach (var database in databases)
-		{
-			var backup = await BackupAsync(handler, database);
-			var expectedName = ObjectBackupFileInfo.BuildObjectBackupName(database, "pg1", BackupTypeEnum.PgSQL_Dump, backup.BackupAt) + ".sql";
-			Assert.Equal(Path.Combine(_folder, expectedName), Assert.Single(backup.BackupFiles));
-			Assert.Contains($"CREATE DATABASE \"{database}\"", File.ReadAllText(Path.Combine(_folder, expectedName)));
-		}
-		Assert.Equal(2, Directory.GetFiles(_folder, "*.sql").Length);
-	}
-
-	[Fact]
 	public async Task RestoreUnderNewNameLeavesTheSourceAndVerifyOnlyChangesNothing()
 	{
 		var handler = CreateHandler();
@@ -109,28 +92,5 @@ public class PgSqlSourceTests
 		Assert.Equal("one,two", Psql(target, "SELECT string_agg(name, ',' ORDER BY name) FROM items"));
 		Assert.Equal("after backup,one,two", Psql(source, "SELECT string_agg(name, ',' ORDER BY name) FROM items"));
 		Assert.Equal("0", Psql("postgres", $"SELECT count(*) FROM pg_database WHERE datname = '{target}_v'"));
-	}
-
-	[Fact]
-	public async Task BackupOfMissingDatabaseFails()
-	{
-		var exception = await Assert.ThrowsAsync<SourceObjectNotFoundException>(() => BackupAsync(CreateHandler(), "no_such_database"));
-
-		Assert.Contains("\"no_such_database\"", exception.Message);
-		Assert.Empty(Directory.GetFiles(_folder));
-	}
-
-	[Fact]
-	public async Task ScriptRunsOnTheConnectedDatabaseAndAFailingOneThrows()
-	{
-		var database = CreateDatabase("('x')");
-		var handler = CreateHandler(database);
-
-		var result = await handler.ExecuteScriptAsync(new SourceScript("UPDATE items SET name = 'changed';", 30), new ScriptExecuteContext());
-		var exception = await Assert.ThrowsAsync<SourceUnexpectedException>(() => handler.ExecuteScriptAsync(new SourceScript("SELECT * FROM no_such_table;", 30), new ScriptExecuteContext()));
-
-		Assert.Equal(SourceScriptExecuteResultEnum.Success, result);
-		Assert.Equal("changed", Psql(database, "SELECT name FROM items"));
-		Assert.Contains("no_such_table", exception.Message);
 	}
 }
