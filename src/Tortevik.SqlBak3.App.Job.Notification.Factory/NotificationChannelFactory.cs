@@ -11,14 +11,13 @@ using Tortevik.SqlBak3.Common.Net;
 namespace Tortevik.SqlBak3.App.Job.Notification.Factory;
 
 /// <summary>
-/// E-mail goes through the channel's own SMTP server, or else the one of the app settings.
+/// E-mail goes through the channel's own SMTP server, or else the one of the app settings (none: the channel has no SMTP settings).
 /// </summary>
 public class NotificationChannelFactory(IServiceProvider serviceProvider) : INotificationChannelFactory
 {
     public INotificationChannel CreateNotificationChannel(AbstractJobNotificationChannelSettings channelSettings) => channelSettings switch
     {
-        JobEmailNotificationChannelSettings email => new EmailNotificationChannel(
-            email.Smtp ?? serviceProvider.GetService<ISmtpSettings>() ?? throw new InvalidOperationException("No SMTP server is set in the app settings."), email.MailAddresses),
+        JobEmailNotificationChannelSettings email => new EmailNotificationChannel(email.Smtp ?? serviceProvider.GetService<ISmtpSettings>()!, email.MailAddresses),
         JobSlackNotificationChannelSettings slack => new SlackNotificationChannel(slack.WebhookUrl, slack.Channels),
         _ => throw new DevException($"Unsupported notification channel settings \"{channelSettings.GetType()}\"."),
     };

@@ -9,6 +9,7 @@ using Tortevik.SqlBak3.App.JobRunLogger;
 using Tortevik.SqlBak3.App.JobRunTracer.BackupJob;
 using Tortevik.SqlBak3.App.JobRunTracer.Notification;
 using Tortevik.SqlBak3.App.Notification.Common;
+using Tortevik.SqlBak3.App.Notification.Email;
 using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Backup.Ext;
 using Tortevik.Utils;
@@ -52,6 +53,10 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>
                 foreach (var recipient in channel.GetRecipients())
                 {
                     traces.Add(await Tracer.TraceNotificationEnqueuedAsync(JobRun, notification.NotificationType, $"{channelSettings.NotificationChannelType}{index}", recipient, DateTime.UtcNow, cancellationToken).ConfigureAwait(false));
+                }
+                if (channel is IEmailNotificationChannel { SmtpSettings: null })
+                {
+                    throw new InvalidOperationException("No SMTP server is set in the app settings.");
                 }
                 await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "NotificationQueuedI2", ("type", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(notification.NotificationType)), ("transport", transport), cancellationToken).ConfigureAwait(false);
                 foreach (var trace in traces)

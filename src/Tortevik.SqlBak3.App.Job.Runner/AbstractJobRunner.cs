@@ -6,9 +6,13 @@ using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Common.Source;
 using Tortevik.SqlBak3.App.JobRunLogger;
 using Tortevik.SqlBak3.App.JobRunTracer;
+using Tortevik.SqlBak3.App.JobRunTracer.BackupJob;
 using Tortevik.SqlBak3.App.JobRunTracer.EventHandler;
+using Tortevik.SqlBak3.App.JobRunTracer.MaintenanceJob;
+using Tortevik.SqlBak3.App.JobRunTracer.RestoreJob;
 using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Utils.Shell;
+using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.TemporaryObjects;
 using Tortevik.Utils;
@@ -70,13 +74,18 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
 
         string jobName = JobName = jobSettings.JobName ?? jobSettings.JobId ?? Path.GetFileNameWithoutExtension(jobRunParams.JobSettingsFilePath) ?? string.Empty;
         await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "JobBeginI2", ("job-name", jobName), ("file", jobRunParams.JobSettingsFilePath ?? string.Empty), cancellationToken).ConfigureAwait(false);
+        Dictionary<string, string> JobVariables(bool? isSuccess) => new()
+        {
+            [JobEnvironment.Vars.JobStartMode_VarName] = JobEnvironment.Vars.ToParameterValue(jobRunParams.StartMode),
+            [JobEnvironment.Vars.JobRunSuccess_VarName] = ToVariableValue(isSuccess),
+        };
         try
         {
-            if (await RunEventHandlersAsync(jobSettings.AfterJobStartedEventHandlers, null, null, TraceJobEventHandlerStartedAsync, TraceJobEventHandlerFinishedAsync, cancellationToken).ConfigureAwait(false))
+            if (await RunEventHandlersAsync(jobSettings.AfterJobStartedEventHandlers, null, null, JobVariables(null), TraceJobEventHandlerStartedAsync, TraceJobEventHandlerFinishedAsync, cancellationToken).ConfigureAwait(false))
             {
                 await DoRunAsync(jobSettings, jobRunParams, cancellationToken).ConfigureAwait(false);
             }
-            await RunEventHandlersAsync(jobSettings.BeforeJobFinishedEventHandlers, null, null, TraceJobEventHandlerStartedAsync, TraceJobEventHandlerFinishedAsync, cancellationToken).ConfigureAwait(false);
+            await RunEventHandlersAsync(jobSettings.BeforeJobFinishedEventHandlers, null, null, JobVariables(IsJobRunSuccess()), TraceJobEventHandlerStartedAsync, TraceJobEventHandlerFinishedAsync, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e) when (e.IsCancellationException(cancellationToken))
         {
@@ -101,6 +110,19 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
         return JobRun;
     }
 
+    /// <summary>
+    /// A success value of the scripts' environment variables (<see cref="JobEnvironment.Vars"/>): -1 (undefined), 0 or 1.
+    /// </summary>
+    protected static string ToVariableValue(bool? value) => value is bool isSuccess ? JobEnvironment.Vars.ToParameterValue(isSuccess).ToString() : "-1";
+
+    private bool IsJobRunSuccess() => !HasErrors && JobRun switch
+    {
+        IBackupJobRunTraceInfo jobRun => jobRun.IsAllFinishedSuccessfully(),
+        IRestoreJobRunTraceInfo jobRun => jobRun.IsAllFinishedSuccessfully(),
+        IMaintenanceJobRunTraceInfo jobRun => jobRun.IsAllFinishedSuccessfully(),
+        _ => false,
+    };
+
     private Task<IJobEventHandlerTraceInfo> TraceJobEventHandlerStartedAsync(IEventHandlerSettings eventHandler, CancellationToken cancellationToken) =>
         Tracer.TraceEventHandlerStartedAsync(JobRun, eventHandler.EventType, eventHandler.EventHandlerType, DateTime.UtcNow, cancellationToken);
 
@@ -108,17 +130,19 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
         Tracer.TraceEventHandlerFinishedAsync(traceInfo, DateTime.UtcNow, isSuccess, cancellationToken);
 
     /// <summary>
-    /// Runs the event handlers one after another, each traced. A handler that fails without <c>continue_on_error</c> stops
-    /// the rest and gives false; with <c>continue_on_error</c> its failure is logged and traced as no failure of the run.
+    /// Runs the event handlers one after another, each traced; a shell script gets the event's <paramref name="variables"/>. A handler
+    /// that fails without <c>continue_on_error</c> stops the rest and gives false; with <c>continue_on_error</c> its failure is logged
+    /// and traced as no failure of the run.
     /// </summary>
     protected async Task<bool> RunEventHandlersAsync<TTraceInfo>(IEnumerable<IEventHandlerSettings> eventHandlers, ISourceObjectsHandler? sourceHandler, string? sourceName,
+        IDictionary<string, string> variables,
         Func<IEventHandlerSettings, CancellationToken, Task<TTraceInfo>> traceStartedAsync, Func<TTraceInfo, bool, CancellationToken, Task> traceFinishedAsync,
         CancellationToken cancellationToken)
     {
         foreach (var eventHandler in eventHandlers)
         {
             var traceInfo = await traceStartedAsync(eventHandler, cancellationToken).ConfigureAwait(false);
-            bool isSuccess = await ExecuteEventHandlerAsync(eventHandler, sourceHandler, sourceName, cancellationToken).ConfigureAwait(false);
+            bool isSuccess = await ExecuteEventHandlerAsync(eventHandler, sourceHandler, sourceName, variables, cancellationToken).ConfigureAwait(false);
             await traceFinishedAsync(traceInfo, isSuccess || eventHandler.ContinueOnError, cancellationToken).ConfigureAwait(false);
             if (!isSuccess && !eventHandler.ContinueOnError)
             {
@@ -128,15 +152,17 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
         return true;
     }
 
-    private Task<bool> ExecuteEventHandlerAsync(IEventHandlerSettings eventHandler, ISourceObjectsHandler? sourceHandler, string? sourceName, CancellationToken cancellationToken) =>
+    private Task<bool> ExecuteEventHandlerAsync(IEventHandlerSettings eventHandler, ISourceObjectsHandler? sourceHandler, string? sourceName, IDictionary<string, string> variables,
+        CancellationToken cancellationToken) =>
         ExecuteScriptAsync(eventHandler.Text, (eventHandler as AbstractSourceScriptEventHandlerSettings)?.Timeout, eventHandler.ContinueOnError,
-            JobRunLoggerUtils.ToEnumDisplayNameParameterValue(eventHandler.EventType), sourceHandler, sourceName, cancellationToken);
+            JobRunLoggerUtils.ToEnumDisplayNameParameterValue(eventHandler.EventType), sourceHandler, sourceName, variables, cancellationToken);
 
     /// <summary>
     /// Runs a shell script, or, given a timeout (seconds, 0 = none), a script of the source (e.g. SQL) on its handler; logs it and
     /// gives false when it fails (an error, or a warning with <paramref name="continueOnError"/>).
     /// </summary>
-    protected async Task<bool> ExecuteScriptAsync(string text, int? sourceScriptTimeout, bool continueOnError, string operation, ISourceObjectsHandler? sourceHandler, string? sourceName, CancellationToken cancellationToken)
+    protected async Task<bool> ExecuteScriptAsync(string text, int? sourceScriptTimeout, bool continueOnError, string operation, ISourceObjectsHandler? sourceHandler, string? sourceName,
+        IDictionary<string, string>? variables, CancellationToken cancellationToken)
     {
         try
         {
@@ -159,7 +185,7 @@ public abstract partial class AbstractJobRunner<TTracer, TJobRun>(IServiceProvid
                 {
                     OutputDataReceivedAsync = (_, line, ct) => JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ScriptOutputI1", ("name", "shell"), ("text", line), ct),
                 };
-                await CommandHandler.ExecuteCommandAsync(new CommandInfo(text), commandContext, cancellationToken).ConfigureAwait(false);
+                await CommandHandler.ExecuteCommandAsync(new CommandInfo(text) { EnvironmentVariables = variables ?? new Dictionary<string, string>() }, commandContext, cancellationToken).ConfigureAwait(false);
                 await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "ShellScriptExecutedI2", ("text", text), ("exit-code", 0.ToParameterValue()), cancellationToken).ConfigureAwait(false);
             }
             return true;

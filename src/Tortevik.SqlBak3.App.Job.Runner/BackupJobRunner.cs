@@ -7,6 +7,7 @@ using Tortevik.SqlBak3.App.Job.Common.EventHandler;
 using Tortevik.SqlBak3.App.Job.Common.Factory;
 using Tortevik.SqlBak3.App.Job.Source.Settings.Common;
 using Tortevik.SqlBak3.App.JobRunLogger;
+using Tortevik.SqlBak3.App.JobRunTracer;
 using Tortevik.SqlBak3.App.JobRunTracer.BackupJob;
 using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Storage.Common;
@@ -14,6 +15,7 @@ using Tortevik.SqlBak3.Cleanup;
 using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Backup.Ext;
 using Tortevik.SqlBak3.Common.Cleanup;
+using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.TemporaryObjects;
 using Tortevik.Utils;
@@ -112,9 +114,16 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
             Tracer.TraceEventHandlerStartedAsync(backupTrace, eventHandler.EventType, eventHandler.EventHandlerType, DateTime.UtcNow, ct);
         Task TraceFinishedAsync(IBackupEventHandlerTraceInfo traceInfo, bool isSuccess, CancellationToken ct) =>
             Tracer.TraceEventHandlerFinishedAsync(traceInfo, DateTime.UtcNow, isSuccess, ct);
+        var variables = new Dictionary<string, string>
+        {
+            [JobEnvironment.Vars.ObjectName_VarName] = sourceObject.Name,
+            [JobEnvironment.Vars.BackupKind_VarName] = JobEnvironment.Vars.ToParameterValue(backupParams.BackupType.GetBackupKind()),
+            [JobEnvironment.Vars.BackupType_VarName] = JobEnvironment.Vars.ToParameterValue(backupParams.BackupType),
+            [JobEnvironment.Vars.BackupSuccess_VarName] = ToVariableValue(null),
+        };
         try
         {
-            bool isSuccess = await RunEventHandlersAsync(source.BeforeBackupStartedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+            bool isSuccess = await RunEventHandlersAsync(source.BeforeBackupStartedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
             if (isSuccess)
             {
                 string? baseName = null;
@@ -142,7 +151,10 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
                 await Tracer.TraceBackupFinishedAsync(backupTrace, backupSize, files.Length, DateTime.UtcNow, true, cancellationToken).ConfigureAwait(false);
                 await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "BackupMediaSizeI1", ("file-size", JobRunLoggerUtils.ToFileSizeParameterValue(backupSize)), cancellationToken).ConfigureAwait(false);
 
-                isSuccess = await RunEventHandlersAsync(source.AfterBackupFinishedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+                variables[JobEnvironment.Vars.BackupKind_VarName] = JobEnvironment.Vars.ToParameterValue(backup.BackupType.GetBackupKind());
+                variables[JobEnvironment.Vars.BackupType_VarName] = JobEnvironment.Vars.ToParameterValue(backup.BackupType);
+                variables[JobEnvironment.Vars.BackupSuccess_VarName] = ToVariableValue(backupTrace.IsBackupSuccess);
+                isSuccess = await RunEventHandlersAsync(source.AfterBackupFinishedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
                 if (isSuccess)
                 {
                     if (_jobSettings.CompressionSettings.IsEnabled || backup.AlwaysCompress())
@@ -150,7 +162,8 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
                         files = await CompressAsync(backupTrace, files, baseName ?? Path.GetFileNameWithoutExtension(files[0]), temporaryObjects, cancellationToken).ConfigureAwait(false);
                     }
                     await UploadAsync(source, backupTrace, backup.BackupType, sourceObject.Name, files, cancellationToken).ConfigureAwait(false);
-                    isSuccess = await RunEventHandlersAsync(source.AfterUploadsFinishedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+                    variables[JobEnvironment.Vars.UploadSuccess_VarName] = ToVariableValue(backupTrace.IsUploadsSuccess());
+                    isSuccess = await RunEventHandlersAsync(source.AfterUploadsFinishedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
                 }
             }
             await Tracer.TraceBackupOperationFinishedAsync(backupTrace, DateTime.UtcNow, isSuccess ? null : false, cancellationToken).ConfigureAwait(false);

@@ -23,7 +23,7 @@ public class MaintenanceJobRunner(IServiceProvider serviceProvider) : AbstractJo
                     ("source-type", JobRunLoggerUtils.ToEnumDisplayNameParameterValue(source.SourceType)), cancellationToken).ConfigureAwait(false);
                 var traceInfo = await Tracer.TraceMaintenanceHandlerStartedAsync(JobRun, source.UniqueId, maintenanceHandler.MaintenanceHandlerType, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
                 bool isSuccess = await ExecuteScriptAsync(maintenanceHandler.Text, (maintenanceHandler as SourceScriptMaintenanceHandlerSettings)?.Timeout,
-                    maintenanceHandler.ContinueOnError, operation, handler, source.SourceName, cancellationToken).ConfigureAwait(false);
+                    maintenanceHandler.ContinueOnError, operation, handler, source.SourceName, null, cancellationToken).ConfigureAwait(false);
                 await Tracer.TraceMaintenanceHandlerFinishedAsync(traceInfo, DateTime.UtcNow, isSuccess || maintenanceHandler.ContinueOnError, cancellationToken).ConfigureAwait(false);
                 if (!isSuccess && !maintenanceHandler.ContinueOnError)
                 {

@@ -13,6 +13,7 @@ using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Storage.Common;
 using Tortevik.SqlBak3.BackupChain;
 using Tortevik.SqlBak3.Common.Archive;
+using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Resources.Job;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.SqlBak3.Common.Storage;
@@ -87,9 +88,15 @@ public class RestoreJobRunner(IServiceProvider serviceProvider) : AbstractJobRun
             Tracer.TraceEventHandlerStartedAsync(restoreTrace, eventHandler.EventType, eventHandler.EventHandlerType, DateTime.UtcNow, ct);
         Task TraceFinishedAsync(IRestoreEventHandlerTraceInfo traceInfo, bool isSuccess, CancellationToken ct) =>
             Tracer.TraceEventHandlerFinishedAsync(traceInfo, DateTime.UtcNow, isSuccess, ct);
+        var variables = new Dictionary<string, string>
+        {
+            [JobEnvironment.Vars.SourceObjectName_VarName] = objectSettings.SourceName,
+            [JobEnvironment.Vars.TargetObjectName_VarName] = objectSettings.TargetName,
+            [JobEnvironment.Vars.RestoreSuccess_VarName] = ToVariableValue(null),
+        };
         try
         {
-            bool isSuccess = await RunEventHandlersAsync(source.BeforeRestoreStartedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+            bool isSuccess = await RunEventHandlersAsync(source.BeforeRestoreStartedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
             if (isSuccess)
             {
                 await JobRunLogger.WriteAsync(JobRunLogLevelEnum.Info, "BackupChainBuildI1", ("obj-name", objectSettings.SourceName), cancellationToken).ConfigureAwait(false);
@@ -126,8 +133,9 @@ public class RestoreJobRunner(IServiceProvider serviceProvider) : AbstractJobRun
                     // The source traces a restore point for each backup it restores.
                     await handler.RestoreObjectAsync(restoreParams, context, cancellationToken).ConfigureAwait(false);
                     await Tracer.TraceRestoreFinishedAsync(restoreTrace, null, cancellationToken).ConfigureAwait(false);
+                    variables[JobEnvironment.Vars.RestoreSuccess_VarName] = ToVariableValue(restoreTrace.IsRestoreSuccess);
                     isSuccess = restoreTrace.IsRestoreSuccess == true
-                        && await RunEventHandlersAsync(source.AfterRestoreFinishedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+                        && await RunEventHandlersAsync(source.AfterRestoreFinishedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
                 }
             }
             await Tracer.TraceRestoreOperationFinishedAsync(restoreTrace, DateTime.UtcNow, isSuccess ? null : false, cancellationToken).ConfigureAwait(false);

@@ -11,9 +11,18 @@ public class JobNotificationTests
 {
 	private readonly string _id = Guid.NewGuid().ToString("N")[..8];
 
+	private bool _hasSmtp = true;
+
 	private (int ExitCode, string Out, string Error) RunBackup(string notifications, params string[] databases)
 	{
-		WriteSmtpSettings(8025);
+		if (_hasSmtp)
+		{
+			WriteSmtpSettings(8025);
+		}
+		else
+		{
+			File.WriteAllText(Cli.SettingsFilePath, "{}");
+		}
 		var folder = Directory.CreateTempSubdirectory("sqlbak-backups-").FullName;
 		var jobFile = folder + ".json";
 		File.WriteAllText(jobFile, $$"""
@@ -76,5 +85,17 @@ public class JobNotificationTests
 		Assert.Empty(Mails(failed));
 		Assert.Equal(3, RunBackup(notifications, "no_such_database").ExitCode);
 		Assert.Single(Mails(failed));
+	}
+
+	[Fact]
+	public void WithoutAnSmtpServerEachRecipientGetsAFailedLine()
+	{
+		_hasSmtp = false;
+
+		var result = RunBackup($$""" "success_notification": { "mail_addresses": [ "ok-{{_id}}@example.com" ] } """, PgSqlSourceTests.CreateDatabase("('a1')"));
+
+		Assert.Equal(0, result.ExitCode);
+		Assert.Contains($"Failed to send the success notification to ok-{_id}@example.com.", result.Out);
+		Assert.Contains("No SMTP server is set in the app settings.", result.Error);
 	}
 }
