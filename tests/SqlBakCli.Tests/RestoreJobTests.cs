@@ -61,6 +61,21 @@ public class RestoreJobTests
 	}
 
 	[Fact]
+	public void RestoreUnderAnotherNameGivesTheTargetTheDatabasesCommentAndGrantsAndLeavesTheSourceAlone()
+	{
+		var database = CreateDatabase("('ALTER DATABASE other_db OWNER TO bob')");
+		Psql("postgres", $"COMMENT ON DATABASE {database} IS 'ddl test'; REVOKE CONNECT ON DATABASE {database} FROM PUBLIC; GRANT CONNECT ON DATABASE {database} TO pg_monitor");
+		Assert.Equal(0, Run("backup", PgSql($"\"{database}\"")).ExitCode);
+		Psql("postgres", $"COMMENT ON DATABASE {database} IS 'changed'; GRANT CONNECT ON DATABASE {database} TO PUBLIC");
+		string Info(string name) => Psql("postgres", $"SELECT concat_ws(',', shobj_description(oid, 'pg_database'), has_database_privilege('public', oid, 'CONNECT'), has_database_privilege('pg_monitor', oid, 'CONNECT')) FROM pg_database WHERE datname = '{name}'");
+
+		Assert.Equal(0, Restore(database, database + "_r").ExitCode);
+		Assert.Equal("ddl test,f,t", Info(database + "_r"));
+		Assert.Equal("ALTER DATABASE other_db OWNER TO bob", Rows(database + "_r"));
+		Assert.Equal("changed,t,t", Info(database));
+	}
+
+	[Fact]
 	public void RestoreOverTheSourceBringsBackTheBackupsRows()
 	{
 		var database = BackupWithLaterRow();

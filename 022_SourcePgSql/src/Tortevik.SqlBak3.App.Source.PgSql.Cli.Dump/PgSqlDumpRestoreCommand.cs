@@ -83,6 +83,7 @@ internal class PgSqlDumpRestoreCommand(PgSqlConnection connection, ILogger logge
         {
             await using FileStream targetFileStream = File.Create(tempFilePath);
             await using StreamWriter targetStreamWriter = new(targetFileStream, sourceStreamReader.CurrentEncoding, -1, true);
+            bool isCopyData = false;
             while (!sourceStreamReader.EndOfStream)
             {
                 string? line = await sourceStreamReader.ReadLineAsync(cancellationToken).ConfigureAwait(false);
@@ -92,10 +93,12 @@ internal class PgSqlDumpRestoreCommand(PgSqlConnection connection, ILogger logge
                     break;
                 }
 
-                Match? match = DumpDefsRegexs.EnumerateDatabaseRegexs()
+                // The rows of a "COPY ... FROM stdin;" block, up to "\.", are data: no database name is updated there
+                Match? match = isCopyData ? null : DumpDefsRegexs.EnumerateDatabaseRegexs()
                     .Select(regex => regex.Match(line))
                     .FirstOrDefault(m => m.Success)
                 ;
+                isCopyData = isCopyData ? line != @"\." : DumpDefsRegexs.GetCopyFromStdinRegex().IsMatch(line);
 
                 if (match?.Groups.ContainsKey("dbname") ?? false)
                 {

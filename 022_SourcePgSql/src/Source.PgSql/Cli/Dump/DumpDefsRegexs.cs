@@ -13,6 +13,8 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump {
             yield return GetDatabaseInfoCommenctRegex();
             yield return GetCreateDatabaseRegex();
             yield return GetAlterDatabaseRegex();
+            yield return GetCommentDatabaseRegex();
+            yield return GetGrantDatabaseRegex();
             yield return GetUseDatabaseRegex();
         }
 
@@ -27,6 +29,15 @@ namespace Tortevik.SqlBak3.App.Source.PgSql.Cli.Dump {
 
         [GeneratedRegex(@"^ALTER\s+DATABASE\s+(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+)).*$", RegexOptions.IgnoreCase)]
         public static partial Regex GetAlterDatabaseRegex();
+
+        [GeneratedRegex(@"^COMMENT\s+ON\s+DATABASE\s+(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+)).*$", RegexOptions.IgnoreCase)]
+        public static partial Regex GetCommentDatabaseRegex();
+
+        [GeneratedRegex(@"^(GRANT|REVOKE)\s+[\w\s,]+\s+ON\s+DATABASE\s+(""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s"";]+)).*$", RegexOptions.IgnoreCase)]
+        public static partial Regex GetGrantDatabaseRegex();
+
+        [GeneratedRegex(@"^COPY\s+.*\s+FROM\s+stdin;$", RegexOptions.IgnoreCase)]
+        public static partial Regex GetCopyFromStdinRegex();
 
         [GeneratedRegex(@"^\\connect\s+(-reuse-previous\s*=\s*on\s+""dbname\s*=\s*'(?'dbname'.*)'""|""(?'dbname'(?:[^""]|"""")*)""|(?'dbname'[^\s""]+))$", RegexOptions.IgnoreCase)]
         public static partial Regex GetUseDatabaseRegex();
