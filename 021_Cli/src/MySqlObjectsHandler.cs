@@ -315,7 +315,7 @@ public sealed class MySqlObjectsHandler : AbstractSourceObjectsHandler
   /// The settings with the names the MySQL programs take them under: the connection's in the option file of the connection,
   /// the others on the command line of the program that takes them.
   /// </summary>
-  private class MySqlSourceSettings : IMySqlSettings
+  internal class MySqlSourceSettings : IMySqlSettings
   {
     public MySqlSourceSettings(IMySqlSettings settings)
     {
@@ -337,9 +337,9 @@ public sealed class MySqlObjectsHandler : AbstractSourceObjectsHandler
     [MySqlCliArgument(CliArguments.LoginPath, MySqlProgramEnum.CommonConnection)]
     public string? LoginPath { get; }
     [MySqlCliArgument(CliArguments.Host, MySqlProgramEnum.CommonConnection)]
-    public string? Host { get; }
+    public string? Host { get; init; }
     [MySqlCliArgument(CliArguments.Port, MySqlProgramEnum.CommonConnection)]
-    public int? Port { get; }
+    public int? Port { get; init; }
     [MySqlCliArgument(CliArguments.User, MySqlProgramEnum.CommonConnection)]
     public string? UserName { get; }
     [MySqlCliArgument(CliArguments.Password, MySqlProgramEnum.CommonConnection)]

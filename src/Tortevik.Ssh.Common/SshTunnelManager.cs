@@ -4,32 +4,33 @@ using Renci.SshNet;
 namespace Tortevik.Ssh.Common;
 
 /// <summary>
-/// SSH tunnels through SSH.NET: a local port forwarded to the remote host and port. Connections opened while a tunnel
-/// on the same local port is open share it; the tunnel closes when the last of them is disposed.
+/// SSH tunnels through SSH.NET: a local port forwarded to the remote host and port. Connections opened with the same
+/// tunnel settings while their tunnel is open share it; the tunnel closes when the last of them is disposed.
 /// </summary>
 public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTunnelManager
 {
-	private sealed class Tunnel(SshClient client)
+	private sealed class Tunnel(SshClient client, int localPort)
 	{
 		public SshClient Client { get; } = client;
+		public int LocalPort { get; } = localPort;
 		public int UseCount { get; set; }
 	}
 
 	private readonly SemaphoreSlim _syncRoot = new(1, 1);
-	private readonly Dictionary<int, Tunnel> _tunnels = [];
+	private readonly Dictionary<SshTunnelSettings, Tunnel> _tunnels = [];
 
-	public async Task<IDisposable> CreateOutgoingTunnelAsync(SshTunnelSettings settings, CancellationToken cancellationToken = default)
+	public async Task<(IDisposable Tunnel, int LocalPort)> CreateOutgoingTunnelAsync(SshTunnelSettings settings, CancellationToken cancellationToken = default)
 	{
 		await _syncRoot.WaitAsync(cancellationToken).ConfigureAwait(false);
 		try
 		{
-			if (!_tunnels.TryGetValue(settings.TunnelLocalPort, out var tunnel))
+			if (!_tunnels.TryGetValue(settings, out var tunnel))
 			{
-				tunnel = new Tunnel(await OpenAsync(settings, cancellationToken).ConfigureAwait(false));
-				_tunnels.Add(settings.TunnelLocalPort, tunnel);
+				tunnel = await OpenAsync(settings, cancellationToken).ConfigureAwait(false);
+				_tunnels.Add(settings, tunnel);
 			}
 			tunnel.UseCount++;
-			return new Handle(() => Release(settings.TunnelLocalPort, tunnel));
+			return (new Handle(() => Release(settings, tunnel)), tunnel.LocalPort);
 		}
 		finally
 		{
@@ -37,16 +38,16 @@ public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTu
 		}
 	}
 
-	private void Release(int localPort, Tunnel tunnel)
+	private void Release(SshTunnelSettings settings, Tunnel tunnel)
 	{
 		_syncRoot.Wait();
 		try
 		{
 			if (--tunnel.UseCount == 0)
 			{
-				_tunnels.Remove(localPort);
+				_tunnels.Remove(settings);
 				tunnel.Client.Dispose();
-				logger?.LogDebug("SSH tunnel from 127.0.0.1:{localPort} closed.", localPort);
+				logger?.LogDebug("SSH tunnel from 127.0.0.1:{localPort} closed.", tunnel.LocalPort);
 			}
 		}
 		finally
@@ -55,7 +56,7 @@ public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTu
 		}
 	}
 
-	private async Task<SshClient> OpenAsync(SshTunnelSettings settings, CancellationToken cancellationToken)
+	private async Task<Tunnel> OpenAsync(SshTunnelSettings settings, CancellationToken cancellationToken)
 	{
 		AuthenticationMethod authenticationMethod = settings.SshServerAuthenticationMethod == SshServerAuthenticationMethodEnum.PublicKey
 			? new PrivateKeyAuthenticationMethod(settings.SshServerUserName,
@@ -74,7 +75,7 @@ public class SshTunnelManager(ILogger<SshTunnelManager>? logger = null) : ISshTu
 			port.Start();
 			logger?.LogDebug("SSH tunnel 127.0.0.1:{localPort} -> {remoteHost}:{remotePort} through {server} opened.",
 				port.BoundPort, settings.TunnelRemoteHostName, settings.TunnelRemotePort, settings.SshServerHostName);
-			return client;
+			return new Tunnel(client, (int)port.BoundPort);
 		}
 		catch
 		{

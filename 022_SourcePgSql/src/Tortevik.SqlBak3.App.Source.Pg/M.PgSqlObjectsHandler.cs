@@ -317,7 +317,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
     };
   }
 
-  private class PgSqlSourceSettings: IPgSqlSettings
+  internal class PgSqlSourceSettings: IPgSqlSettings
   {
     public PgSqlSourceSettings(IPgSqlSettings settings)
     {
@@ -334,9 +334,9 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
     }
 
     [SqlBak3.App.Source.PgSql.Cli.PgSqlCliArgument("host")]
-    public string Host { get; }
+    public string Host { get; init; }
     [SqlBak3.App.Source.PgSql.Cli.PgSqlCliArgument("port")]
-    public int? Port { get; }
+    public int? Port { get; init; }
     public string? PgSqlBinFolder { get; }
     public string? ConnectedDatabase { get; }
     [SqlBak3.App.Source.PgSql.Cli.PgSqlCliArgument("username")]

@@ -23,7 +23,7 @@ internal class PgSqlConnection : IAsyncDisposable
         _logger = logger;
     }
 
-    public IPgSqlSettings Settings { get; }
+    public IPgSqlSettings Settings { get; private set; }
     public string WorkingFolder { get; }
     public bool IsOpened { get; private set; }
 
@@ -102,7 +102,8 @@ internal class PgSqlConnection : IAsyncDisposable
         if (_sshTunnelManager is null) throw new DevException("Can't establish SSH tunnel connection. SSH tunnel manager is not set.");
 
         _logger?.LogDebug("Establishing SSH tunnel connection.");
-        _sshTunnel = await _sshTunnelManager.CreateOutgoingTunnelAsync(Settings.SshTunnelSettings, cancellationToken).ConfigureAwait(false);
+        (_sshTunnel, var localPort) = await _sshTunnelManager.CreateOutgoingTunnelAsync(Settings.SshTunnelSettings, cancellationToken).ConfigureAwait(false);
+        Settings = new PgSqlObjectsHandler.PgSqlSourceSettings(Settings) { Host = "127.0.0.1", Port = localPort }; // the programs connect to the tunnel's local end
         _logger?.LogDebug("SSH tunnel connection established.");
         return true;
     }

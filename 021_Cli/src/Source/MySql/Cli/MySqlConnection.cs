@@ -41,7 +41,7 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
             _logger = logger;
         }
 
-        public IMySqlSettings Settings { get; }
+        public IMySqlSettings Settings { get; private set; }
 
         public string WorkingFolder { get; }
 
@@ -261,7 +261,8 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
                 throw new DevException("Can't establish SSH tunnel connection. SSH tunnel manager is not set.");
 
             _logger?.LogDebug("Establishing SSH tunnel connection.");
-            _sshTunnel = await _sshTunnelManager.CreateOutgoingTunnelAsync(Settings.SshTunnelSettings, cancellationToken).ConfigureAwait(false);
+            (_sshTunnel, var localPort) = await _sshTunnelManager.CreateOutgoingTunnelAsync(Settings.SshTunnelSettings, cancellationToken).ConfigureAwait(false);
+            Settings = new MySqlObjectsHandler.MySqlSourceSettings(Settings) { Host = "127.0.0.1", Port = localPort }; // the programs connect to the tunnel's local end
             _logger?.LogDebug("SSH tunnel connection established.");
 
             return true;
