@@ -128,6 +128,7 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
                     PathResolver = ServiceProvider.GetRequiredService<ISqlBakApp>().GetPathResolver(),
                     SourceObjectsForBackup = sourceObjects,
                     ScheduledBackupKinds = [_jobRunParams.BackupKind],
+                    AllowChangeBackupType = true,
                     JobRunTraceInfo = JobRun,
                     NotifyBackupStartedAsync = async (args, ct) =>
                     {

@@ -4,6 +4,7 @@ using Tortevik.SqlBak3.App.Job.Common.EventHandler;
 using Tortevik.SqlBak3.App.Job.Common.MaintenanceJob;
 using Tortevik.SqlBak3.App.Job.Common.RestoreJob;
 using Tortevik.SqlBak3.App.Job.Notification.Settings;
+using Tortevik.SqlBak3.App.Job.Source.Settings.MsSql;
 using Tortevik.SqlBak3.App.Job.Source.Settings.PgSql;
 using Tortevik.SqlBak3.App.Job.Storage.Settings.Folder;
 using Tortevik.SqlBak3.App.SqlBakCli.DC;
@@ -61,14 +62,16 @@ public class JobSettingsTests
 		var dc = Read("""
 			{ "type": "restore",
 			  "sources": [ { "type": "pgsql", "backups_source_id": "pg1", "user_name": "postgres",
-			    "databases": [ { "source_name": "sales", "target_name": "sales_copy" } ] } ],
+			    "databases": [ { "source_name": "sales", "target_name": "sales_copy" } ] },
+			    { "type": "mssql", "user_name": "sa", "databases": [ { "source_name": "shop", "target_name": "shop_copy" } ] } ],
 			  "storages": [ { "type": "folder", "path": "/backups" } ],
 			  "decompression": { "password": "secret" } }
 			""");
 		Assert.Empty(Errors(dc));
 
 		var settings = Assert.IsAssignableFrom<IRestoreJobSettings>(dc.FromDc());
-		var source = Assert.IsType<RestoreJobPgSqlSettings>(Assert.Single(settings.Sources));
+		var source = Assert.IsType<RestoreJobPgSqlSettings>(settings.Sources.First());
+		Assert.True(Assert.IsType<RestoreJobMsSqlSettings>(settings.Sources.Last()).CloseConnections);
 		Assert.Equal(("pg1", "PgSql"), (source.BackupsSourceId, source.SourceId));
 		var restore = Assert.Single(source.GetObjects());
 		Assert.Equal(("sales", "sales_copy"), (restore.SourceName, restore.TargetName));

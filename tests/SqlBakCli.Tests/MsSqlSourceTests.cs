@@ -1,9 +1,19 @@
+using System.Reflection;
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Tortevik.SqlBak3.App.Common;
+using Tortevik.SqlBak3.App.Job.Common;
+using Tortevik.SqlBak3.App.Job.Common.BackupJob;
+using Tortevik.SqlBak3.App.Job.Common.Factory;
+using Tortevik.SqlBak3.App.Job.Source.Factory;
 using Tortevik.SqlBak3.App.SqlBakCli.Common;
+using Tortevik.SqlBak3.App.SqlBakCli.DC;
+using Tortevik.SqlBak3.App.SqlBakCli.Factory;
 using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.SqlBak3.App.Source.MsSql;
 using Tortevik.SqlBak3.Common.Backup;
+using Tortevik.SqlBak3.Common.Jobs;
 using Tortevik.SqlBak3.Common.Source;
 using Tortevik.SqlBak3.Common.Source.MsSql;
 using Tortevik.TemporaryObjects;
@@ -57,20 +67,25 @@ public class MsSqlSourceTests
 	}
 
 	[Fact]
-	public void RestoreMovesFilesToTheJobsPathsOrOntoTheExistingTarget()
+	public void RestoreMovesFilesToTheJobsPathsOntoTheExistingTargetOrIntoTheServersFolders()
 	{
 		var databases = new[]
 		{
 			new MsSqlDatabase("shop", [new("shop", "/data/shop.mdf"), new("shop_log", "/data/shop_log.ldf")]),
 			new MsSqlDatabase("shop_copy", [new("shop_log", "/data/copy_log.ldf")]),
 		};
-		MsSqlDatabaseFile[] backupFiles = [new("shop", "/data/shop.mdf"), new("shop_log", "/data/shop_log.ldf")];
+		MsSqlDatabaseFile[] backupFiles = [new("shop", "/data/shop.mdf") { FileType = 0 }, new("shop_log", "/data/shop_log.ldf") { FileType = 1 }];
+		var paths = new MsSqlPaths { DefaultBackupDirectory = "/var/opt/mssql/backup", DefaultDataDirectory = "/var/opt/mssql/data", DefaultLogDirectory = "/var/opt/mssql/log" };
 
-		var moves = MsSqlObjectsHandler.GetDbFileMoves(backupFiles, [new("SHOP", "/data/copy.mdf")], databases, "shop_copy");
-		var busy = Assert.Throws<SourceUnexpectedException>(() => MsSqlObjectsHandler.GetDbFileMoves(backupFiles, [], databases, "shop_new"));
+		var moves = MsSqlObjectsHandler.GetDbFileMoves(backupFiles, [new("SHOP", "/data/copy.mdf")], databases, "shop_copy", paths);
+		var newName = MsSqlObjectsHandler.GetDbFileMoves(backupFiles, [], databases, "shop_new", paths);
+		var busy = Assert.Throws<SourceUnexpectedException>(() => MsSqlObjectsHandler.GetDbFileMoves(backupFiles, [new("shop", "/data/shop.mdf")], databases, "shop_new", paths));
 
 		Assert.Equal("RESTORE DATABASE 'shop_copy' FROM DISK = '/r/a.bak' WITH MOVE 'shop' TO '/data/copy.mdf', MOVE 'shop_log' TO '/data/copy_log.ldf', REPLACE, NORECOVERY;",
 			Text(MsSqlObjectsHandler.BuildRestoreScript("shop_copy", BackupTypeEnum.MSSQL_Full, ["/r/a.bak"], moves, true)));
+		Assert.Equal("RESTORE DATABASE 'shop_new' FROM DISK = '/r/a.bak' WITH MOVE 'shop' TO '/var/opt/mssql/data/shop_new_shop.mdf', MOVE 'shop_log' TO '/var/opt/mssql/log/shop_new_shop_log.ldf', NORECOVERY;",
+			Text(MsSqlObjectsHandler.BuildRestoreScript("shop_new", BackupTypeEnum.MSSQL_Full, ["/r/a.bak"], newName, false)));
+		Assert.Equal("/var/opt/mssql/backup/shop", MsSqlObjectsHandler.ResolvePath(new PathResolver(), "%mssql_backup_folder%/shop", paths));
 		Assert.Equal("RESTORE LOG 'shop_copy' FROM DISK = '/r/b.trn' WITH NORECOVERY;",
 			Text(MsSqlObjectsHandler.BuildRestoreScript("shop_copy", BackupTypeEnum.MSSQL_TransactionLog, ["/r/b.trn"], [], false)));
 		Assert.Equal("RESTORE VERIFYONLY FROM DISK = '/r/a.bak';", Text(MsSqlObjectsHandler.BuildVerifyScript(["/r/a.bak"], false)));
@@ -90,6 +105,45 @@ public class MsSqlSourceTests
 		Assert.Equal("TakeFullBackupDueOtherJobLastBackupI4", MsSqlObjectsHandler.GetFullBackupReason(Backup("SqlBak", "other", 7), restore, "job", "SqlBak"));
 		Assert.Equal("TakeFullBackupDueDatabaseRestoredI4", MsSqlObjectsHandler.GetFullBackupReason(Backup("SqlBak", "job", null), restore, "job", "SqlBak"));
 		Assert.Null(MsSqlObjectsHandler.GetFullBackupReason(Backup("SqlBak", "job", 7), restore, "job", "SqlBak"));
+	}
+
+	/// <summary>
+	/// Stands for the SQL Server source in the backup runner's services: hands the factory's calls on to the program's own
+	/// factory and keeps the context that the runner gives the source's backup (no server answers here).
+	/// </summary>
+	public class SourceRecorder : DispatchProxy
+	{
+		internal static IServiceProvider Services = null!;
+		internal static ObjectBackupContext? Context;
+
+		protected override object? Invoke(MethodInfo? method, object?[]? args)
+		{
+			Context = args?.OfType<ObjectBackupContext>().FirstOrDefault() ?? Context;
+			return method!.Name switch
+			{
+				nameof(ISourceObjectsHandlerFactory.CreateHandler) => Create<ISourceObjectsHandler, SourceRecorder>(),
+				nameof(ISourceObjectsHandler.BackupObjectAsync) => Task.FromException<SourceObjectBackup>(new SourceConnectionException("No server here.")),
+				_ => method.Invoke(new SourceObjectsHandlerFactory(Services), args),
+			};
+		}
+	}
+
+	[Fact]
+	public async Task BackupRunnerLetsTheSourceTakeAFullWhereADifferentialWouldNotContinueTheChain()
+	{
+		_ = Cli.Home;
+		using var services = (await SqlBakCliApp.LoadFromJsonFileAsync()).ConfigureServices(new ServiceCollection())
+			.AddSingleton(DispatchProxy.Create<ISourceObjectsHandlerFactory, SourceRecorder>()).BuildServiceProvider();
+		SourceRecorder.Services = services;
+		var jobSettings = JsonSerializer.Deserialize<AbstractJobSettingsDc>($$"""
+			{ "type": "backup", "sources": [ { "type": "mssql", "id": "ms1", "user_name": "sa", "databases": [ "shop" ] } ],
+			  "storages": [ { "type": "folder", "path": "{{Cli.Home}}" } ] }
+			""", JsonHelper.JsonSerializerOptions)!.FromDc();
+
+		await services.GetRequiredKeyedService<IJobRunner>(JobTypeEnum.Backup)
+			.RunAsync(jobSettings, new BackupJobRunParams { JobRunId = "run", JobSettingsFilePath = "job.json", BackupKind = BackupKindEnum.Differential });
+
+		Assert.True(SourceRecorder.Context!.AllowChangeBackupType);
 	}
 
 	[Fact]

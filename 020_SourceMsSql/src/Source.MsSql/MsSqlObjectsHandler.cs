@@ -8,6 +8,7 @@ using Tortevik.SqlBak3.App.Source.Common;
 using Tortevik.SqlBak3.App.Source.Common.Exceptions;
 using Tortevik.SqlBak3.App.Source.MsSql.Ext;
 using Tortevik.SqlBak3.App.Source.MsSql.TemporaryObjects;
+using Tortevik.SqlBak3.Common.AppEnv;
 using Tortevik.SqlBak3.Common.Backup;
 using Tortevik.SqlBak3.Common.Backup.Ext;
 using Tortevik.SqlBak3.Common.Source;
@@ -27,8 +28,12 @@ public sealed class MsSqlObjectsHandler : AbstractSourceObjectsHandler
 	/// <summary>BACKUP and RESTORE run as long as they take.</summary>
 	private const int NoTimeout = 0;
 
+	/// <summary>The <c>type</c> of a log file in <c>sys.master_files</c>.</summary>
+	private const byte LogFileType = 1;
+
 	private readonly IMsSqlSettings _settings;
 	private string? _connectionString;
+	private MsSqlPaths? _paths;
 
 	public MsSqlObjectsHandler(IServiceProvider serviceProvider, IMsSqlSettings settings)
 		: base(serviceProvider.GetService<IStringProtector>(), serviceProvider.GetService<ILogger<MsSqlObjectsHandler>>())
@@ -332,8 +337,8 @@ public sealed class MsSqlObjectsHandler : AbstractSourceObjectsHandler
 						var databases = await GetDatabasesAsync(connection, null, cancellationToken).ConfigureAwait(false);
 						var targetExists = databases.Any(p => string.Equals(p.Name, targetName, StringComparison.OrdinalIgnoreCase));
 						var backupDbFiles = await SelectAsync(connection, new SourceScript($"RESTORE FILELISTONLY FROM {GetDisks(backupFiles)};", NoTimeout, [.. GetDiskParameters(backupFiles)]),
-							reader => new MsSqlDatabaseFile((string)reader["LogicalName"], (string)reader["PhysicalName"]), cancellationToken).ConfigureAwait(false);
-						var moves = GetDbFileMoves(backupDbFiles, msSqlRestoreParams.DbFiles, databases, targetName);
+							reader => new MsSqlDatabaseFile((string)reader["LogicalName"], (string)reader["PhysicalName"]) { FileType = (string)reader["Type"] == "L" ? LogFileType : (byte)0 }, cancellationToken).ConfigureAwait(false);
+						var moves = GetDbFileMoves(backupDbFiles, msSqlRestoreParams.DbFiles, databases, targetName, await GetPathsAsync(connection, cancellationToken).ConfigureAwait(false));
 
 						if (msSqlRestoreParams.CloseConnections && targetExists && !singleUser)
 						{
@@ -402,15 +407,17 @@ public sealed class MsSqlObjectsHandler : AbstractSourceObjectsHandler
 
 	/// <summary>
 	/// Where each file of the backup goes: to the path the job's <c>files</c> give for its logical name, else onto the target
-	/// database's own file of that logical name, else where the backup had it. A path that another database uses is an error.
+	/// database's own file of that logical name, else into the server's default data or log folder under a name made from the
+	/// target's. A path that another database uses is an error.
 	/// </summary>
-	internal static MsSqlDatabaseFile[] GetDbFileMoves(IEnumerable<MsSqlDatabaseFile> backupDbFiles, IEnumerable<MsSqlDatabaseFile> restoreDbFiles, IReadOnlyCollection<MsSqlDatabase> databases, string targetName)
+	internal static MsSqlDatabaseFile[] GetDbFileMoves(IEnumerable<MsSqlDatabaseFile> backupDbFiles, IEnumerable<MsSqlDatabaseFile> restoreDbFiles, IReadOnlyCollection<MsSqlDatabase> databases, string targetName, MsSqlPaths paths)
 	{
 		static MsSqlDatabaseFile? Find(IEnumerable<MsSqlDatabaseFile> files, string logicalName) => files.FirstOrDefault(p => string.Equals(p.LogicalName, logicalName, StringComparison.OrdinalIgnoreCase));
 
 		var target = databases.FirstOrDefault(p => string.Equals(p.Name, targetName, StringComparison.OrdinalIgnoreCase));
 		var moves = backupDbFiles
-			.Select(file => new MsSqlDatabaseFile(file.LogicalName, (Find(restoreDbFiles, file.LogicalName) ?? Find(target?.DbFiles ?? [], file.LogicalName) ?? file).PhysicalName))
+			.Select(file => new MsSqlDatabaseFile(file.LogicalName, (Find(restoreDbFiles, file.LogicalName) ?? Find(target?.DbFiles ?? [], file.LogicalName))?.PhysicalName
+				?? Path.Combine(file.FileType == LogFileType ? paths.DefaultLogDirectory : paths.DefaultDataDirectory, $"{targetName}_{file.LogicalName}{Path.GetExtension(file.PhysicalName)}")))
 			.ToArray();
 
 		foreach (var move in moves)
@@ -439,7 +446,57 @@ public sealed class MsSqlObjectsHandler : AbstractSourceObjectsHandler
 
 	#region Objects, scripts, source info
 
-	protected override Task<string> DoResolvePathAsync(IPathResolver pathResolver, string path, CancellationToken cancellationToken) => Task.FromResult(path);
+	/// <summary>
+	/// The app's SQL Server path variables (<c>%mssql_backup_folder%</c>, <c>%mssql_data_folder%</c>, <c>%mssql_log_folder%</c>) are the server's default folders.
+	/// </summary>
+	protected override async Task<string> DoResolvePathAsync(IPathResolver pathResolver, string path, CancellationToken cancellationToken)
+	{
+		if (!IPathResolver.PathContainsVar(path))
+		{
+			return path;
+		}
+
+		using var connection = OpenConnection();
+
+		return ResolvePath(pathResolver, path, await GetPathsAsync(connection, cancellationToken).ConfigureAwait(false));
+	}
+
+	internal static string ResolvePath(IPathResolver pathResolver, string path, MsSqlPaths paths) => pathResolver.ResolvePath(path, name => name.ToLowerInvariant() switch
+	{
+		AppEnvironment.Vars.MSSQL_BackupFolder_VarName => paths.DefaultBackupDirectory,
+		AppEnvironment.Vars.MSSQL_DataFolder_VarName => paths.DefaultDataDirectory,
+		AppEnvironment.Vars.MSSQL_LogFolder_VarName => paths.DefaultLogDirectory,
+		_ => null,
+	});
+
+	/// <summary>
+	/// The server's default folders; before SQL Server 2019 the backup one is only in the server's registry.
+	/// </summary>
+	private async Task<MsSqlPaths> GetPathsAsync(SqlConnection connection, CancellationToken cancellationToken)
+	{
+		static string Folder(SqlDataReader reader, int i, string property, string error) => PathResolver.NormalizePath(reader[i] as string)
+			?? throw new SourceUnexpectedException(error, new SourceUnexpectedException(string.Format(MsSqlStrings.ERROR_FailedToGetServerProperty1, property)));
+
+		try
+		{
+			return _paths ??= (await SelectAsync(connection, Query(
+				"""
+				DECLARE @backup nvarchar(4000) = CAST(SERVERPROPERTY('InstanceDefaultBackupPath') AS nvarchar(4000));
+				IF @backup IS NULL EXEC master.dbo.xp_instance_regread N'HKEY_LOCAL_MACHINE', N'Software\Microsoft\MSSQLServer\MSSQLServer', N'BackupDirectory', @backup OUTPUT;
+				SELECT @backup, SERVERPROPERTY('InstanceDefaultDataPath'), SERVERPROPERTY('InstanceDefaultLogPath');
+				"""),
+				reader => new MsSqlPaths
+				{
+					DefaultBackupDirectory = Folder(reader, 0, "InstanceDefaultBackupPath", MsSqlStrings.ERROR_FailedToGetBackupFolder),
+					DefaultDataDirectory = Folder(reader, 1, "InstanceDefaultDataPath", MsSqlStrings.ERROR_FailedToGetDataFolder),
+					DefaultLogDirectory = Folder(reader, 2, "InstanceDefaultLogPath", MsSqlStrings.ERROR_FailedToGetLogFolder),
+				}, cancellationToken).ConfigureAwait(false)).Single();
+		}
+		catch (SqlException exception)
+		{
+			throw new SourceUnexpectedException(MsSqlStrings.ERROR_FailedToGetServerFolders, exception);
+		}
+	}
 
 	protected override async Task<string> DoGetSourceInfoAsync(CancellationToken cancellationToken)
 	{

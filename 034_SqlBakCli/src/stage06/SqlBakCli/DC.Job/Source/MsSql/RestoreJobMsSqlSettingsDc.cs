@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using Tortevik.Utils.Json;
+using Tortevik.SqlBak3.Common.Source.MsSql;
 using Tortevik.SqlBak3.App.SqlBakCli.DC.EventHandler;
 using Tortevik.SqlBak3.App.SqlBakCli.DC.RestoreJob;
 using Tortevik.SqlBak3.App.SqlBakCli.DC.Validation;
@@ -39,7 +40,7 @@ internal class RestoreJobMsSqlSettingsDc : AbstractMsSqlSettingsDc, IRestoreJobS
     /// Gets whether to close the other connections to the database before the restore.
     /// </summary>
     [JsonPropertyName("close_connections")]
-    public bool CloseConnections { get; init; }
+    public bool CloseConnections { get; init; } = MsSqlDefaults.Restore.CloseConnections;
 
     [JsonPropertyName(BeforeRestoreStartedEventHandlers_JsonProperty)]
     public AbstractEventHandlerSettingsDc[]? BeforeRestoreStartedEventHandlers { get; init; }
