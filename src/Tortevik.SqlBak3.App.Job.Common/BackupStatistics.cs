@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Tortevik.SqlBak3.App.JobRunTracer.BackupJob;
 using Tortevik.SqlBak3.Common.Backup;
+using Tortevik.SqlBak3.Common.Backup.Ext;
 
 namespace Tortevik.SqlBak3.App.Job.Common;
 
@@ -38,7 +39,9 @@ public sealed class BackupStatistics(string filePath) : IBackupStatistics
             .Select(x => new ObjectBackupResult(jobRunTraceInfo.JobId, x.SourceId, x.ObjectName, x.BackupType!.Value, x.BackupSpecificInfo))
             .ToList();
         var results = (await LoadAsync(cancellationToken).ConfigureAwait(false))
-            .Where(x => !added.Any(y => (y.JobId, y.SourceId, y.ObjectName, y.BackupType) == (x.JobId, x.SourceId, x.ObjectName, x.BackupType)))
+            // A full backup starts a new chain: the object's earlier backups of every type go.
+            .Where(x => !added.Any(y => (y.JobId, y.SourceId, y.ObjectName) == (x.JobId, x.SourceId, x.ObjectName)
+                && (y.BackupType == x.BackupType || y.BackupType.GetBackupKind() == BackupKindEnum.Full)))
             .Concat(added)
             .ToList();
 

@@ -145,11 +145,20 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
                 isSuccess = await RunEventHandlersAsync(source.AfterBackupFinishedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
                 if (isSuccess)
                 {
-                    if (_jobSettings.CompressionSettings.IsEnabled || backup.AlwaysCompress())
+                    if (files.Length == 0)
                     {
-                        files = await CompressAsync(backupTrace, files, baseName ?? Path.GetFileNameWithoutExtension(files[0]), temporaryObjects, cancellationToken).ConfigureAwait(false);
+                        // A backup that an earlier object of the run made for this one too (the server's MySQL binary logs) has no files
+                        // of its own: it was uploaded once, and those uploads count for this object as well.
+                        await TraceSharedUploadsAsync(backupTrace, cancellationToken).ConfigureAwait(false);
                     }
-                    await UploadAsync(source, backupTrace, backup.BackupType, sourceObject.Name, files, cancellationToken).ConfigureAwait(false);
+                    else
+                    {
+                        if (_jobSettings.CompressionSettings.IsEnabled || backup.AlwaysCompress())
+                        {
+                            files = await CompressAsync(backupTrace, files, baseName ?? Path.GetFileNameWithoutExtension(files[0]), temporaryObjects, cancellationToken).ConfigureAwait(false);
+                        }
+                        await UploadAsync(source, backupTrace, backup.BackupType, backup.SourceObject.Name, files, cancellationToken).ConfigureAwait(false);
+                    }
                     isSuccess = await RunEventHandlersAsync(source.AfterUploadsFinishedEventHandlers, handler, source.SourceName, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
                 }
             }
@@ -159,6 +168,21 @@ public class BackupJobRunner(IServiceProvider serviceProvider) : AbstractJobRunn
         {
             await WriteObjectBackupErrorAsync(sourceObject.Name, JobRunLoggerUtils.ToEnumDisplayNameParameterValue(backupParams.BackupType), e, cancellationToken).ConfigureAwait(false);
             await Tracer.TraceBackupOperationFinishedAsync(backupTrace, DateTime.UtcNow, false, cancellationToken).ConfigureAwait(false);
+        }
+    }
+
+    private async Task TraceSharedUploadsAsync(IBackupTraceInfo backupTrace, CancellationToken cancellationToken)
+    {
+        var sharedBackup = JobRun.Backups.FirstOrDefault(p => p.SourceId == backupTrace.SourceId && p.BackupType == backupTrace.BackupType && p.Uploads.Any());
+        foreach (var upload in sharedBackup?.Uploads ?? [])
+        {
+            var uploadTrace = await Tracer.TraceUploadStartedAsync(backupTrace, upload.StorageId, upload.LocationInfo, upload.Path, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+            foreach (var file in upload.Files)
+            {
+                var fileTrace = await Tracer.TraceUploadFileStartedAsync(uploadTrace, file.RelativePath, file.Size, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+                await Tracer.TraceUploadFileFinishedAsync(fileTrace, file.NativeId, DateTime.UtcNow, file.IsSuccess == true, cancellationToken).ConfigureAwait(false);
+            }
+            await Tracer.TraceUploadFinishedAsync(uploadTrace, DateTime.UtcNow, upload.IsSuccess, cancellationToken).ConfigureAwait(false);
         }
     }
 

@@ -98,14 +98,15 @@ public class RestoreJobTests
 		Assert.Equal("a1,a2", Rows(database + "_new"));
 	}
 
+	internal static string MySql(string databasesJson) => $$"""
+		{ "type": "mysql", "id": "my1", "host": "127.0.0.1", "port": {{File.ReadAllText("/tmp/sqlbak-cli-services/mariadb.port").Trim()}},
+		  "user_name": "sqlbak", "user_password": "sqlbak$test", "databases": [ {{databasesJson}} ] }
+		""";
+
 	[Fact]
 	public void MySqlRestoreAppliesTheBinaryLogsAfterTheFullDump()
 	{
 		var database = MySqlSourceTests.CreateDatabase("('full')");
-		string MySql(string databasesJson) => $$"""
-			{ "type": "mysql", "id": "my1", "host": "127.0.0.1", "port": {{File.ReadAllText("/tmp/sqlbak-cli-services/mariadb.port").Trim()}},
-			  "user_name": "sqlbak", "user_password": "sqlbak$test", "databases": [ {{databasesJson}} ] }
-			""";
 		Assert.Equal(0, Run("backup", MySql($"\"{database}\"")).ExitCode);
 		MySqlSourceTests.Sql($"INSERT INTO {database}.items VALUES ('inc')");
 		Thread.Sleep(1000);
@@ -115,6 +116,26 @@ public class RestoreJobTests
 
 		Assert.Equal(0, result.ExitCode);
 		Assert.Equal("full,inc", MySqlSourceTests.Rows(database + "_new"));
+	}
+
+	[Fact]
+	public void MySqlIncrementalAfterANewFullBackupContinuesTheNewChainOnly()
+	{
+		var database = MySqlSourceTests.CreateDatabase("('full')");
+		Assert.Equal(0, Run("backup", MySql($"\"{database}\"")).ExitCode);
+		// Before the new full backup a log rotation, as another job's run or a server restart makes.
+		foreach (var (sql, backupType) in new[] { ("INSERT INTO {0}.items VALUES ('inc')", "incremental"),
+			("FLUSH BINARY LOGS; INSERT INTO {0}.items VALUES ('full2')", "full"), ("INSERT INTO {0}.items VALUES ('inc2')", "incremental") })
+		{
+			MySqlSourceTests.Sql(string.Format(sql, database));
+			Thread.Sleep(1000);
+			Assert.Equal(0, Run("backup", MySql($"\"{database}\""), "", "--backup-type", backupType).ExitCode);
+		}
+
+		var result = Run("restore", MySql($$"""{ "source_name": "{{database}}", "target_name": "{{database}}_new" }"""));
+
+		Assert.Equal(0, result.ExitCode);
+		Assert.Equal("full,full2,inc,inc2", MySqlSourceTests.Rows(database + "_new"));
 	}
 
 	private sealed record Item(string Name, BackupTypeEnum BackupType, double DaysAgo) : Tortevik.SqlBak3.Common.BackupChain.IBackupItem, Tortevik.SqlBak3.Common.Cleanup.IBackupItem

@@ -22,6 +22,7 @@ internal sealed class BackupKindArgConverter : CliArgumentAttributeConverter
 	{
 		yield return CliDefs.BackupKindDefs.Common_Full;
 		yield return CliDefs.BackupKindDefs.Common_Differential;
+		yield return CliDefs.BackupKindDefs.Common_Incremental;
 		yield return CliDefs.BackupKindDefs.MsSql_TransactionLog;
 	}
 }
