@@ -16,9 +16,13 @@ namespace Tortevik.SqlBak3.App.Notification.Slack;
 /// </summary>
 internal sealed class SlackNotificationService : AbstractNotificationService<SlackNotificationRecipient, ISlackNotificationResult, ISlackNotificationChannel>, ISlackNotificationService
 {
-	public SlackNotificationService(ILogger<SlackNotificationService>? logger = null)
+	private readonly IHttpClientFactory _httpClientFactory;
+
+	/// <param name="httpClientFactory">Gives the app's HTTP client, with its web proxy.</param>
+	public SlackNotificationService(IHttpClientFactory httpClientFactory, ILogger<SlackNotificationService>? logger = null)
 		: base(logger)
 	{
+		_httpClientFactory = httpClientFactory;
 	}
 
 	private static SlackMessage GetTestMessage(TestNotificationModel model, ISqlBakAppInfo appInfo) => new()
@@ -88,7 +92,7 @@ internal sealed class SlackNotificationService : AbstractNotificationService<Sla
 				JobRunReportNotificationModel x => await GetJobRunReportMessageAsync(x, context.AppInfo, cancellationToken).ConfigureAwait(false),
 				_ => throw new NotImplementedException()
 			};
-			using var client = new SlackIncomingWebhookClient(notificationChannel.WebhookUrl, null!, Logger);
+			using var client = new SlackIncomingWebhookClient(notificationChannel.WebhookUrl, _httpClientFactory.CreateClient(), Logger);
 			foreach (var recipient in notificationChannel.Recipients)
 			{
 				SlackNotificationResult result;

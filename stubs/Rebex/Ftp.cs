@@ -1,9 +1,10 @@
 // Stand-in for the Rebex FTP client (paid, not served here): only the members the program calls, handing the work on
-// to FluentFTP's AsyncFtpClient.
+// to FluentFTP's AsyncFtpClient, or to its client for the proxy.
 using System.Net;
 using System.Net.Sockets;
 using FluentFTP;
 using FluentFTP.Exceptions;
+using FluentFTP.Proxy.AsyncProxy;
 using Rebex.IO;
 using Rebex.Security.Certificates;
 
@@ -78,18 +79,11 @@ public class SslCertificateValidationEventArgs(FtpSslValidationEventArgs eventAr
 
 public sealed class Ftp : TransferClient
 {
-	private readonly AsyncFtpClient _client = new();
+	private AsyncFtpClient _client;
 
 	private SslMode _sslMode;
 
-	public Ftp()
-	{
-		_client.Config.SanitizeTraversal = false; // the program walks up with ".."
-		_client.ValidateCertificate += (sender, eventArgs) => ValidatingCertificate?.Invoke(this, new SslCertificateValidationEventArgs(eventArgs, _client.Host));
-		_client.LegacyLogger = (level, message) => LogWriter?.Write(
-			level switch { FtpTraceLevel.Error => LogLevel.Error, FtpTraceLevel.Verbose => LogLevel.Verbose, _ => LogLevel.Info },
-			typeof(Ftp), GetHashCode(), "FTP", message);
-	}
+	public Ftp() => _client = Wire(new AsyncFtpClient());
 
 	public event EventHandler<SslCertificateValidationEventArgs> ValidatingCertificate;
 
@@ -117,7 +111,22 @@ public sealed class Ftp : TransferClient
 	{
 		if (Proxy.ProxyType != FtpProxyType.None)
 		{
-			throw new NotSupportedException("The stand-in connects without a proxy.");
+			var profile = new FtpProxyProfile
+			{
+				ProxyHost = Proxy.Host, ProxyPort = Proxy.Port, FtpHost = _client.Host, FtpPort = _client.Port,
+				ProxyCredentials = string.IsNullOrEmpty(Proxy.UserName) ? null : new NetworkCredential(Proxy.UserName, Proxy.Password),
+			};
+			AsyncFtpClient client = Proxy.ProxyType switch
+			{
+				FtpProxyType.Socks4 => new AsyncFtpClientSocks4Proxy(profile),
+				FtpProxyType.Socks4a => new AsyncFtpClientSocks4aProxy(profile),
+				FtpProxyType.Socks5 => new AsyncFtpClientSocks5Proxy(profile),
+				FtpProxyType.HttpConnect => new AsyncFtpClientHttp11Proxy(profile),
+				FtpProxyType.FtpUser => new AsyncFtpClientUserAtHostProxy(profile),
+				_ => throw new NotSupportedException($"The stand-in has no {Proxy.ProxyType} proxy."),
+			};
+			await _client.DisposeAsync();
+			_client = Wire(client);
 		}
 
 		_client.Credentials = new NetworkCredential(userName, password);
@@ -151,6 +160,17 @@ public sealed class Ftp : TransferClient
 	}
 
 	public override void Dispose() => _client.DisposeAsync().AsTask().GetAwaiter().GetResult();
+
+	/// <summary>Connects the FluentFTP client (a plain one, or one of its proxy clients) to this client's events and log.</summary>
+	private AsyncFtpClient Wire(AsyncFtpClient client)
+	{
+		client.Config.SanitizeTraversal = false; // the program walks up with ".."
+		client.ValidateCertificate += (sender, eventArgs) => ValidatingCertificate?.Invoke(this, new SslCertificateValidationEventArgs(eventArgs, client.Host));
+		client.LegacyLogger = (level, message) => LogWriter?.Write(
+			level switch { FtpTraceLevel.Error => LogLevel.Error, FtpTraceLevel.Verbose => LogLevel.Verbose, _ => LogLevel.Info },
+			typeof(Ftp), GetHashCode(), "FTP", message);
+		return client;
+	}
 
 	protected override Exception Translate(Exception exception)
 	{

@@ -1,5 +1,5 @@
 // Stand-in for the Rebex SFTP client (paid, not served here): only the members the program calls, handing the work on
-// to SSH.NET's SftpClient.
+// to SSH.NET's SftpClient, through a proxy when one is set.
 using System.Net;
 using System.Net.Sockets;
 using Rebex.IO;
@@ -229,9 +229,17 @@ public sealed class Sftp : TransferClient
 	/// <summary>SSH.NET opens files and folders from the folder the session started in: relative paths are made absolute here.</summary>
 	private string Resolve(string path) => path.StartsWith('/') ? path : path.Length > 0 ? Combine(_client.WorkingDirectory, path) : _client.WorkingDirectory;
 
-	private ConnectionInfo CreateConnectionInfo(string userName, AuthenticationMethod authenticationMethod) => Proxy.ProxyType == ProxyType.None
-		? new ConnectionInfo(_serverName, _serverPort, userName, authenticationMethod)
-		: throw new NotSupportedException("The stand-in connects without a proxy.");
+	/// <summary>SSH.NET connects through SOCKS4, SOCKS5 and HTTP CONNECT proxies.</summary>
+	private ConnectionInfo CreateConnectionInfo(string userName, AuthenticationMethod authenticationMethod) => new(_serverName, _serverPort, userName,
+		Proxy.ProxyType switch
+		{
+			ProxyType.None => ProxyTypes.None,
+			ProxyType.Socks4 => ProxyTypes.Socks4,
+			ProxyType.Socks5 => ProxyTypes.Socks5,
+			ProxyType.HttpConnect => ProxyTypes.Http,
+			_ => throw new NotSupportedException($"The stand-in has no {Proxy.ProxyType} proxy."),
+		},
+		Proxy.Host, Proxy.Port, Proxy.Credentials?.UserName, Proxy.Credentials?.Password, authenticationMethod);
 
 	private void SetState(SftpState state)
 	{
