@@ -23,7 +23,7 @@ namespace Tortevik.Cli.Common
 
             if (str == null)
             {
-                return null;
+                return true;
             }
 
             str = str.Trim().ToUpperInvariant();
