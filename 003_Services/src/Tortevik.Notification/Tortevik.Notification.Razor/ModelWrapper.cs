@@ -19,7 +19,7 @@ public static class ModelWrapper
         public override bool TryGetMember(GetMemberBinder binder, out object result)
         {
             var property = model.GetType().GetProperty(binder.Name, BindingFlags.Public | BindingFlags.Instance);
-            result = property == null ? null : WrapIsNeeded(property.GetValue(model));
+            result = property?.GetValue(model) is { } value ? WrapIsNeeded(value) : null;
             return property != null;
         }
     }
