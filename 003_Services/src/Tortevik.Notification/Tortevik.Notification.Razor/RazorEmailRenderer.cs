@@ -21,6 +21,7 @@ public class RazorMessageRenderer : IMessageRenderer
     private readonly ITemplateProvider _templateProvider;
     private readonly Assembly[] _assemblies;
     private readonly ILogger _logger;
+    private readonly Guid _cacheScope = Guid.NewGuid();
 
     public RazorMessageRenderer(ITemplateProvider templateProvider, Assembly[] assemblies, ILogger logger)
     {
@@ -55,7 +56,7 @@ public class RazorMessageRenderer : IMessageRenderer
     private IRazorEngineCompiledTemplate<TortevikTemplate> GetCompiledTemplate(
         string templateName, CultureInfo culture)
     {
-        var key = new TemplateCacheKey(templateName, culture, _templateProvider.GetType().GUID);
+        var key = new TemplateCacheKey(templateName, culture, _cacheScope);
         return _templatesCache.GetOrCreate(key, entry =>
         {
             entry.SlidingExpiration = CacheItemLifetime;
@@ -82,7 +83,7 @@ public class RazorMessageRenderer : IMessageRenderer
     private async Task<IRazorEngineCompiledTemplate<TortevikTemplate>> GetCompiledTemplateAsync(
         string templateName, CultureInfo culture, CancellationToken cancellationToken)
     {
-        var cacheKey = new TemplateCacheKey(templateName, culture, _templateProvider.GetType().GUID);
+        var cacheKey = new TemplateCacheKey(templateName, culture, _cacheScope);
         var result = await _templatesCache.GetOrCreateAsync(cacheKey, async entry =>
         {
             entry.SlidingExpiration = CacheItemLifetime;
