@@ -104,6 +104,7 @@ public abstract class AbstractArchiveHandler : IArchiveHandler
 	private async Task<string[]> ExtractFilesInternalAsync(string archiveFilePath, IExtractionParams extractionParams, EntryExtractionParams[] entriesToExtract, bool reloadEntries, CancellationToken cancellationToken)
 	{
 		var outputFilePaths = new List<string>();
+		var createdFilePaths = new List<string>();
 		try
 		{
 			var totalSize = entriesToExtract.Select(p => p.ArchiveEntry.Size).DefaultIfEmpty().Sum();
@@ -139,10 +140,15 @@ public abstract class AbstractArchiveHandler : IArchiveHandler
 			{
 				currentEntry = entryToExtract.ArchiveEntry;
 				var outputFilePath = entryToExtract.OutputFilePath;
+				var skipped = extractionParams.ExtractExistingFileAction == ExtractExistingFileActionEnum.SkipAction && File.Exists(outputFilePath);
 				await ExtractFileInternalAsync(archiveFilePath, extractionParams, ExtractionProgressOverride, currentEntry, outputFilePath, reloadEntries, cancellationToken).ConfigureAwait(false);
 				if (extractionParams.ExtractExistingFileAction != ExtractExistingFileActionEnum.SkipAction || File.Exists(outputFilePath))
 				{
 					outputFilePaths.Add(outputFilePath);
+					if (!skipped)
+					{
+						createdFilePaths.Add(outputFilePath);
+					}
 				}
 				totalTransferred += currentEntry.Size;
 			}
@@ -150,7 +156,7 @@ public abstract class AbstractArchiveHandler : IArchiveHandler
 		}
 		catch
 		{
-			foreach (var outputFilePath in outputFilePaths)
+			foreach (var outputFilePath in createdFilePaths)
 			{
 				try
 				{
