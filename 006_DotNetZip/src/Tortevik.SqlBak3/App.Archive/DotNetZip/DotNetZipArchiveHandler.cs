@@ -95,7 +95,7 @@ public sealed class DotNetZipArchiveHandler(ILogger<DotNetZipArchiveHandler> log
             var totalSize = files.Select(p => p.Length).DefaultIfEmpty(0).Sum();
             int lastPercent = -1;
 
-            async void OnSaveProgress(object? sender, SaveProgressEventArgs e)
+            void OnSaveProgress(object? sender, SaveProgressEventArgs e)
             {
                 e.Cancel = cancellationToken.IsCancellationRequested;
                 if (!e.Cancel && e.CurrentEntry is not null)
@@ -113,7 +113,7 @@ public sealed class DotNetZipArchiveHandler(ILogger<DotNetZipArchiveHandler> log
                             int percent = totalSize > 0 ? (int)((transferred * 100L) / totalSize) : 0;
                             if (percent > lastPercent)
                             {
-                                await compressionProgress(lastPercent = percent, cancellationToken).ConfigureAwait(false);
+                                compressionProgress(lastPercent = percent, cancellationToken).GetAwaiter().GetResult();
                             }
                         }
                     }
@@ -155,7 +155,7 @@ public sealed class DotNetZipArchiveHandler(ILogger<DotNetZipArchiveHandler> log
         {
             long entrySize = archiveEntry.Size;
             int lastPercent = -1;
-            async void OnExtractProgress(object? sender, ExtractProgressEventArgs e)
+            void OnExtractProgress(object? sender, ExtractProgressEventArgs e)
             {
                 e.Cancel = cancellationToken.IsCancellationRequested;
                 if (!e.Cancel
@@ -168,7 +168,7 @@ public sealed class DotNetZipArchiveHandler(ILogger<DotNetZipArchiveHandler> log
                         int percent = entrySize > 0 ? (int)((e.BytesTransferred * 100L) / entrySize) : 0;
                         if (percent > lastPercent)
                         {
-                            await extractionProgress(lastPercent = percent, cancellationToken).ConfigureAwait(false);
+                            extractionProgress(lastPercent = percent, cancellationToken).GetAwaiter().GetResult();
                         }
                     }
                 }
