@@ -198,6 +198,7 @@ public static partial class JobRunLoggerUtils
                         var enumNameAttributeFullName = typeof(EnumNameAttribute).FullName;
 
                         using var loadContext = new MetadataLoadContext(new PathAssemblyResolver(referenceAssemblyPaths));
+                        var knownEnumTypes = new Dictionary<string, Type>();
 
                         foreach (var assemblyPath in knownAssemblyPaths)
                         {
@@ -220,21 +221,25 @@ public static partial class JobRunLoggerUtils
                                 foreach (var type in types)
                                 {
                                     var name = GetEnumName(type);
-                                    _knownEnumTypes ??= [];
-                                    _knownEnumTypes.Add(name, type);
+                                    knownEnumTypes.Add(name, type);
                                 }
                             }
                         }
-                        _knownEnumTypes ??= [];
                         foreach (var kv in knownExternalEnumTypes)
                         {
-                            _knownEnumTypes.Add(kv.Key, kv.Value);
+                            knownEnumTypes.Add(kv.Key, kv.Value);
                         }
+                        _knownEnumTypes = knownEnumTypes;
                     }
                 }
             }
 
-            if (!_knownEnumTypes.TryGetValue(enumName, out result))
+            bool found;
+            lock (_lock)
+            {
+                found = _knownEnumTypes.TryGetValue(enumName, out result);
+            }
+            if (!found)
             {
                 result = AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly =>
                 {
