@@ -64,7 +64,7 @@ internal class MySqlBinaryLogRestoreCommand : AbstractMySqlCommand, IMySqlComman
       yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.RewriteDatabase}=\"{sourceDatabaseName}->{targetDatabaseName}\"";
       yield return $"{CliArguments.Prefix}{CliArguments.MySqlBinaryLog.ResultFile}=\"{sqlFilePath}\"";
     }
-    string commandLine = programFilePath + ' ' + string.Join(' ', EnumerateProgramArguments(rawBinaryLogFilePath, sqlFilePath));
+    string commandLine = $"\"{programFilePath}\"" + ' ' + string.Join(' ', EnumerateProgramArguments(rawBinaryLogFilePath, sqlFilePath));
     await Utils.Shell.CommandHandler
       .ExecuteCommandAsync(new Utils.Shell.CommandInfo(commandLine), this.CreateCommandContext(this.Logger), cancellationToken)
       .ConfigureAwait(false);
