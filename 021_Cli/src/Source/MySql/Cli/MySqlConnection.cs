@@ -101,6 +101,7 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
             catch
             {
                 CloseSshTunnel();
+                ConnectionSettingsFileName = null;
                 throw;
             }
             finally
@@ -144,6 +145,7 @@ namespace Tortevik.SqlBak3.App.Source.MySql.Cli
                     else
                     {
                         fileSecurity = new System.Security.AccessControl.FileSecurity();
+                        fileSecurity.SetAccessRuleProtection(true, false);
                         System.Security.AccessControl.FileSystemAccessRule fileSystemAccessRule = new(currentUser, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
                         fileSecurity.AddAccessRule(fileSystemAccessRule);
                     }
