@@ -74,7 +74,7 @@ internal class PgSqlCommand : AbstractPgSqlCommand, IPgSqlCommand
             foreach (var (property, value) in properties.Zip(row).Where(x => x.First is not null))
             {
                 var type = Nullable.GetUnderlyingType(property!.PropertyType) ?? property.PropertyType;
-                property.SetValue(result, Convert.ChangeType(value, type, CultureInfo.InvariantCulture));
+                property.SetValue(result, value.Length == 0 && type != property.PropertyType ? null : Convert.ChangeType(value, type, CultureInfo.InvariantCulture));
             }
             yield return result;
         }
