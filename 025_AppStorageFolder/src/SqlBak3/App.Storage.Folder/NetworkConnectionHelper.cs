@@ -71,7 +71,10 @@ internal static class NetworkConnectionHelper
                     c.Counter--;
                     if (c.Counter <= 0)
                     {
-                        _cache.Remove(c);
+                        lock (_cache)
+                        {
+                            _cache.Remove(c);
+                        }
                         if (OperatingSystem.IsWindows())
                         {
                             WNetCancelConnection(c.RemoteName, 0, 1);
@@ -82,10 +85,15 @@ internal static class NetworkConnectionHelper
         }
     }
 
-    private static CacheEntry? GetCacheEntry(string remoteName) =>
-        _cache
-            .Where(p => string.Equals(p.RemoteName, remoteName, StringComparison.OrdinalIgnoreCase))
-            .FirstOrDefault();
+    private static CacheEntry? GetCacheEntry(string remoteName)
+    {
+        lock (_cache)
+        {
+            return _cache
+                .Where(p => string.Equals(p.RemoteName, remoteName, StringComparison.OrdinalIgnoreCase))
+                .FirstOrDefault();
+        }
+    }
 
     static object GetObjectForLock(string remoteName)
     {
@@ -194,7 +202,10 @@ internal static class NetworkConnectionHelper
                 } while (result != NO_ERROR);
 
                 cacheEntry = new CacheEntry(remoteName, userName, password, 1);
-                _cache.Add(cacheEntry);
+                lock (_cache)
+                {
+                    _cache.Add(cacheEntry);
+                }
             }
 
             var connectedResource = new ConnectedResource(cacheEntry.RemoteName);
