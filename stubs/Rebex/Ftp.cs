@@ -58,6 +58,25 @@ public class FtpProxy
 	public FtpProxyAuthentication AuthenticationMethod { get; set; }
 }
 
+/// <summary>Kept for the program; FluentFTP has none of these, and keeps its own behaviour.</summary>
+public class FtpSettings
+{
+	public bool ConnectPassiveLater { get; set; }
+
+	public bool DisableInvalidPassiveModeAddressWorkaround { get; set; }
+
+	public bool EnableControlConnectionFlushing { get; set; }
+
+	public bool PauseBeforeUploadClose { get; set; }
+}
+
+[Flags]
+public enum FtpExtensions
+{
+	None = 0,
+	MachineProcessingList = 1,
+}
+
 public enum TlsCertificateAcceptance
 {
 	Bad,
@@ -95,6 +114,11 @@ public sealed class Ftp : TransferClient
 	public bool Passive { get; set; } = true;
 
 	public FtpProxy Proxy { get; } = new();
+
+	public FtpSettings Settings { get; } = new();
+
+	/// <summary>Without <see cref="FtpExtensions.MachineProcessingList"/> listings use LIST, not MLSD.</summary>
+	public FtpExtensions EnabledExtensions { get; set; } = FtpExtensions.MachineProcessingList;
 
 	public FtpState State => _client.IsConnected && _client.IsAuthenticated ? FtpState.Ready : FtpState.Disconnected;
 
@@ -207,7 +231,7 @@ public sealed class Ftp : TransferClient
 	protected override async Task<IEnumerable<FileSystemItem>> ListAsync(string path, CancellationToken token)
 	{
 		var directory = path.Length > 0 ? path : await _client.GetWorkingDirectory(token);
-		return (await _client.GetListing(directory, FtpListOption.Auto, token)).Select(item => new FileSystemItem(item.Name, Combine(directory, item.Name),
+		return (await _client.GetListing(directory, EnabledExtensions.HasFlag(FtpExtensions.MachineProcessingList) ? FtpListOption.Auto : FtpListOption.ForceList, token)).Select(item => new FileSystemItem(item.Name, Combine(directory, item.Name),
 			item.Size < 0 ? -1 : item.Size, item.Type == FtpObjectType.Directory, item.Type == FtpObjectType.File));
 	}
 

@@ -112,6 +112,13 @@ namespace Tortevik.SqlBak3.App.Storage.FTP
 
             client.Timeout = _storageSettings.Timeout;
             client.Passive = _storageSettings.Passive;
+            client.Settings.ConnectPassiveLater = _storageSettings.ConnectPassiveLater;
+            client.Settings.DisableInvalidPassiveModeAddressWorkaround = _storageSettings.DisableInvalidPassiveModeAddressWorkaround;
+            client.Settings.EnableControlConnectionFlushing = _storageSettings.EnableControlConnectionFlushing;
+            client.Settings.PauseBeforeUploadClose = _storageSettings.PauseBeforeUploadClose;
+            client.EnabledExtensions = _storageSettings.EnableMLST
+                ? client.EnabledExtensions | FtpExtensions.MachineProcessingList
+                : client.EnabledExtensions & ~FtpExtensions.MachineProcessingList;
 
             client.ValidatingCertificate += this.OnValidatingCertificate;
 
