@@ -69,7 +69,7 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                 yield return fullBackup;
 
                 // Дифференциальный бэкап
-                if (differentialBackup != null)
+                if (differentialBackup != null && differentialBackup.BackupAt > fullBackup.BackupAt)
                 {
                     yield return differentialBackup;
                 }
@@ -87,9 +87,6 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                 // Цепочка может жить только при наличии дифференциальных бэкапов (реплика)
                 if (differentialBackup != null)
                 {
-                    // Последний дифференциальный бэкап
-                    yield return differentialBackup;
-
                     // Ищем все другие дифференциальные бэкапы (что были раньше последнего и могут относиться к одной цепочке)
                     T[] additionalDifferentialBackupItems = backups
                         .Where(p => p.BackupAt < differentialBackup.BackupAt && differentialBackupTypes.Contains(p.BackupType))
@@ -101,6 +98,9 @@ internal class MySqlBackupChainBuilder : AbstractBackupChainBuilder
                     {
                         yield return backupItemInfo;
                     }
+
+                    // Последний дифференциальный бэкап
+                    yield return differentialBackup;
 
                     // Ищем все бин логи (что были после последнего дифференциального бэкапа и могут относиться к одной цепочке)
                     binLogBackups = backups
