@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 using Tortevik.SqlBak3.Common.Archive;
@@ -126,8 +127,8 @@ public sealed partial class ObjectBackupFileInfo
 	{
 		var totalMinutes = (int)value.Offset.TotalMinutes;
 		return totalMinutes % 60 == 0
-			? value.ToString("yyyyMMddHHmmss") + (totalMinutes / 60).ToString("P00;N00;Z")
-			: value.ToString("yyyyMMddHHmmss") + totalMinutes.ToString("P000;N000;Z")
+			? value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + (totalMinutes / 60).ToString("P00;N00;Z", CultureInfo.InvariantCulture)
+			: value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + totalMinutes.ToString("P000;N000;Z", CultureInfo.InvariantCulture)
 		;
 	}
 
