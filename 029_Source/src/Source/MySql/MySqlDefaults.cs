@@ -50,9 +50,9 @@ namespace Tortevik.SqlBak3.Common.Source.MySql
             yield return ("tis620", null);
             yield return ("ucs2", null);            // Universal Character Set, 2 bytes, big endian
             yield return ("ujis", "euc-jp");
-            yield return ("utf16", "utf-16");
+            yield return ("utf16", "utf-16BE");
             yield return ("utf16le", null);
-            yield return ("utf32", "utf-32");
+            yield return ("utf32", "utf-32BE");
             yield return ("utf8", "utf-8");
             yield return ("utf8mb3", "utf-8");
             yield return (DefaultCharacterSet, "utf-8");
