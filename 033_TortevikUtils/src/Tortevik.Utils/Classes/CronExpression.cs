@@ -831,7 +831,10 @@ namespace Tortevik.Utils.Classes
                 while (!ct.IsCancellationRequested && day <= 31 && TryGetNextDay(day, out int d, ref year, ref month, ref days))
                 {
                     if (d != day) // new day
+                    {
                         hour = 0;
+                        minute = 0;
+                    }
 
                     while (!ct.IsCancellationRequested && hour < 24 && TryGetNextHour(hour, out int h, ref hours))
                     {
@@ -889,7 +892,10 @@ namespace Tortevik.Utils.Classes
                 while (!ct.IsCancellationRequested && day > 0 && TryGetPreviousDay(day, out int d, ref year, ref month, ref days))
                 {
                     if (d != day) // new day
+                    {
                         hour = 23;
+                        minute = 59;
+                    }
 
                     while (!ct.IsCancellationRequested && hour >= 0 && TryGetPreviousHour(hour, out int h, ref hours))
                     {
