@@ -27,7 +27,7 @@ public static class EnumExtension
 			throw new ArgumentOutOfRangeException(nameof(value), $"Enum \"{t.FullName}\" does not contain a member with a value of \"{value}\".");
 		}
 		var k = new EnumItemKey1(t, value);
-		if (!_cache1.TryGetValue(k, out var result))
+		if (!TryGetCached(_cache1, k, out var result))
 		{
 			var fieldInfo = t.GetField(value.ToString(), BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly);
 			var attribute = fieldInfo?.GetCustomAttribute<EnumMemberAttribute>();
@@ -45,6 +45,14 @@ public static class EnumExtension
 			}
 		}
 		return result;
+	}
+
+	private static bool TryGetCached<TKey, TValue>(Dictionary<TKey, TValue> cache, TKey key, [MaybeNullWhen(false)] out TValue value) where TKey : notnull
+	{
+		lock (cache)
+		{
+			return cache.TryGetValue(key, out value);
+		}
 	}
 		
 	//  -----
@@ -75,12 +83,16 @@ public static class EnumExtension
 	}
 	public static bool TryGetValue(Type enumType, string name, [NotNullWhen(true)] out Enum? enumValue)
 	{
-		var k = _cache1
-			.Where(p => p.Key.Type == enumType)
-			.Where(p => p.Value == name)
-			.Select(p => p.Key)
-			.FirstOrDefault()
-		;
+		EnumItemKey1? k;
+		lock (_cache1)
+		{
+			k = _cache1
+				.Where(p => p.Key.Type == enumType)
+				.Where(p => p.Value == name)
+				.Select(p => p.Key)
+				.FirstOrDefault()
+			;
+		}
 		if (k == null)
 		{
 			var fieldInfos = enumType.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly);
@@ -98,7 +110,7 @@ public static class EnumExtension
 				{
 					if (!_cache1.ContainsKey(k))
 					{
-						_cache1[k] = name;
+						_cache1[k] = GetName(enumType, enumValue);
 					}
 				}
 				return true;
@@ -132,7 +144,7 @@ public static class EnumExtension
 	{
 		var culture = CultureInfo.CurrentUICulture;
 		var k = new EnumItemKey2(item, name, culture.Name);
-		if (!_cache2.TryGetValue(k, out var result))
+		if (!TryGetCached(_cache2, k, out var result))
 		{
 			var fieldInfo = item.GetType().GetField(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
 			var attribute = fieldInfo?.GetCustomAttribute<DisplayAttribute>(false);
