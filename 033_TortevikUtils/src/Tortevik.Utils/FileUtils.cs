@@ -46,7 +46,7 @@ public static partial class FileUtils
 
 		var result = (size / Math.Pow(Sizes.KB, idx)).ToString(numberFormat, nf);
 
-		if (truncateTrailingZeros)
+		if (truncateTrailingZeros && result.Contains(nf.NumberDecimalSeparator))
 		{
 			result = Regex.Replace(result.Trim().TrimEnd('0'), Regex.Escape(nf.NumberDecimalSeparator) + "$", string.Empty, RegexOptions.Singleline);
 		}
