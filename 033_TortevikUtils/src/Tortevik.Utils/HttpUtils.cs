@@ -51,7 +51,7 @@ public static partial class HttpUtils
 				{
 					var pattern =
 						p.StartsWith("*.")
-						? $"^.+{Regex.Escape(p[1..p.Length])}$"
+						? $"^[^.]+{Regex.Escape(p[1..p.Length])}$"
 						: $"^{Regex.Escape(p)}$";
 
 					return
