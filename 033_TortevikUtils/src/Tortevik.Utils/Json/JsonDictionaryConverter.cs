@@ -33,7 +33,7 @@ internal class JsonDictionaryConverter<TKey, TValue> : JsonConverterFactory
  {
   if (typeof(IDictionary<TKey, TValue>).IsAssignableFrom(typeToConvert))
   {
-   return Activator.CreateInstance(typeof(InnerConverter<Dictionary<TKey, TValue>>), CreateKeyConverter(options)) as JsonConverter;
+   return Activator.CreateInstance(typeof(JsonDictionaryConverter<,>.InnerConverter<>).MakeGenericType(typeof(TKey), typeof(TValue), typeToConvert), CreateKeyConverter(options)) as JsonConverter;
   }
   return null;
  }
