@@ -520,21 +520,19 @@ public static partial class StringExtension
         if (valueType.IsEnum)
             return EnumExtension.GetValue(valueType, value);
 
-        if (!knownParsers.TryGetValue(valueType, out var kp))
+        Func<string, IFormatProvider?, object?>? kp;
+        lock (knownParsers)
         {
-            lock (knownParsers)
+            if (!knownParsers.TryGetValue(valueType, out kp))
             {
-                if (!knownParsers.TryGetValue(valueType, out kp))
-                {
-                    if (GetParseFormattableMethodInfo(valueType, targetType) is { } parseMethod)
-                        kp = (s, p) => parseMethod.Invoke(null, [s, p ?? CultureInfo.InvariantCulture]);
-                    else if (GetParseMethodInfo(valueType, targetType) is { } simpleParseMethod)
-                        kp = (s, p) => simpleParseMethod.Invoke(valueType, [s]);
-                    else
-                        kp = (s, p) => Convert.ChangeType(s, targetType, p ?? CultureInfo.InvariantCulture);
+                if (GetParseFormattableMethodInfo(valueType, targetType) is { } parseMethod)
+                    kp = (s, p) => parseMethod.Invoke(null, [s, p ?? CultureInfo.InvariantCulture]);
+                else if (GetParseMethodInfo(valueType, targetType) is { } simpleParseMethod)
+                    kp = (s, p) => simpleParseMethod.Invoke(valueType, [s]);
+                else
+                    kp = (s, p) => Convert.ChangeType(s, targetType, p ?? CultureInfo.InvariantCulture);
 
-                    knownParsers[valueType] = kp;
-                }
+                knownParsers[valueType] = kp;
             }
         }
 
