@@ -134,8 +134,8 @@ public class RestoreJobRunner(IServiceProvider serviceProvider) : AbstractJobRun
                     await handler.RestoreObjectAsync(restoreParams, context, cancellationToken).ConfigureAwait(false);
                     await Tracer.TraceRestoreFinishedAsync(restoreTrace, null, cancellationToken).ConfigureAwait(false);
                     variables[JobEnvironment.Vars.RestoreSuccess_VarName] = ToVariableValue(restoreTrace.IsRestoreSuccess);
-                    isSuccess = restoreTrace.IsRestoreSuccess == true
-                        && await RunEventHandlersAsync(source.AfterRestoreFinishedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false);
+                    isSuccess = await RunEventHandlersAsync(source.AfterRestoreFinishedEventHandlers, handler, source.SourceName, variables, TraceStartedAsync, TraceFinishedAsync, cancellationToken).ConfigureAwait(false)
+                        && restoreTrace.IsRestoreSuccess == true;
                 }
             }
             await Tracer.TraceRestoreOperationFinishedAsync(restoreTrace, DateTime.UtcNow, isSuccess ? null : false, cancellationToken).ConfigureAwait(false);
