@@ -54,13 +54,24 @@ public static class CliArgumentsBuilder
 	private static string Escape(string value, bool isOptionFileLine)
 	{
 		var result = new StringBuilder(value.Length);
+		var isWindowsLine = !isOptionFileLine && OperatingSystem.IsWindows();
+		var backslashes = 0;
 		foreach (var c in value)
 		{
+			if (isWindowsLine && c == '"')
+			{
+				result.Append('\\', backslashes);
+			}
+			backslashes = c == '\\' ? backslashes + 1 : 0;
 			if (c == '"' || ((isOptionFileLine || !OperatingSystem.IsWindows()) && c == '\\') || (!isOptionFileLine && !OperatingSystem.IsWindows() && c is '$' or '`'))
 			{
 				result.Append('\\');
 			}
 			result.Append(c);
+		}
+		if (isWindowsLine)
+		{
+			result.Append('\\', backslashes);
 		}
 		return result.ToString();
 	}
