@@ -124,8 +124,8 @@ public class ResourceBasedTemplateProvider(IEnumerable<ResourceManager> resource
 	public Task<string> GetTemplateAsync(string templateName, CultureInfo culture, CancellationToken cancellationToken = default)
 		=> Task.Factory.StartNew(state =>
 				{
-					var (name, csltr, ct) = ((string, CultureInfo, CancellationToken))state;
-					return GetTemplateAsString(name, csltr, ct);
+					var (name, cultureInfo, ct) = ((string, CultureInfo, CancellationToken))state;
+					return GetTemplateAsString(name, cultureInfo, ct);
 				},
 				new ValueTuple<string, CultureInfo, CancellationToken>(templateName, culture, cancellationToken),
 				cancellationToken
