@@ -152,8 +152,7 @@ namespace Tortevik.Cli.Common
             var attributes = command.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetCustomAttribute<CliArgumentAttribute>() != null)
                 .Select(p => (Name: p.Name, Value: p.GetValue(command)));
-            var result = string.Join(" ", attributes.Select(p => $"{p.Name}=\"{p.Value}\""));
-            return result;
+            return string.Join(" ", attributes.Select(p => $"{p.Name}=\"{p.Value}\""));
         }
 
         private class ModelPropertyInfo

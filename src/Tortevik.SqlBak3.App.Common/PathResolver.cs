@@ -130,8 +130,7 @@ public class PathResolver : IPathResolver
         {
             sb.Append(path.Substring(i, path.Length - i));
         }
-        var result2 = sb.ToString();
-        return result2;
+        return sb.ToString();
 
         async Task<string> ResolveMatchAsync(Match m)
         {

@@ -51,8 +51,7 @@ namespace Tortevik.SqlBak3.App.Job.Restore.BackupChain.Impl
 					.GroupBy(p => (p.Item2.BackupFileInfo.BackupType, p.Item2.BackupFileInfo.BackupAt))
 					.Select(g => {
 						var locations = g.GroupBy(p => p.Item1).Select(l => new BackupItem.BackupLocationInfo(l.Key, l.Select(p => p.Item2))).ToArray();
-						var backupItem = new BackupItem(g.Key.Item2, g.Key.Item1, locations);
-						return backupItem;
+						return new BackupItem(g.Key.Item2, g.Key.Item1, locations);
 					})
 					.ToArray();
 			}

@@ -161,8 +161,7 @@ public abstract class SourceBinarySelector
     private static string GetSourcesRootFolder()
     {
         string appFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? ".";
-        var result = Path.Combine(appFolder, SourceSubFolder);
-        return result;
+        return Path.Combine(appFolder, SourceSubFolder);
     }
         
     /// <summary>

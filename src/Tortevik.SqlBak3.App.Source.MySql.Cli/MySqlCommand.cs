@@ -78,8 +78,7 @@ internal class MySqlCommand : AbstractMySqlCommand, IMySqlCommand
     {
         var programArguments = await StringExtension.JoinAsync(" ", EnumerateProgramArgumentsAsync(mySqlOutputFormat, execSession), cancellationToken).ConfigureAwait(false);
         var programFilePath = await MySqlProgramEnum.MySql.GetMySqlProgramFilePathAsync(Connection, Logger, cancellationToken).ConfigureAwait(false);
-        var result = $"\"{programFilePath}\" {programArguments}";
-        return result;
+        return $"\"{programFilePath}\" {programArguments}";
     }
 
     private async IAsyncEnumerable<string> EnumerateProgramArgumentsAsync(MySqlOutputFormatEnum mySqlOutputFormat, Guid execSession

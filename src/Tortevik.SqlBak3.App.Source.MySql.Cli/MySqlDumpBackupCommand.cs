@@ -183,8 +183,7 @@ internal class MySqlDumpBackupCommand : AbstractMySqlCommand, IMySqlCommand<Sour
 			.GetMySqlProgramFilePathAsync(Connection, Logger, cancellationToken).ConfigureAwait(false);
 
 		var programArguments = string.Join(" ", EnumerateProgramArguments(resultFilePath, version));
-		var result = $"\"{programFilePath}\" {programArguments}";
-		return result;
+		return $"\"{programFilePath}\" {programArguments}";
 	}
 
 	private IEnumerable<string> EnumerateProgramArguments(string resultFilePath, System.Version version)

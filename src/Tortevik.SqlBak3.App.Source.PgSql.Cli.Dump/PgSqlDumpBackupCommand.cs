@@ -75,8 +75,7 @@ internal class PgSqlDumpBackupCommand(PgSqlConnection connection, ILogger logger
         string programFilePath = await GetPgSqlProgramFilePathAsync(PgSqlProgramEnum.PgDump, cancellationToken).ConfigureAwait(false);
         string programArguments = string.Join(" ", EnumerateProgramArguments(resultFilePath, version));
 
-        string result = $"{'"'}{programFilePath}{'"'} {programArguments}";
-        return result;
+        return $"{'"'}{programFilePath}{'"'} {programArguments}";
     }
 
     private IEnumerable<string> EnumerateProgramArguments(string resultFilePath, Version version)

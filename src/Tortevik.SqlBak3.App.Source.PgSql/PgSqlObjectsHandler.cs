@@ -168,8 +168,7 @@ public sealed class PgSqlObjectsHandler: AbstractSourceObjectsHandler
 
     pgSqlVersionRecord.Parse(out var pgSqlVersion);
 
-    var result = string.Format(PgSqlStrings.SourceInfo2, PgSqlStrings.DBMS_Name, pgSqlVersion);
-    return result;
+    return string.Format(PgSqlStrings.SourceInfo2, PgSqlStrings.DBMS_Name, pgSqlVersion);
   }
 
   private async Task<PgSqlVersionRecord> GetPgSqlVersionAsync(CancellationToken cancellationToken)

@@ -47,8 +47,7 @@ namespace Tortevik.SqlBak3.App.SqlBakCli.Common
         {
             var baseFileName = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly()?.Location).NotNullOrEmpty("sqlbak-cli");
             var userHomePath = await CommandHandler.GetUserHomePathAsync(userName, logger, cancellationToken).ConfigureAwait(false);
-            var ret = Path.Combine(userHomePath, ".sqlbak-cli", $"{baseFileName}.json");
-            return ret;
+            return Path.Combine(userHomePath, ".sqlbak-cli", $"{baseFileName}.json");
         }
 
         public static async Task<SqlBakCliApp> LoadFromJsonFileAsync(string? filePath = default, ILogger? logger = default, CancellationToken cancellationToken = default)

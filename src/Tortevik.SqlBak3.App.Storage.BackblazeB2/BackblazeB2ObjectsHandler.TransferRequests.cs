@@ -33,8 +33,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
                 var rr = new B2GetUploadPartUrlRequest (uri, authorizationData.AuthorizationToken, fileId);
 
-                var request = rr.CreateRequestMessage();
-                return request;
+                return rr.CreateRequestMessage();
             }
         }
 
@@ -91,8 +90,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
                 content.Headers.ContentType   = new MediaTypeHeaderValue (fileUploadInfo.ContentType.NotNullOrWhiteSpace (ContentTypeDefault));
                 content.Headers.ContentLength = total;
 
-                var request = rr.CreateRequestMessage (content);
-                return request;
+                return rr.CreateRequestMessage (content);
             }
             catch
             {
@@ -116,8 +114,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
 
         var rr = new B2DownloadFileByIdRequest (uri, authorizationData.AuthorizationToken, fileId, from, to);
 
-        var request = rr.CreateRequestMessage();
-        return request;
+        return rr.CreateRequestMessage();
     }
 
     private static Func<long, CancellationToken, Task> CreatePreparationProgressHandler (long total, SimpleProgressDelegate preparationProgress)
@@ -226,8 +223,7 @@ public sealed partial class BackblazeB2ObjectsHandler : HttpBasedStorageObjectsH
                             content.Headers.ContentType   = new MediaTypeHeaderValue (fileUploadInfo.ContentType.NotNullOrWhiteSpace (ContentTypeDefault));
                             content.Headers.ContentLength = partSize;
 
-                            var request = rr.CreateRequestMessage (content);
-                            return request;
+                            return rr.CreateRequestMessage (content);
                         }
                         catch
                         {

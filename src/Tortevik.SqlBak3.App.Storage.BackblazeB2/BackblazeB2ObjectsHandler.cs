@@ -203,8 +203,7 @@ namespace Tortevik.SqlBak3.App.Storage.BackblazeB2
 		{
 			using var sha1 = SHA1.Create();
 			var hash = await sha1.ComputeStreamHashAsync(stream, cancellationToken).ConfigureAwait(false);
-			var result = BytesToHexString(hash);
-			return result;
+			return BytesToHexString(hash);
 		}
 
 		private static Uri BuildUri(string baseUrl, params string[] paths) => new(string.Join(DirectorySeparatorChar, [baseUrl, .. paths]));

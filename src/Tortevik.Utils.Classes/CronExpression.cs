@@ -135,8 +135,7 @@ namespace Tortevik.Utils.Classes
             var dowsEx = tokens.Length > 4 ? tokens[4] : "*";
             var dows = ParseDowsExpression(dowsEx);
 
-            var expr = new CronExpression(minEx, minutes, hoursEx, hours, daysEx, days, monthsEx, months, dowsEx, dows);
-            return expr;
+            return new CronExpression(minEx, minutes, hoursEx, hours, daysEx, days, monthsEx, months, dowsEx, dows);
         }
 
         /// <summary>

@@ -173,7 +173,6 @@ public class JsonEnumConverter : JsonConverterFactory
  {
   Type converterType = typeof(JsonEnumConverter<>).MakeGenericType(typeToConvert);
   object converter = ((_valueNameResolverType == null) ? Activator.CreateInstance(converterType, _allowIntegerValues) : Activator.CreateInstance(converterType, _allowIntegerValues, _valueNameResolverType));
-  JsonConverter jsonConverter = (converter as JsonConverterFactory)?.CreateConverter(typeToConvert, options);
-  return jsonConverter;
+  return (converter as JsonConverterFactory)?.CreateConverter(typeToConvert, options);
  }
 }

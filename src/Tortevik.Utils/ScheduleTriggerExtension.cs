@@ -39,8 +39,7 @@ public static class ScheduleTriggerExtension
 
         var convertedAfterDt = TimeZoneInfo.ConvertTimeFromUtc(afterTimeUtc, timeZone);
         var result = scheduleTrigger.GetNext(convertedAfterDt, timeZone);
-        var resultUtc = result.HasValue ? ConvertTimeToNearestNextUtc(result.Value, timeZone, afterTimeUtc) : (DateTime?)null;
-        return resultUtc;
+        return result.HasValue ? ConvertTimeToNearestNextUtc(result.Value, timeZone, afterTimeUtc) : null;
     }
 
     /// <summary>
@@ -64,8 +63,7 @@ public static class ScheduleTriggerExtension
         var result = await scheduleTrigger
             .GetNextAsync(convertedAfterDt, timeZone, cancellationToken);
 
-        var resultUtc = result.HasValue ? ConvertTimeToNearestNextUtc(result.Value, timeZone, afterTimeUtc) : (DateTime?)null;
-        return resultUtc;
+        return result.HasValue ? ConvertTimeToNearestNextUtc(result.Value, timeZone, afterTimeUtc) : null;
     }
 
     /// <summary>
@@ -82,8 +80,7 @@ public static class ScheduleTriggerExtension
 
         var convertedAfterDt = TimeZoneInfo.ConvertTimeFromUtc(beforeTimeUtc, timeZone);
         var result = scheduleTrigger.GetPrevious(convertedAfterDt, timeZone);
-        var resultUtc = result.HasValue ? ConvertTimeToNearestPreviousUtc(result.Value, timeZone, beforeTimeUtc) : (DateTime?)null;
-        return resultUtc;
+        return result.HasValue ? ConvertTimeToNearestPreviousUtc(result.Value, timeZone, beforeTimeUtc) : null;
     }
 
     /// <summary>
@@ -107,7 +104,6 @@ public static class ScheduleTriggerExtension
         var result = await scheduleTrigger
             .GetPreviousAsync(convertedAfterDt, timeZone, cancellationToken);
 
-        var resultUtc = result.HasValue ? ConvertTimeToNearestPreviousUtc(result.Value, timeZone, beforeTimeUtc) : (DateTime?)null;
-        return resultUtc;
+        return result.HasValue ? ConvertTimeToNearestPreviousUtc(result.Value, timeZone, beforeTimeUtc) : null;
     }
 }
