@@ -27,9 +27,9 @@ internal static class IJobStorageSettingsDcExtension
 {
     public static AbstractRestoreJobStorageSettings FromDc(this IRestoreJobStorageSettingsDc dc)
     {
-        var storageId = ((IJobStorageSettingsDc)dc).StorageId ?? ((IJobStorageSettingsDc)dc).StorageType.ToString();
-        var uniqueId = ((IJobStorageSettingsDc)dc).StorageId.NotNullOrWhiteSpace(((IJobStorageSettingsDc)dc).StorageType.ToString());
-        var customName = ((IJobStorageSettingsDc)dc).CustomName;
+        var storageId = dc.StorageId ?? dc.StorageType.ToString();
+        var uniqueId = dc.StorageId.NotNullOrWhiteSpace(dc.StorageType.ToString());
+        var customName = dc.CustomName;
         var backupKinds = BackupKindExt.EnumerateKnownBackupKinds().ToArray();
 
         return dc switch
@@ -70,15 +70,15 @@ internal static class IJobStorageSettingsDcExtension
                 ValidateFileChecksum = js.ValidateFileChecksum,
                 BackupKinds = backupKinds
             },
-            _ => throw new DevException($"Can't cast {nameof(IRestoreJobStorageSettingsDc)} to {nameof(AbstractRestoreJobStorageSettings)}. Storage type: {((IJobStorageSettingsDc)dc).StorageType}.")
+            _ => throw new DevException($"Can't cast {nameof(IRestoreJobStorageSettingsDc)} to {nameof(AbstractRestoreJobStorageSettings)}. Storage type: {dc.StorageType}.")
         };
     }
 
     public static AbstractBackupJobStorageSettings FromDc(this IBackupJobStorageSettingsDc dc)
     {
-        var storageId = ((IJobStorageSettingsDc)dc).StorageId ?? ((IJobStorageSettingsDc)dc).StorageType.ToString();
-        var uniqueId = ((IJobStorageSettingsDc)dc).StorageId.NotNullOrWhiteSpace(((IJobStorageSettingsDc)dc).StorageType.ToString());
-        var customName = ((IJobStorageSettingsDc)dc).CustomName;
+        var storageId = dc.StorageId ?? dc.StorageType.ToString();
+        var uniqueId = dc.StorageId.NotNullOrWhiteSpace(dc.StorageType.ToString());
+        var customName = dc.CustomName;
         var isEmergency = dc.IsEmergency;
         var keepSettings = dc.GetKeepSettings();
         var backupKinds = BackupKindExt.EnumerateKnownBackupKinds().ToArray();
@@ -129,7 +129,7 @@ internal static class IJobStorageSettingsDcExtension
                 KeepSettings = keepSettings,
                 BackupKinds = backupKinds
             },
-            _ => throw new DevException($"Can't cast {nameof(IBackupJobStorageSettingsDc)} to {nameof(AbstractBackupJobStorageSettings)}. Storage type: {((IJobStorageSettingsDc)dc).StorageType}.")
+            _ => throw new DevException($"Can't cast {nameof(IBackupJobStorageSettingsDc)} to {nameof(AbstractBackupJobStorageSettings)}. Storage type: {dc.StorageType}.")
         };
     }
 

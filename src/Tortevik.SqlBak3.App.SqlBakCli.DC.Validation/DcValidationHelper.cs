@@ -37,50 +37,50 @@ internal static class DcValidationHelper
 
   public static IEnumerable<JsonValidationResult> Validate<T>(IBackupJobSourceSettingsDc<T> value, string path) where T : AbstractObjectBackupSettingsDc
   {
-    if (value.BackupItems.IsNullOrEmpty() && ((IBackupJobSourceSettingsDc) value).BackupItemTypes.IsNullOrEmpty())
+    if (value.BackupItems.IsNullOrEmpty() && value.BackupItemTypes.IsNullOrEmpty())
     {
-      string errorMessage = string.Format(DcStrings.ObjectsForBackupNotSpecified, (object) ((IBackupJobSourceSettingsDc) value).BackupItems_JsonProperty, (object) ((IBackupJobSourceSettingsDc) value).BackupItemTypes_JsonProperty);
+      string errorMessage = string.Format(DcStrings.ObjectsForBackupNotSpecified, value.BackupItems_JsonProperty, value.BackupItemTypes_JsonProperty);
       yield return new JsonValidationResult(errorMessage, new string[1]{ path });
     }
     if (value.BackupItems != null)
     {
       for (int i = 0; i < value.BackupItems.Length; i++)
       {
-        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{((IBackupJobSourceSettingsDc) value).BackupItems_JsonProperty}[{i:d}]");
+        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{value.BackupItems_JsonProperty}[{i:d}]");
         foreach (JsonValidationResult vr in value.BackupItems[i].Validate(itemPath))
           yield return vr;
       }
     }
-    if (!((IBackupJobSourceSettingsDc) value).BackupItemTypes.IsNullOrEmpty())
+    if (!value.BackupItemTypes.IsNullOrEmpty())
     {
-      SourceObjectTypeEnum[] validObjectTypes = ((IBackupJobSourceSettingsDc) value).SourceType.EnumerateObjectTypes().ToArrayIfNotArray();
+      SourceObjectTypeEnum[] validObjectTypes = value.SourceType.EnumerateObjectTypes().ToArrayIfNotArray();
       SourceObjectTypeEnum[] invalidObjectTypes = Enum.GetValues<SourceObjectTypeEnum>().Where((SourceObjectTypeEnum p) => !validObjectTypes.Contains(p)).ToArray();
-      for (int i = 0; i < ((IBackupJobSourceSettingsDc) value).BackupItemTypes.Length; i++)
+      for (int i = 0; i < value.BackupItemTypes.Length; i++)
       {
-        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{((IBackupJobSourceSettingsDc) value).BackupItemTypes_JsonProperty}[{i:d}]");
-        foreach (JsonValidationResult vr in JsonValidationHelper.ValidateEnumValue(((IBackupJobSourceSettingsDc) value).BackupItemTypes[i], invalidObjectTypes, itemPath))
+        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{value.BackupItemTypes_JsonProperty}[{i:d}]");
+        foreach (JsonValidationResult vr in JsonValidationHelper.ValidateEnumValue(value.BackupItemTypes[i], invalidObjectTypes, itemPath))
         {
           yield return vr;
         }
       }
     }
-    if (!((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers.IsNullOrEmpty())
+    if (!value.BeforeBackupStartedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers, JobRunEventTypeEnum.BeforeBackupStarted, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).BeforeBackupStartedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(value.BeforeBackupStartedEventHandlers, JobRunEventTypeEnum.BeforeBackupStarted, value.SourceType, path, value.BeforeBackupStartedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
       {
         yield return vr;
       }
     }
-    if (!((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers.IsNullOrEmpty())
+    if (!value.AfterBackupFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers, JobRunEventTypeEnum.AfterBackupFinished, ((IBackupJobSourceSettingsDc) value).SourceType, path, ((IBackupJobSourceSettingsDc) value).AfterBackupFinishedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(value.AfterBackupFinishedEventHandlers, JobRunEventTypeEnum.AfterBackupFinished, value.SourceType, path, value.AfterBackupFinishedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
-    if (!((IBackupJobSourceSettingsDc) value).AfterUploadsFinishedEventHandlers.IsNullOrEmpty())
+    if (!value.AfterUploadsFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IBackupJobSourceSettingsDc) value).AfterUploadsFinishedEventHandlers, JobRunEventTypeEnum.AfterUploadsFinished, ((IBackupJobSourceSettingsDc) value).SourceType, path, "after_uploads");
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(value.AfterUploadsFinishedEventHandlers, JobRunEventTypeEnum.AfterUploadsFinished, value.SourceType, path, "after_uploads");
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
@@ -90,26 +90,26 @@ internal static class DcValidationHelper
   {
     if (value.RestoreItems.IsNullOrEmpty())
     {
-      yield return JsonValidationHelper.RequiredValueNotSpecified(path, ((IRestoreJobSourceSettingsDc) value).RestoreItems_JsonProperty);
+      yield return JsonValidationHelper.RequiredValueNotSpecified(path, value.RestoreItems_JsonProperty);
     }
     else
     {
       for (int i = 0; i < value.RestoreItems.Length; i++)
       {
-        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{((IRestoreJobSourceSettingsDc) value).RestoreItems_JsonProperty}[{i:d}]");
+        string itemPath = JsonValidationHelper.CombineJsonPath(path, $"{value.RestoreItems_JsonProperty}[{i:d}]");
         foreach (JsonValidationResult vr in value.RestoreItems[i].Validate(itemPath))
           yield return vr;
       }
     }
-    if (!((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers.IsNullOrEmpty())
+    if (!value.BeforeRestoreStartedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers, JobRunEventTypeEnum.BeforeRestoreStarted, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).BeforeRestoreStartedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(value.BeforeRestoreStartedEventHandlers, JobRunEventTypeEnum.BeforeRestoreStarted, value.SourceType, path, value.BeforeRestoreStartedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
-    if (!((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers.IsNullOrEmpty())
+    if (!value.AfterRestoreFinishedEventHandlers.IsNullOrEmpty())
     {
-      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers, JobRunEventTypeEnum.AfterRestoreFinished, ((IRestoreJobSourceSettingsDc) value).SourceType, path, ((IRestoreJobSourceSettingsDc) value).AfterRestoreFinishedEventHandlers_JsonProperty);
+      IEnumerable<JsonValidationResult> vrs = DcValidationHelper.ValidateEventHandlers(value.AfterRestoreFinishedEventHandlers, JobRunEventTypeEnum.AfterRestoreFinished, value.SourceType, path, value.AfterRestoreFinishedEventHandlers_JsonProperty);
       foreach (JsonValidationResult vr in vrs)
         yield return vr;
     }
@@ -153,7 +153,7 @@ internal static class DcValidationHelper
       BackupKindEnum[] duplicateValues = value.KeepSettings.GroupBy((StorageKeepSettingsDc p) => p.BackupKind).Where((IGrouping<BackupKindEnum, StorageKeepSettingsDc> p) => p.Count() > 1).Select<IGrouping<BackupKindEnum, StorageKeepSettingsDc>, BackupKindEnum>((IGrouping<BackupKindEnum, StorageKeepSettingsDc> p) => p.Key).ToArray();
       foreach (BackupKindEnum backupKind in duplicateValues)
       {
-        yield return new JsonValidationResult(string.Format(DcStrings.DuplicateKeepSettings, (object) backupKind.GetDisplayName()), new string[1]{ JsonValidationHelper.CombineJsonPath(path, "keep_settings") });
+        yield return new JsonValidationResult(string.Format(DcStrings.DuplicateKeepSettings, backupKind.GetDisplayName()), new string[1]{ JsonValidationHelper.CombineJsonPath(path, "keep_settings") });
       }
       for (int i = 0; i < value.KeepSettings.Length; i++)
       {
