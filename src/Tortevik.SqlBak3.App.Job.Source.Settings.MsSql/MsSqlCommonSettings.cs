@@ -21,9 +21,9 @@ namespace Tortevik.SqlBak3.App.Job.Source.Settings.MsSql
         public bool TrustServerCertificate { get; init; }
 
 
-        public int ConnectTimeout { get; init; } = 15;
+        public int ConnectTimeout { get; init; } = MsSqlDefaults.ConnectTimeout;
 
-        public int CommandTimeout { get; init; } = 30;
+        public int CommandTimeout { get; init; } = MsSqlDefaults.CommandTimeout;
 
         public MsSqlConnectionEncryptEnum ConnectionEncrypt { get; init; }
 

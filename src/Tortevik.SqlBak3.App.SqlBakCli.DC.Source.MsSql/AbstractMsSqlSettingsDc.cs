@@ -73,7 +73,7 @@ internal abstract class AbstractMsSqlSettingsDc : AbstractJobSourceSettingsDc
     /// Zero = No timeout (i.e. – infinite).
     /// </summary>
     [JsonPropertyName("connect_timeout")]
-    public int ConnectTimeout { get; init; } = 15;
+    public int ConnectTimeout { get; init; } = MsSqlDefaults.ConnectTimeout;
 
 
     /// <summary>
@@ -81,7 +81,7 @@ internal abstract class AbstractMsSqlSettingsDc : AbstractJobSourceSettingsDc
     /// Zero = No timeout (i.e. – infinite).
     /// </summary>
     [JsonPropertyName("command_timeout")]
-    public int CommandTimeout { get; init; } = 30;
+    public int CommandTimeout { get; init; } = MsSqlDefaults.CommandTimeout;
 
 
     /// <summary>

@@ -35,7 +35,7 @@ internal abstract class AbstractMySqlSettingsDc : AbstractJobSourceSettingsDc
    public string Host { get; init; } = "localhost";
 
    [JsonPropertyName(Port_JsonProperty)]
-   public int Port { get; init; } = 3306;
+   public int Port { get; init; } = MySqlDefaults.Port;
 
    [JsonPropertyName(UserName_JsonProperty)]
    public string? UserName { get; init; } = null;
@@ -45,10 +45,10 @@ internal abstract class AbstractMySqlSettingsDc : AbstractJobSourceSettingsDc
    public string? UserPassword { get; init; } = null;
 
    [JsonPropertyName(ConnectTimeout_JsonProperty)]
-   public int ConnectTimeout { get; init; } = 15;
+   public int ConnectTimeout { get; init; } = MySqlDefaults.ConnectTimeout;
 
    [JsonPropertyName(CommandTimeout_JsonProperty)]
-   public int CommandTimeout { get; init; } = 30;
+   public int CommandTimeout { get; init; } = MySqlDefaults.CommandTimeout;
 
    [JsonPropertyName(MaxPacketSize_JsonProperty)]
    public int MaxPacketSize { get; init; } = 1024 * 1024 * 16;
