@@ -95,7 +95,15 @@ internal sealed class EmailNotificationService : AbstractNotificationService<Ema
                         mailMessage.Attachments.Add(attachment);
                     }
 
-                    await SendMailAsync(smtpClient, mailMessage, cancellationToken).ConfigureAwait(false);
+                    try
+                    {
+                        await SendMailAsync(smtpClient, mailMessage, cancellationToken).ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        // The attachments are shared by all recipients: disposing the message must not dispose them.
+                        mailMessage.Attachments.Clear();
+                    }
 
                     emailNotificationResult = EmailNotificationResult.GetSuccess(recipient);
                 }

@@ -88,6 +88,29 @@ public class JobNotificationTests
 	}
 
 	[Fact]
+	public void ReportWithTheLogAttachedIsMailedToEachRecipient()
+	{
+		WriteSmtpSettings(8025);
+		string one = $"one-{_id}@example.com", two = $"two-{_id}@example.com";
+		var steps = string.Join(", ", Enumerable.Repeat("""{ "type": "shell_script", "text": "true" }""", 400));
+		var jobFile = Path.Combine(Directory.CreateTempSubdirectory("sqlbak-maintenance-").FullName, "job.json");
+		File.WriteAllText(jobFile, $$"""
+			{ "type": "maintenance", "name": "Steps {{_id}}", "success_notification": { "mail_addresses": [ "{{one}}", "{{two}}" ] },
+			  "sources": [ { "type": "pgsql", "host": "127.0.0.1", "port": {{File.ReadAllText("/tmp/sqlbak-cli-services/pgsql.port").Trim()}},
+			    "user_name": "postgres", "user_password": "sqlbak-test", "maintenance_handlers": [ {{steps}} ] } ] }
+			""");
+
+		var result = Cli.Run("run-maintenance", "--job-settings", jobFile);
+
+		Assert.Equal(0, result.ExitCode);
+		foreach (var address in new[] { one, two })
+		{
+			Assert.Contains($"The success notification was sent to {address}.", result.Out);
+			Assert.Contains($"Content-Type: application/zip; name=\"Steps {_id} ", Assert.Single(Mails(address)));
+		}
+	}
+
+	[Fact]
 	public void WithoutAnSmtpServerEachRecipientGetsAFailedLine()
 	{
 		_hasSmtp = false;
